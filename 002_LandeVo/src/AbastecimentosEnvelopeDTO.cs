@@ -1,0 +1,12 @@
+namespace LandeVo
+{
+    /// <summary>
+    /// Pairs the downloaded records with the status report sent back for them; neither member is
+    /// filled in by the shown code.
+    /// </summary>
+    public class AbastecimentosEnvelopeDTO
+    {
+        public AbastecimentosResponseDTO AbastecimentosResponse { get; set; }
+        public AbastecimentosPayloadDTO AbastecimentosPayload { get; set; }
+    }
+}
