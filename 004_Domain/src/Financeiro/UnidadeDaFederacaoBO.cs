@@ -1,14 +1,4 @@
 using System;
-using System.Data.Linq;
-using Newtonsoft.Json;
-using Domain.Interface;
-using Infra.Attributes;
-using System.Data.Linq.Mapping;
-using Domain.Regras.Financeiro;
-using Constants.Enum;
-using Infra.Common.Validations;
-using Constants;
-using Domain.Regras.DFe.InterfacesTributacao.Estado;
 
 namespace Domain.Financeiro
 {
@@ -36,7 +26,7 @@ namespace Domain.Financeiro
                     return;
 
                 _Sigla = value;
-                NotifyChanged(k.Sigla);
+                OnPropertyChanged(PropertyNames.Sigla);
             }
         }
 
@@ -49,7 +39,7 @@ namespace Domain.Financeiro
                     return;
 
                 _Nome = value;
-                NotifyChanged(k.Nome);
+                OnPropertyChanged(PropertyNames.Nome);
             }
         }
 
@@ -64,7 +54,7 @@ namespace Domain.Financeiro
                     return;
 
                 _IdCsrtNFeHomologacao = value;
-                NotifyChanged(k.IdCsrtNFeHomologacao);
+                OnPropertyChanged(PropertyNames.IdCsrtNFeHomologacao);
             }
         }
 
@@ -77,7 +67,7 @@ namespace Domain.Financeiro
                     return;
 
                 _IdCsrtNFeProducao = value;
-                NotifyChanged(k.IdCsrtNFeProducao);
+                OnPropertyChanged(PropertyNames.IdCsrtNFeProducao);
             }
         }
 
@@ -94,7 +84,7 @@ namespace Domain.Financeiro
                     return;
 
                 _CsrtNFeHomologacao = value;
-                NotifyChanged(k.CsrtNFeHomologacao);
+                OnPropertyChanged(PropertyNames.CsrtNFeHomologacao);
             }
         }
 
@@ -107,7 +97,7 @@ namespace Domain.Financeiro
                     return;
 
                 _CsrtNFeProducao = value;
-                NotifyChanged(k.CsrtNFeProducao);
+                OnPropertyChanged(PropertyNames.CsrtNFeProducao);
             }
         }
     }

@@ -26,7 +26,7 @@ namespace Domain.Financeiro
                 var instancia = this;
                 if (_idTaxa == value) return;
                 _idTaxa = value;
-                instancia.me(kj.IdTaxa);
+                instancia.OnPropertyChanged(PropertyNames.IdTaxa);
             }
         }
 
@@ -43,7 +43,7 @@ namespace Domain.Financeiro
                 // as unchanged and raises no notice.
                 if (DateTime.Equals(_dataDeReferencia, value)) return;
                 _dataDeReferencia = value;
-                instancia.me(kj.DataDeReferencia);
+                instancia.OnPropertyChanged(PropertyNames.DataDeReferencia);
             }
         }
 
@@ -60,7 +60,7 @@ namespace Domain.Financeiro
                 // scale is kept.
                 if (decimal.Equals(_valor, value)) return;
                 _valor = value;
-                instancia.me(kj.Valor);
+                instancia.OnPropertyChanged(PropertyNames.Valor);
             }
         }
 

@@ -1,0 +1,12 @@
+namespace DataTransfer.DTO
+{
+    public class ApiResponseDTO
+    {
+        public bool IsSucesso { get; set; }
+
+        /// <summary>Resultado serializado em JSON.</summary>
+        public string Dados { get; set; }
+
+        public string Mensagem { get; set; }
+    }
+}

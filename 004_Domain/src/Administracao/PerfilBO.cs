@@ -1,0 +1,7 @@
+namespace Domain.Administracao
+{
+    public class PerfilBO : BasicBO
+    {
+        public string Nome { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace DataAccess.Cache
+{
+    public class CacheDeBanco
+    {
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Infra.TypeExtension
+{
+    public static class TypeExtension
+    {
+        private static readonly CultureInfo Brasil = new CultureInfo("pt-BR");
+
+        private static readonly string[] FormatosDeData = { "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-dd HH:mm:ss", "yyyyMMdd", "dd-MM-yyyy", "dd/MM/yyyy", "dd/MM/yyyy HH:mm:ss" };
+
+        public static int ToInt(this string valor)
+        {
+            return int.Parse(valor, CultureInfo.InvariantCulture);
+        }
+
+        public static bool ToBool(this string valor)
+        {
+            return bool.Parse(valor);
+        }
+
+        public static decimal ToDecimal(this string valor, string separadorDecimal)
+        {
+            return decimal.Parse(valor, NumberStyles.Number, new NumberFormatInfo { NumberDecimalSeparator = separadorDecimal, NumberGroupSeparator = separadorDecimal == "." ? "," : "." });
+        }
+
+        /// <summary>A data do texto, ou null quando o texto não é uma data.</summary>
+        public static DateTime? ToDateTime(this string valor)
+        {
+            if (DateTime.TryParseExact(valor, FormatosDeData, CultureInfo.InvariantCulture, DateTimeStyles.None, out var data)
+                || DateTime.TryParse(valor, Brasil, DateTimeStyles.None, out data))
+                return data;
+            return null;
+        }
+
+        public static DateTime? ToDateTime(this string valor, string formato)
+        {
+            if (DateTime.TryParseExact(valor, formato, CultureInfo.InvariantCulture, DateTimeStyles.None, out var data))
+                return data;
+            return null;
+        }
+
+        /// <summary>A mesma data e hora marcada como UTC; uma hora local é convertida.</summary>
+        public static DateTime ToUtc(this DateTime valor)
+        {
+            return valor.Kind == DateTimeKind.Local ? valor.ToUniversalTime() : DateTime.SpecifyKind(valor, DateTimeKind.Utc);
+        }
+
+        public static string ToSeparatedString(this IEnumerable<string> valores, string separador)
+        {
+            return string.Join(separador, valores);
+        }
+    }
+}
