@@ -7,6 +7,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Web;
 using System.Threading;
 using DataAccess.Context;
+using VeldeVik.services;
 
 namespace VeldeVik
 {
@@ -17,6 +18,7 @@ namespace VeldeVik
     {
         public static readonly Type[] Servicos =
         {
+            typeof(EstoquesAPIService),
         };
 
         public static void Main(string[] args)

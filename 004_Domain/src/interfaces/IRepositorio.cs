@@ -1,3 +1,5 @@
+using DataAccess.Repository;
+
 namespace Domain.interfaces
 {
     /// <summary>
@@ -6,5 +8,15 @@ namespace Domain.interfaces
     public interface IRepositorio
     {
         void SubmitChanges();
+
+        UsuarioRepository Usuarios { get; }
+        ItemDeEstoqueRepository ItensDeEstoque { get; }
+        UnidadeDeMedidaRepository UnidadesDeMedida { get; }
+
+        AnoAgricolaRepository AnosAgricolas { get; }
+        MovimentoDeEstoqueRepository MovimentosDeEstoque { get; }
+        OrdemDeServicoRepository OrdensDeServicos { get; }
+        LoteDeEstoqueRepository LotesDeEstoque { get; }
+        SaldoDeEstoqueRepository SaldosDeEstoque { get; }
     }
 }

@@ -1,9 +1,7 @@
 using BusinessObjects.service;
 using DataAccess.Cache;
 using DataAccess.Context;
-using DataAccess.Indices;
 using DataAccess.Reader;
-using DataAccess.Reader.protocol;
 using DataAccess.Repository;
 using DataTransfer.DTO;
 using DataTransfer.Proxy;
@@ -12,9 +10,7 @@ using Domain.Administracao;
 using Domain.ContabilidadeGerencial;
 using Domain.Estoques;
 using Domain.Evento;
-using Domain.Financeiros.API;
 using Domain.Imobilizado;
-using VeldeVik.localServices;
 using Infra.TypeExtension;
 using Newtonsoft.Json;
 using System;
@@ -230,8 +226,8 @@ namespace VeldeVik.services
                 var idsLocais = new List<int> { transferencia.IdLocalDeOrigem, transferencia.IdLocalDeDestino };
 
                 // Several requests can touch the same card. The lock key is the pair of locations
-                // plus the item and lot, and if it cannot be taken the whole request fails with a
-                // retry message.
+                // plus the item and the lot Id (the unlock below uses the same key), and if it cannot
+                // be taken the whole request fails with a retry message.
                 var lockControl = new FichaDeEstoqueLockControl();
 
                 // bloqueia a ficha para alteração
@@ -255,8 +251,8 @@ namespace VeldeVik.services
                 // the lock afterwards reads the updated values.
                 repo.SubmitChanges();
 
-                // desbloqueia a ficha
-                lockControl.DesbloqueiaFichas(idsLocais, transferencia.IdItemDeEstoque, transferencia.Lote?.Numero);
+                // desbloqueia as fichas com a mesma chave do bloqueio (o Id do lote)
+                lockControl.DesbloqueiaFichas(idsLocais, transferencia.IdItemDeEstoque, transferencia.Lote?.Id);
 
                 // salva os eventos
                 if (eventos.Any())
@@ -1065,7 +1061,7 @@ namespace VeldeVik.services
                 // salva a requisição
                 repo.RequisicoesDeMateriais.SalvaRequisicao(requisicao);
                 // Submitting here gives a new request its Id, which the log and the returned
-                // Identificador use.
+                // Identificador use; INCLUSÃO/ALTERAÇÃO is told from dto.Id, as received.
                 repo.SubmitChanges();
 
                 #region Associa os GTINs informados aos itens de estoque
@@ -1099,7 +1095,7 @@ namespace VeldeVik.services
                 #endregion
 
                 // registra a transação
-                var acao = requisicao.Id == 0 ? "INCLUSÃO" : "ALTERAÇÃO";
+                var acao = dto.Id == 0 ? "INCLUSÃO" : "ALTERAÇÃO";
                 var transacao = new TransacaoRealizadaService();
                 // The log entry is written before the commit, so it is rolled back if the commit
                 // fails.
@@ -1891,9 +1887,7 @@ namespace VeldeVik.services
                 // registra a transação
                 var acao = dto.Id == 0 ? "INCLUSÃO" : "ALTERAÇÃO";
                 var transacao = new TransacaoRealizadaService();
-                // dto.Id is 0 for an insertion, so insertions are logged with 0 instead of the new
-                // movement Id.
-                transacao.Salva(sessionId, "AJUSTE DE ESTOQUE", acao, dto.Id);
+                transacao.Salva(sessionId, "AJUSTE DE ESTOQUE", acao, movimento.Id);
 
                 WorkingUnit.CommitTransaction();
 
@@ -2651,6 +2645,8 @@ namespace VeldeVik.services
                         processo.AdicionaEvento(new ProcessoBO.EventoBO { DataEHora = DateTime.Now, Id = repo.Processos.ProximoIdDeEvento(), IdProcesso = processo.Id, IdUsuario = usuario.Id, Comentarios = "APROVADO",
                             Dados = dto.ItemDeEstoque == null ? null : JsonConvert.SerializeObject(dto.ItemDeEstoque)});
                         new ItemDeEstoqueService().SalvaItemDeEstoque(dadosItem, item, sessionId);
+                        // An approved inclusion now points at the item it created.
+                        processo.IdOrigem = item.Id;
                         break;
                     case "Reprovação":
                         // Rejection keeps the reviewer's comments and adds no item data.
@@ -2665,7 +2661,7 @@ namespace VeldeVik.services
                         // A change replaces the pending data. A later approval without data then
                         // uses this event, because it has the highest Id with data.
                         processo.AdicionaEvento(new ProcessoBO.EventoBO { DataEHora = DateTime.Now, Id = repo.Processos.ProximoIdDeEvento(), IdProcesso = processo.Id, IdUsuario = usuario.Id, Comentarios = "ALTERAÇÃO",
-                            Dados = JsonConvert.SerializeObject(dto.ItemDeEstoque)});
+                            Dados = dto.ItemDeEstoque == null ? null : JsonConvert.SerializeObject(dto.ItemDeEstoque)});
                         break;
                     case "Comentário":
                         processo.AdicionaEvento(new ProcessoBO.EventoBO { DataEHora = DateTime.Now, Id = repo.Processos.ProximoIdDeEvento(), IdProcesso = processo.Id, IdUsuario = usuario.Id, Comentarios = dto.Comentarios});

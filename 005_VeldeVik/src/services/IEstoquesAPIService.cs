@@ -1,6 +1,5 @@
 using DataTransfer.DTO;
 using Domain.entity;
-using DataTransfer.converters;
 using System;
 using System.IO;
 using System.Runtime.Serialization.Json;
@@ -308,6 +307,7 @@ namespace VeldeVik.services
         /// <summary>
         /// idAjuste is a string path segment and must be parsed by the implementation.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "GET",
             UriTemplate = "/AjustesDeEstoque/Ajuste/{sessionId}/{idAjuste}",
             ResponseFormat = WebMessageFormat.Json)]
@@ -378,6 +378,7 @@ namespace VeldeVik.services
         /// Both dates travel as path strings, so their text format must survive URL path encoding
         /// and must match what the implementation parses.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "GET",
             UriTemplate = "/Pesagens/PesagensParaUsoOffline/{sessionId}/{idBalanca}/{dataInicial}/{dataFinal}",
             ResponseFormat = WebMessageFormat.Json)]

@@ -1,6 +1,14 @@
+using System.Collections.Generic;
+using Domain.Estoques;
+
 namespace DataAccess.Cache
 {
     public class CacheDeBanco
     {
+        /// <summary>Cópias dos itens de estoque por Id; nulo = a recarregar.</summary>
+        public Dictionary<int, ItemDeEstoqueBO> ItensDeEstoque { get; set; }
+
+        /// <summary>Cópias das unidades de medida por Id; nulo = a recarregar.</summary>
+        public Dictionary<int, UnidadeDeMedidaBO> UnidadesDeMedida { get; set; }
     }
 }

@@ -11,6 +11,7 @@ namespace DataAccess.Cache
 
         public static CacheDeBanco RecuperaCache(string nomeDoBanco)
         {
+            nomeDoBanco = nomeDoBanco ?? "";
             lock (Caches)
             {
                 if (!Caches.TryGetValue(nomeDoBanco, out var cache))

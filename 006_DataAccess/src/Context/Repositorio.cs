@@ -14,6 +14,23 @@ namespace DataAccess.Context
         public PerfilRepository Perfis => new PerfilRepository(this);
         public ParametroDeSistemaRepository ParametrosDeSistema => new ParametroDeSistemaRepository(this);
         public TransacaoRealizadaRepository TransacoesRealizadas => new TransacaoRealizadaRepository(this);
+        public ItemDeEstoqueRepository ItensDeEstoque => new ItemDeEstoqueRepository(this);
+        public LoteDeEstoqueRepository LotesDeEstoque => new LoteDeEstoqueRepository(this);
+        public UnidadeDeMedidaRepository UnidadesDeMedida => new UnidadeDeMedidaRepository(this);
+        public BalancaRepository Balancas => new BalancaRepository(this);
+        public EquivalenciaFornecedorRepository EquivalenciasFornecedores => new EquivalenciaFornecedorRepository(this);
+        public ProcessoRepository Processos => new ProcessoRepository(this);
+        public MovimentoDeEstoqueRepository MovimentosDeEstoque => new MovimentoDeEstoqueRepository(this);
+        public FichaDeEstoqueRepository FichasDeEstoque => new FichaDeEstoqueRepository(this);
+        public SaldoDeEstoqueRepository SaldosDeEstoque => new SaldoDeEstoqueRepository(this);
+        public EventoRepository Eventos => new EventoRepository(this);
+        public LancamentoContabilRepository LancamentosContabeis => new LancamentoContabilRepository(this);
+        public AnoAgricolaRepository AnosAgricolas => new AnoAgricolaRepository(this);
+        public RequisicaoDeMaterialRepository RequisicoesDeMateriais => new RequisicaoDeMaterialRepository(this);
+        public OrdemDeServicoRepository OrdensDeServicos => new OrdemDeServicoRepository(this);
+        public TransferenciaDeEstoqueRepository TransferenciasDeEstoque => new TransferenciaDeEstoqueRepository(this);
+        public BeneficiamentoRepository Beneficiamentos => new BeneficiamentoRepository(this);
+        public FabricacaoRepository Fabricacoes => new FabricacaoRepository(this);
 
         public void SubmitChanges()
         {

@@ -15,6 +15,11 @@ namespace DataAccess.Repository
             return Linhas.FirstOrDefault(u => u.Nome == nome);
         }
 
+        public UsuarioBO ConsultaUsuario(int id)
+        {
+            return ConsultaPorId(id);
+        }
+
         public UsuarioBO ConsultaUsuario(string nome, string senha)
         {
             return Linhas.FirstOrDefault(u => u.Nome == nome && u.Senha == senha);

@@ -1,0 +1,6 @@
+namespace Constants.VO
+{
+    public class GenericoVO
+    {
+    }
+}

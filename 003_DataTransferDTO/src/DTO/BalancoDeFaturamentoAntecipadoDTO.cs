@@ -1,0 +1,9 @@
+namespace DataTransfer.DTO
+{
+    public class BalancoDeFaturamentoAntecipadoDTO
+    {
+        public class Filtro
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace DataTransfer.IntegracaoFrotas
+{
+    public class OrdemDeServicoDTO
+    {
+    }
+}

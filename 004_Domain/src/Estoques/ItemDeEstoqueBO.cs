@@ -1,0 +1,51 @@
+using System;
+using Constants.Constants;
+using DataTransfer.DTO;
+
+namespace Domain.Estoques
+{
+    /// <summary>
+    /// Item de estoque: o que se guarda nos locais de armazenagem, com a sua unidade de medida e a
+    /// conta contábil do estoque.
+    /// </summary>
+    public class ItemDeEstoqueBO : BasicBO
+    {
+        public string Nome { get; set; }
+        public string GTIN { get; set; }
+        public int IdTipo { get; set; }
+
+        /// <summary>Uma das ClassesDeEstoque.</summary>
+        public string Classe { get; set; }
+
+        public int? IdUnidadeDeMedida { get; set; }
+
+        /// <summary>Conta contábil do estoque do item, usada nos lançamentos dos movimentos.</summary>
+        public int? IdContaContabil { get; set; }
+
+        public bool IsProdutoAgricola { get; set; }
+
+        public void Atualiza(ItemDeEstoqueDTO dto)
+        {
+            Nome = dto.Nome?.Trim();
+            GTIN = string.IsNullOrWhiteSpace(dto.GTIN) ? null : dto.GTIN.Trim();
+            IdTipo = dto.IdTipo;
+            Classe = string.IsNullOrWhiteSpace(dto.Classe) ? ClassesDeEstoque.NaoEspecificada : dto.Classe;
+            IdUnidadeDeMedida = dto.IdUnidadeDeMedida;
+            IdContaContabil = dto.IdContaContabil;
+            IsProdutoAgricola = dto.IsProdutoAgricola;
+        }
+
+        /// <summary>Recusa o item sem nome, sem tipo, de classe desconhecida ou de unidade inexistente.</summary>
+        public void Valida()
+        {
+            if (string.IsNullOrWhiteSpace(Nome))
+                throw new InvalidOperationException("Informe o nome do item de estoque!");
+            if (IdTipo <= 0)
+                throw new InvalidOperationException("Informe o tipo do item de estoque!");
+            if (!ClassesDeEstoque.Classes.Contains(Classe))
+                throw new InvalidOperationException("Classe de estoque inválida: " + Classe + "!");
+            if (IdUnidadeDeMedida != null && Repositorio.UnidadesDeMedida.ConsultaUnidade(IdUnidadeDeMedida.Value) == null)
+                throw new InvalidOperationException("Unidade de medida não encontrada!");
+        }
+    }
+}

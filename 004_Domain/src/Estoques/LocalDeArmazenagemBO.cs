@@ -1,0 +1,7 @@
+namespace Domain.Estoques
+{
+    public class LocalDeArmazenagemBO : BasicBO
+    {
+        public string Nome { get; set; }
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using DataTransfer.DTO;
+using Newtonsoft.Json;
+
+namespace Domain.Estoques
+{
+    /// <summary>
+    /// Entrada ou saída de um item num local (e lote), com a quantidade e o valor; o saldo
+    /// corrente depois dele é calculado pela ficha de estoque.
+    /// </summary>
+    public class MovimentoDeEstoqueBO : BasicBO
+    {
+        public string Origem { get; set; }
+        public int IdOrigem { get; set; }
+        public DateTime Data { get; set; }
+        public int IdLocalDeArmazenagem { get; set; }
+        public int IdItemDeEstoque { get; set; }
+        public int? IdLote { get; set; }
+        public bool IsEntrada { get; set; }
+        public decimal Quantidade { get; set; }
+
+        /// <summary>Valor total; o de uma saída é calculado pelo custo médio da ficha.</summary>
+        public decimal Valor { get; set; }
+
+        public string Historico { get; set; }
+
+        /// <summary>Saldo em quantidade, valor e custo médio da ficha depois deste movimento.</summary>
+        public decimal SaldoQuantidade { get; set; }
+        public decimal SaldoValor { get; set; }
+        public decimal CustoMedio { get; set; }
+
+        [JsonIgnore]
+        public FichaDeEstoqueBO.Chave Chave
+        {
+            get { return new FichaDeEstoqueBO.Chave { IdLocalDeArmazenagem = IdLocalDeArmazenagem, IdItemDeEstoque = IdItemDeEstoque, IdLote = IdLote }; }
+        }
+
+        /// <summary>Preenche o movimento de um ajuste de estoque.</summary>
+        public void Atualiza(AjusteDeEstoqueDTO dto)
+        {
+            Origem = "Ajuste";
+            Data = dto.Data;
+            IdLocalDeArmazenagem = dto.IdLocalDeArmazenagem;
+            IdItemDeEstoque = dto.IdItemDeEstoque;
+            IdLote = dto.IdLote;
+            IsEntrada = dto.IsEntrada;
+            Quantidade = dto.Quantidade;
+            Valor = dto.Valor;
+            Historico = dto.Historico;
+        }
+    }
+}

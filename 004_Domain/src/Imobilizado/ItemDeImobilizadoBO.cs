@@ -1,0 +1,7 @@
+namespace Domain.Imobilizado
+{
+    /// <summary>Item do inventário do imobilizado (máquina, veículo, equipamento).</summary>
+    public class ItemDeImobilizadoBO : BasicBO
+    {
+    }
+}

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using System.Linq;
+using DataAccess.Context;
+using Domain.ContabilidadeGerencial;
+
+namespace DataAccess.Repository
+{
+    public class LancamentoContabilRepository : BasicRepository<LancamentoContabilBO>
+    {
+        public LancamentoContabilRepository(Repositorio repositorio) : base(repositorio)
+        {
+        }
+
+        public LancamentoContabilBO Consulta(int id)
+        {
+            return ConsultaPorId(id);
+        }
+
+        /// <summary>O lançamento do documento, ou null.</summary>
+        public LancamentoContabilBO Consulta(string origem, int idOrigem)
+        {
+            return Linhas.FirstOrDefault(l => l.Origem == origem && l.IdOrigem == idOrigem);
+        }
+
+        public void Salva(LancamentoContabilBO lancamento)
+        {
+            Inclui(lancamento);
+        }
+
+        public void Salva(List<LancamentoContabilBO> lancamentos)
+        {
+            lancamentos.ForEach(Inclui);
+        }
+
+        public void Exclui(string origem, int idOrigem)
+        {
+            Tabela.RemoveAll(l => l.Origem == origem && l.IdOrigem == idOrigem);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Infra.Type
+{
+    public class IntegersPair
+    {
+    }
+}
