@@ -2645,7 +2645,7 @@ namespace VeldeVik.services
                         processo.AdicionaEvento(new ProcessoBO.EventoBO { DataEHora = DateTime.Now, Id = repo.Processos.ProximoIdDeEvento(), IdProcesso = processo.Id, IdUsuario = usuario.Id, Comentarios = "APROVADO",
                             Dados = dto.ItemDeEstoque == null ? null : JsonConvert.SerializeObject(dto.ItemDeEstoque)});
                         new ItemDeEstoqueService().SalvaItemDeEstoque(dadosItem, item, sessionId);
-                        // An approved inclusion now points at the item it created.
+                        // An approved inclusion points at the item it created.
                         processo.IdOrigem = item.Id;
                         break;
                     case "Reprovação":
