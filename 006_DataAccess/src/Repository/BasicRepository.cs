@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Context;
 using Domain;
+using Newtonsoft.Json;
 
 namespace DataAccess.Repository
 {
@@ -32,6 +33,12 @@ namespace DataAccess.Repository
             if (objeto != null && Repositorio != null)
                 objeto.Repositorio = Repositorio;
             return objeto;
+        }
+
+        /// <summary>Cópias das linhas por Id, para um cache que não altere a tabela.</summary>
+        protected Dictionary<int, T> CopiaDasLinhas()
+        {
+            return JsonConvert.DeserializeObject<List<T>>(JsonConvert.SerializeObject(Tabela)).ToDictionary(o => o.Id);
         }
 
         protected T ConsultaPorId(int id)

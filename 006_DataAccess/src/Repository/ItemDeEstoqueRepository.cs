@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Cache;
 using DataAccess.Context;
 using Domain.Estoques;
-using Newtonsoft.Json;
 
 namespace DataAccess.Repository
 {
@@ -22,7 +20,7 @@ namespace DataAccess.Repository
         {
             var cache = CacheProvider.RecuperaCache(WorkingUnit.DatabaseName);
             if (cache.ItensDeEstoque == null)
-                cache.ItensDeEstoque = JsonConvert.DeserializeObject<List<ItemDeEstoqueBO>>(JsonConvert.SerializeObject(Tabela)).ToDictionary(i => i.Id);
+                cache.ItensDeEstoque = CopiaDasLinhas();
             cache.ItensDeEstoque.TryGetValue(id, out var item);
             return Associa(item);
         }

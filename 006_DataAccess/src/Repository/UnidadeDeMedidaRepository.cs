@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Cache;
 using DataAccess.Context;
 using Domain.Estoques;
-using Newtonsoft.Json;
 
 namespace DataAccess.Repository
 {
@@ -19,7 +17,7 @@ namespace DataAccess.Repository
         {
             var cache = CacheProvider.RecuperaCache(WorkingUnit.DatabaseName);
             if (cache.UnidadesDeMedida == null)
-                cache.UnidadesDeMedida = JsonConvert.DeserializeObject<List<UnidadeDeMedidaBO>>(JsonConvert.SerializeObject(Tabela)).ToDictionary(u => u.Id);
+                cache.UnidadesDeMedida = CopiaDasLinhas();
             cache.UnidadesDeMedida.TryGetValue(id, out var unidade);
             return Associa(unidade);
         }
