@@ -18,5 +18,20 @@ namespace Domain.interfaces
         OrdemDeServicoRepository OrdensDeServicos { get; }
         LoteDeEstoqueRepository LotesDeEstoque { get; }
         SaldoDeEstoqueRepository SaldosDeEstoque { get; }
+
+        EmpresaRepository Empresas { get; }
+        InscricaoEstadualRepository InscricoesEstaduais { get; }
+        ClienteFornecedorRepository ClientesFornecedores { get; }
+        UnidadeDeNegocioRepository UnidadesDeNegocio { get; }
+        MoedaRepository Moedas { get; }
+        CentroDeCustoRepository CentrosDeCustos { get; }
+        ContaContabilRepository ContasContabeis { get; }
+        CulturaRepository Culturas { get; }
+        MapaDeCotacoesRepository MapasDeCotacoes { get; }
+        OrdemDeCompraRepository OrdensDeCompras { get; }
+        RequisicaoDeCompraRepository RequisicoesDeCompras { get; }
+        NotaFiscalDeCompraRepository NotasFiscaisDeCompra { get; }
+        EntregaDeCompraRepository EntregasDeCompras { get; }
+        MedicaoDeServicoRepository MedicoesDeServicos { get; }
     }
 }

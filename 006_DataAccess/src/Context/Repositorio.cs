@@ -31,6 +31,20 @@ namespace DataAccess.Context
         public TransferenciaDeEstoqueRepository TransferenciasDeEstoque => new TransferenciaDeEstoqueRepository(this);
         public BeneficiamentoRepository Beneficiamentos => new BeneficiamentoRepository(this);
         public FabricacaoRepository Fabricacoes => new FabricacaoRepository(this);
+        public EmpresaRepository Empresas => new EmpresaRepository(this);
+        public InscricaoEstadualRepository InscricoesEstaduais => new InscricaoEstadualRepository(this);
+        public ClienteFornecedorRepository ClientesFornecedores => new ClienteFornecedorRepository(this);
+        public UnidadeDeNegocioRepository UnidadesDeNegocio => new UnidadeDeNegocioRepository(this);
+        public MoedaRepository Moedas => new MoedaRepository(this);
+        public CentroDeCustoRepository CentrosDeCustos => new CentroDeCustoRepository(this);
+        public ContaContabilRepository ContasContabeis => new ContaContabilRepository(this);
+        public CulturaRepository Culturas => new CulturaRepository(this);
+        public MapaDeCotacoesRepository MapasDeCotacoes => new MapaDeCotacoesRepository(this);
+        public OrdemDeCompraRepository OrdensDeCompras => new OrdemDeCompraRepository(this);
+        public RequisicaoDeCompraRepository RequisicoesDeCompras => new RequisicaoDeCompraRepository(this);
+        public NotaFiscalDeCompraRepository NotasFiscaisDeCompra => new NotaFiscalDeCompraRepository(this);
+        public EntregaDeCompraRepository EntregasDeCompras => new EntregaDeCompraRepository(this);
+        public MedicaoDeServicoRepository MedicoesDeServicos => new MedicaoDeServicoRepository(this);
 
         public void SubmitChanges()
         {

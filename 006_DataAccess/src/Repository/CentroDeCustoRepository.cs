@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.Linq;
+using DataAccess.Context;
+using Domain.ContabilidadeGerencial;
+
+namespace DataAccess.Repository
+{
+    public class CentroDeCustoRepository : BasicRepository<CentroDeCustoBO>
+    {
+        public CentroDeCustoRepository(Repositorio repositorio) : base(repositorio)
+        {
+        }
+
+        public CentroDeCustoBO Consulta(int id)
+        {
+            return ConsultaPorId(id);
+        }
+
+        public List<CentroDeCustoBO> ListaCentros()
+        {
+            return Linhas.OrderBy(o => o.Id).ToList();
+        }
+    }
+}

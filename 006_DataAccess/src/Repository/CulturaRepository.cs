@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.Linq;
+using DataAccess.Context;
+using Domain.ContabilidadeGerencial;
+
+namespace DataAccess.Repository
+{
+    public class CulturaRepository : BasicRepository<CulturaBO>
+    {
+        public CulturaRepository(Repositorio repositorio) : base(repositorio)
+        {
+        }
+
+        public CulturaBO Consulta(int id)
+        {
+            return ConsultaPorId(id);
+        }
+
+        public List<CulturaBO> ListaCulturas()
+        {
+            return Linhas.OrderBy(o => o.Id).ToList();
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.Linq;
+using DataAccess.Context;
+using Domain.ContabilidadeGerencial;
+
+namespace DataAccess.Repository
+{
+    public class UnidadeDeNegocioRepository : BasicRepository<UnidadeDeNegocioBO>
+    {
+        public UnidadeDeNegocioRepository(Repositorio repositorio) : base(repositorio)
+        {
+        }
+
+        public UnidadeDeNegocioBO ConsultaUnidade(int id)
+        {
+            return ConsultaPorId(id);
+        }
+
+        public List<UnidadeDeNegocioBO> ListaUnidades()
+        {
+            return Linhas.OrderBy(o => o.Id).ToList();
+        }
+    }
+}
