@@ -308,6 +308,26 @@ namespace Tests
             Assert.False(ServidorDeTeste.Posta(Servico, "RequisicoesDeMateriais/SalvaDevolucao/" + Sessao, devolucao).IsSucesso);
         }
 
+        [Fact]
+        public void DevolucaoAnteriorAUmaRetiradaRevalorizaEssaRetirada()
+        {
+            int a = Local("ARMAZÉM A"), adubo = Item("ADUBO");
+            Movimento(a, adubo, Dia, 10, 1000);
+            var id = Salva(Requisicao(adubo, 10)).Dados<IdentificadorDTO>().Id;
+            Assert.True(ServidorDeTeste.Posta(Servico, "RequisicoesDeMateriais/SalvaRetirada/" + Sessao, Retirada(id, a, adubo, Dia.AddDays(1), 4)).IsSucesso);
+            Movimento(a, adubo, Dia.AddDays(2), 6, 1800);
+            Assert.True(ServidorDeTeste.Posta(Servico, "RequisicoesDeMateriais/SalvaRetirada/" + Sessao, Retirada(id, a, adubo, Dia.AddDays(4), 4)).IsSucesso);
+
+            // devolução de 2, anterior à segunda retirada, pelo custo da primeira (400 / 4)
+            var devolucao = new DevolucaoDeMaterialDTO { IdRequisicaoDeMaterial = id, Data = Dia.AddDays(3), IdLocalDeArmazenagem = a, Itens = new List<ItemDeMaterialDTO> { new ItemDeMaterialDTO { IdItemDeEstoque = adubo, Quantidade = 2 } } };
+            var resposta = ServidorDeTeste.Posta(Servico, "RequisicoesDeMateriais/SalvaDevolucao/" + Sessao, devolucao);
+            Assert.True(resposta.IsSucesso, resposta.Mensagem);
+
+            // a segunda retirada sai pelo novo custo médio: (2400 + 200) / 14
+            var segundaRetirada = MovimentosDaRequisicao(id).Single(m => !m.IsEntrada && m.Data == Dia.AddDays(4));
+            Assert.Equal(Math.Round(4 * 2600m / 14, 2), segundaRetirada.Valor);
+        }
+
         #endregion
 
         #region Regras

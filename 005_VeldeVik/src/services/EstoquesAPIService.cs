@@ -1258,6 +1258,9 @@ namespace VeldeVik.services
                 repo.MovimentosDeEstoque.SalvaMovimentos(movimentos);
                 repo.SubmitChanges();
 
+                // atualiza os saldos de estoque: revaloriza as saídas posteriores à devolução
+                repo.SaldosDeEstoque.Valida(movimentos);
+
                 #region Lançamentos contábeis das entradas de estoque
 
                 var lancamentosContabeis = requisicao.ContabilizaEntradasEmEstoque(dto, movimentos);
