@@ -18,5 +18,10 @@ namespace Domain.interfaces
         OrdemDeServicoRepository OrdensDeServicos { get; }
         LoteDeEstoqueRepository LotesDeEstoque { get; }
         SaldoDeEstoqueRepository SaldosDeEstoque { get; }
+
+        ParametroDeSistemaRepository ParametrosDeSistema { get; }
+        LancamentoIRPFRepository LancamentosIRPF { get; }
+        ContaIRPFRepository ContasIRPF { get; }
+        ImovelRuralRepository ImoveisRurais { get; }
     }
 }

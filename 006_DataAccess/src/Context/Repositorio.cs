@@ -31,6 +31,9 @@ namespace DataAccess.Context
         public TransferenciaDeEstoqueRepository TransferenciasDeEstoque => new TransferenciaDeEstoqueRepository(this);
         public BeneficiamentoRepository Beneficiamentos => new BeneficiamentoRepository(this);
         public FabricacaoRepository Fabricacoes => new FabricacaoRepository(this);
+        public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
+        public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
+        public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);
 
         public void SubmitChanges()
         {

@@ -1,7 +1,9 @@
+using System;
 using System.Globalization;
 using System.Linq;
 using DataAccess.Context;
 using Domain.Administracao;
+using Infra.TypeExtension;
 
 namespace DataAccess.Repository
 {
@@ -27,6 +29,18 @@ namespace DataAccess.Repository
         public int ValorDeParametroAsInt(string nome)
         {
             return int.TryParse(Valor(nome), NumberStyles.Integer, CultureInfo.InvariantCulture, out var valor) ? valor : 0;
+        }
+
+        /// <summary>Parâmetro IRPF_ATIVADO.</summary>
+        public bool IsIrpfAtivado
+        {
+            get { return ValorDeParametroAsBool("IRPF_ATIVADO"); }
+        }
+
+        /// <summary>Data até a qual o IRPF está encerrado (parâmetro DATA_ENCERRAMENTO_IRPF); DateTime.MinValue quando não há.</summary>
+        public DateTime DataDeEncerramentoIrpf
+        {
+            get { return Valor("DATA_ENCERRAMENTO_IRPF").ToDateTime() ?? DateTime.MinValue; }
         }
 
         public decimal ValorDeParametroAsDecimal(string nome)
