@@ -33,5 +33,9 @@ namespace Domain.interfaces
         NotaFiscalDeCompraRepository NotasFiscaisDeCompra { get; }
         EntregaDeCompraRepository EntregasDeCompras { get; }
         MedicaoDeServicoRepository MedicoesDeServicos { get; }
+        ParametroDeSistemaRepository ParametrosDeSistema { get; }
+        LancamentoIRPFRepository LancamentosIRPF { get; }
+        ContaIRPFRepository ContasIRPF { get; }
+        ImovelRuralRepository ImoveisRurais { get; }
     }
 }
