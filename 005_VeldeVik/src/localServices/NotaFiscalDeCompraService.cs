@@ -4,15 +4,12 @@ using DataAccess.Context;
 using DataAccess.Reader;
 using DataTransfer.DTO;
 using Domain.Compras;
-using Domain.Compras.calculator;
 using Domain.ContabilidadeGerencial;
 using Domain.Estoques;
 using Domain.interfaces;
-using Domain.Tributation;
 using Constants.VO;
 using Domain.Imobilizado;
 using Infra.TypeExtension;
-using Domain.Faturamento;
 
 namespace VeldeVik.localServices
 {

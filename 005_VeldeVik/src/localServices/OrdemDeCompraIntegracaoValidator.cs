@@ -3,7 +3,7 @@ namespace VeldeVik.localServices
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Constants;
+    using Constants = Constants.Constants;
     using DataTransfer.DTO;
     using Domain.Compras;
     using Domain.ContabilidadeGerencial;

@@ -45,6 +45,7 @@ namespace DataAccess.Context
         public NotaFiscalDeCompraRepository NotasFiscaisDeCompra => new NotaFiscalDeCompraRepository(this);
         public EntregaDeCompraRepository EntregasDeCompras => new EntregaDeCompraRepository(this);
         public MedicaoDeServicoRepository MedicoesDeServicos => new MedicaoDeServicoRepository(this);
+        public TokenDeAutenticacaoRepository TokensDeAutenticacao => new TokenDeAutenticacaoRepository();
         public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
         public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
         public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);

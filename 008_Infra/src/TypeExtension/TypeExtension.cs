@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
 
 namespace Infra.TypeExtension
 {
@@ -50,6 +53,38 @@ namespace Infra.TypeExtension
         public static string ToSeparatedString(this IEnumerable<string> valores, string separador)
         {
             return string.Join(separador, valores);
+        }
+        /// <summary>
+        /// O mesmo texto: uma string .NET não tem codificação; a codificação é a de quem grava os
+        /// bytes (ToMemoryStream grava UTF-8).
+        /// </summary>
+        public static string ChangeEncodingTo(this string valor, Encoding codificacao)
+        {
+            return valor;
+        }
+
+        /// <summary>Os bytes UTF-8 do texto, na posição 0.</summary>
+        public static MemoryStream ToMemoryStream(this string valor)
+        {
+            return new MemoryStream(Encoding.UTF8.GetBytes(valor ?? ""));
+        }
+
+        /// <summary>Verdadeiro quando o texto tem só dígitos.</summary>
+        public static bool IsNumeric(this string valor)
+        {
+            return !string.IsNullOrEmpty(valor) && valor.All(char.IsDigit);
+        }
+
+        /// <summary>Os primeiros n caracteres (o texto todo quando é mais curto).</summary>
+        public static string Left(this string valor, int n)
+        {
+            return valor == null || valor.Length <= n ? valor : valor.Substring(0, n);
+        }
+
+        /// <summary>Os últimos n caracteres (o texto todo quando é mais curto).</summary>
+        public static string Right(this string valor, int n)
+        {
+            return valor == null || valor.Length <= n ? valor : valor.Substring(valor.Length - n);
         }
     }
 }
