@@ -6,6 +6,8 @@ namespace DataTransfer.DTO
 
         public byte[] TimeStamp { get; set; }
 
+        public string Dados { get; set; }
+
         public IdentificadorDTO()
         {
         }

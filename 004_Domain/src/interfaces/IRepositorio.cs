@@ -18,5 +18,9 @@ namespace Domain.interfaces
         OrdemDeServicoRepository OrdensDeServicos { get; }
         LoteDeEstoqueRepository LotesDeEstoque { get; }
         SaldoDeEstoqueRepository SaldosDeEstoque { get; }
+
+        LancamentoContabilRepository LancamentosContabeis { get; }
+        PackingHouseRepository PackingHouses { get; }
+        FichaTecnicaPackingRepository FichasTecnicasPacking { get; }
     }
 }

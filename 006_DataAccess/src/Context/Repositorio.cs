@@ -31,6 +31,15 @@ namespace DataAccess.Context
         public TransferenciaDeEstoqueRepository TransferenciasDeEstoque => new TransferenciaDeEstoqueRepository(this);
         public BeneficiamentoRepository Beneficiamentos => new BeneficiamentoRepository(this);
         public FabricacaoRepository Fabricacoes => new FabricacaoRepository(this);
+        public PackingHouseRepository PackingHouses => new PackingHouseRepository(this);
+        public EmbaladeiraRepository Embaladeiras => new EmbaladeiraRepository(this);
+        public PalletDaProducaoPackingRepository PalletDaProducaoPacking => new PalletDaProducaoPackingRepository(this);
+        public OrdemDeProducaoPackingRepository OrdemDeProducaoPacking => new OrdemDeProducaoPackingRepository(this);
+        public EntradaDeMateriaPrimaPackingRepository EntradaDeMateriaPrimaPacking => new EntradaDeMateriaPrimaPackingRepository(this);
+        public FichaTecnicaPackingRepository FichasTecnicasPacking => new FichaTecnicaPackingRepository(this);
+        public ExpedicaoPackingRepository ExpedicaoPacking => new ExpedicaoPackingRepository(this);
+        public ConfirmacaoDeEntregaPackingRepository ConfirmacaoDeEntregaPacking => new ConfirmacaoDeEntregaPackingRepository(this);
+        public DescarteDeMateriaPrimaPackingRepository DescarteDeMateriaPrimaPacking => new DescarteDeMateriaPrimaPackingRepository(this);
 
         public void SubmitChanges()
         {

@@ -32,6 +32,11 @@ namespace DataAccess.Repository
             lancamentos.ForEach(Inclui);
         }
 
+        public void Exclui(int id)
+        {
+            Remove(id);
+        }
+
         public void Exclui(string origem, int idOrigem)
         {
             Tabela.RemoveAll(l => l.Origem == origem && l.IdOrigem == idOrigem);

@@ -47,7 +47,7 @@ namespace Infra.TypeExtension
             return valor.Kind == DateTimeKind.Local ? valor.ToUniversalTime() : DateTime.SpecifyKind(valor, DateTimeKind.Utc);
         }
 
-        public static string ToSeparatedString(this IEnumerable<string> valores, string separador)
+        public static string ToSeparatedString<T>(this IEnumerable<T> valores, string separador)
         {
             return string.Join(separador, valores);
         }
