@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.Serialization;
 using DataTransfer.DTO;
 using Domain.interfaces;
 using Newtonsoft.Json;
@@ -14,7 +15,7 @@ namespace Domain
 
         public byte[] TimeStamp { get; set; }
 
-        [JsonIgnore]
+        [JsonIgnore, IgnoreDataMember]
         public IRepositorio Repositorio { get; set; }
 
         [JsonIgnore]

@@ -24,6 +24,15 @@ namespace Domain.Estoques
 
         public bool IsProdutoAgricola { get; set; }
 
+        /// <summary>Produto cujo peso em estoque é o líquido depois dos descontos de classificação.</summary>
+        public bool DeduzirDescontos { get; set; }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public int IdUnidade
+        {
+            get { return IdUnidadeDeMedida ?? 0; }
+        }
+
         public void Atualiza(ItemDeEstoqueDTO dto)
         {
             Nome = dto.Nome?.Trim();

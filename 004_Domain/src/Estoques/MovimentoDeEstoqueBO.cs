@@ -24,6 +24,44 @@ namespace Domain.Estoques
 
         public string Historico { get; set; }
 
+        public int IdUsuario { get; set; }
+        public DateTime DataEHora { get; set; }
+        public string NumeroDocumento { get; set; }
+        public decimal NumeroDeVolumes { get; set; }
+        public decimal Multiplo { get; set; }
+        public int IdUnidadeDeVolume { get; set; }
+        public int IdUnidadeDeMedida { get; set; }
+
+        /// <summary>Os mesmos dados sob os nomes com que os documentos de grãos montam o movimento.</summary>
+        [JsonIgnore]
+        public int IdItem
+        {
+            get { return IdItemDeEstoque; }
+            set { IdItemDeEstoque = value; }
+        }
+
+        [JsonIgnore]
+        public int IdLocal
+        {
+            get { return IdLocalDeArmazenagem; }
+            set { IdLocalDeArmazenagem = value; }
+        }
+
+        [JsonIgnore]
+        public DateTime DataReferencia
+        {
+            get { return Data; }
+            set { Data = value; }
+        }
+
+        /// <summary>"ENTRADA" ou "SAIDA".</summary>
+        [JsonIgnore]
+        public string Natureza
+        {
+            get { return IsEntrada ? "ENTRADA" : "SAIDA"; }
+            set { IsEntrada = value == "ENTRADA"; }
+        }
+
         /// <summary>Saldo em quantidade, valor e custo médio da ficha depois deste movimento.</summary>
         public decimal SaldoQuantidade { get; set; }
         public decimal SaldoValor { get; set; }

@@ -18,5 +18,9 @@ namespace Domain.interfaces
         OrdemDeServicoRepository OrdensDeServicos { get; }
         LoteDeEstoqueRepository LotesDeEstoque { get; }
         SaldoDeEstoqueRepository SaldosDeEstoque { get; }
+
+        ParametroDeSistemaRepository ParametrosDeSistema { get; }
+        TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos { get; }
+        CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas { get; }
     }
 }

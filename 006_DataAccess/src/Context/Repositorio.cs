@@ -31,6 +31,12 @@ namespace DataAccess.Context
         public TransferenciaDeEstoqueRepository TransferenciasDeEstoque => new TransferenciaDeEstoqueRepository(this);
         public BeneficiamentoRepository Beneficiamentos => new BeneficiamentoRepository(this);
         public FabricacaoRepository Fabricacoes => new FabricacaoRepository(this);
+        public TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos => new TabelaDeClassificacaoDeGraosRepository(this);
+        public CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas => new CustoEstimadoDeProdutoAgricolaRepository(this);
+        public RomaneioDeEntradaRepository RomaneiosDeEntrada => new RomaneioDeEntradaRepository(this);
+        public RomaneioRepository Romaneios => new RomaneioRepository(this);
+        public CustoDeArmazenagemRepository CustosDeArmazenagem => new CustoDeArmazenagemRepository(this);
+        public ClassificacaoDeProdutoRepository ClassificacoesDeProdutos => new ClassificacaoDeProdutoRepository(this);
 
         public void SubmitChanges()
         {

@@ -36,5 +36,10 @@ namespace DataAccess.Repository
         {
             Tabela.RemoveAll(l => l.Origem == origem && l.IdOrigem == idOrigem);
         }
+
+        public void Exclui(string origem, IEnumerable<int> idsOrigem)
+        {
+            Tabela.RemoveAll(l => l.Origem == origem && idsOrigem.Contains(l.IdOrigem));
+        }
     }
 }

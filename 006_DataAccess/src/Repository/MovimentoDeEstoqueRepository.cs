@@ -47,5 +47,10 @@ namespace DataAccess.Repository
         {
             Tabela.RemoveAll(m => m.Origem == origem && m.IdOrigem == idOrigem);
         }
+
+        public void ExcluiMovimentos(string origem, IEnumerable<int> idsOrigem)
+        {
+            Tabela.RemoveAll(m => m.Origem == origem && idsOrigem.Contains(m.IdOrigem));
+        }
     }
 }

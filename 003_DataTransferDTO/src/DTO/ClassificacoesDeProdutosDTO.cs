@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace DataTransfer.DTO
+{
+    public class ClassificacoesDeProdutosDTO
+    {
+        public List<ClassificacaoDeProdutoDTO> Classificacoes { get; set; } = new List<ClassificacaoDeProdutoDTO>();
+    }
+}

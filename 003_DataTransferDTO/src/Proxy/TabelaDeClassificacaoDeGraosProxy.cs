@@ -1,0 +1,9 @@
+namespace DataTransfer.Proxy
+{
+    public class TabelaDeClassificacaoDeGraosProxy
+    {
+        public int Id { get; set; }
+
+        public string Nome { get; set; }
+    }
+}

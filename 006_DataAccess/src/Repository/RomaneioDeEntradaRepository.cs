@@ -1,0 +1,22 @@
+using DataAccess.Context;
+using Domain.Graos;
+
+namespace DataAccess.Repository
+{
+    public class RomaneioDeEntradaRepository : BasicRepository<RomaneioDeEntradaBO>
+    {
+        public RomaneioDeEntradaRepository(Repositorio repositorio) : base(repositorio)
+        {
+        }
+
+        public RomaneioDeEntradaBO Consulta(int id)
+        {
+            return ConsultaPorId(id);
+        }
+
+        public void SalvaRomaneio(RomaneioDeEntradaBO romaneio)
+        {
+            Inclui(romaneio);
+        }
+    }
+}
