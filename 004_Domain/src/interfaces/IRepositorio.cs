@@ -18,5 +18,6 @@ namespace Domain.interfaces
         OrdemDeServicoRepository OrdensDeServicos { get; }
         LoteDeEstoqueRepository LotesDeEstoque { get; }
         SaldoDeEstoqueRepository SaldosDeEstoque { get; }
+        ItemDeImobilizadoRepository ItensDoImobilizado { get; }
     }
 }

@@ -31,6 +31,10 @@ namespace DataAccess.Context
         public TransferenciaDeEstoqueRepository TransferenciasDeEstoque => new TransferenciaDeEstoqueRepository(this);
         public BeneficiamentoRepository Beneficiamentos => new BeneficiamentoRepository(this);
         public FabricacaoRepository Fabricacoes => new FabricacaoRepository(this);
+        public ItemDeImobilizadoRepository ItensDoImobilizado => new ItemDeImobilizadoRepository(this);
+        public ManutencaoDeAtivoFixoRepository ManutencoesDeAtivoFixo => new ManutencaoDeAtivoFixoRepository(this);
+        public ManutencaoAgendadaRepository ManutencoesAgendadas => new ManutencaoAgendadaRepository(this);
+        public MovimentoDeImobilizadoRepository MovimentosDeImobilizado => new MovimentoDeImobilizadoRepository(this);
 
         public void SubmitChanges()
         {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Context;
 using Domain.Estoques;
@@ -30,6 +31,12 @@ namespace DataAccess.Repository
             var ultimaManutencao = requisicoes.SelectMany(r => r.ManutencoesDeAtivoFixo).Select(m => m.Id).DefaultIfEmpty().Max();
             requisicao.ManutencoesDeAtivoFixo.Where(m => m.Id == 0).ToList().ForEach(m => m.Id = ++ultimaManutencao);
             Inclui(requisicao);
+        }
+
+        /// <summary>As requisições com manutenção do item do imobilizado.</summary>
+        public IEnumerable<RequisicaoDeMaterialBO> ListaRequisicoesRelacionadasAoItemdeImobilizado(int idItemDeImobilizado)
+        {
+            return Linhas.Where(r => r.ManutencoesDeAtivoFixo.Any(m => m.IdItemDeImobilizado == idItemDeImobilizado)).ToList();
         }
     }
 }
