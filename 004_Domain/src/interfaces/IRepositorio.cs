@@ -19,5 +19,10 @@ namespace Domain.interfaces
         LoteDeEstoqueRepository LotesDeEstoque { get; }
         SaldoDeEstoqueRepository SaldosDeEstoque { get; }
         ItemDeImobilizadoRepository ItensDoImobilizado { get; }
+
+        ParametroDeSistemaRepository ParametrosDeSistema { get; }
+        LancamentoIRPFRepository LancamentosIRPF { get; }
+        ContaIRPFRepository ContasIRPF { get; }
+        ImovelRuralRepository ImoveisRurais { get; }
     }
 }

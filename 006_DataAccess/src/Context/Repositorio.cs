@@ -35,6 +35,9 @@ namespace DataAccess.Context
         public ManutencaoDeAtivoFixoRepository ManutencoesDeAtivoFixo => new ManutencaoDeAtivoFixoRepository(this);
         public ManutencaoAgendadaRepository ManutencoesAgendadas => new ManutencaoAgendadaRepository(this);
         public MovimentoDeImobilizadoRepository MovimentosDeImobilizado => new MovimentoDeImobilizadoRepository(this);
+        public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
+        public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
+        public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);
 
         public void SubmitChanges()
         {
