@@ -18,6 +18,7 @@ namespace Domain.interfaces
         OrdemDeServicoRepository OrdensDeServicos { get; }
         LoteDeEstoqueRepository LotesDeEstoque { get; }
         SaldoDeEstoqueRepository SaldosDeEstoque { get; }
+        ItemDeImobilizadoRepository ItensDoImobilizado { get; }
 
         EmpresaRepository Empresas { get; }
         InscricaoEstadualRepository InscricoesEstaduais { get; }
