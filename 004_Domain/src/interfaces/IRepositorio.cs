@@ -18,6 +18,7 @@ namespace Domain.interfaces
         OrdemDeServicoRepository OrdensDeServicos { get; }
         LoteDeEstoqueRepository LotesDeEstoque { get; }
         SaldoDeEstoqueRepository SaldosDeEstoque { get; }
+        ItemDeImobilizadoRepository ItensDoImobilizado { get; }
 
         EmpresaRepository Empresas { get; }
         InscricaoEstadualRepository InscricoesEstaduais { get; }
@@ -37,6 +38,8 @@ namespace Domain.interfaces
         LancamentoIRPFRepository LancamentosIRPF { get; }
         ContaIRPFRepository ContasIRPF { get; }
         ImovelRuralRepository ImoveisRurais { get; }
+        TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos { get; }
+        CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas { get; }
         LancamentoContabilRepository LancamentosContabeis { get; }
         PackingHouseRepository PackingHouses { get; }
         FichaTecnicaPackingRepository FichasTecnicasPacking { get; }

@@ -31,6 +31,10 @@ namespace DataAccess.Context
         public TransferenciaDeEstoqueRepository TransferenciasDeEstoque => new TransferenciaDeEstoqueRepository(this);
         public BeneficiamentoRepository Beneficiamentos => new BeneficiamentoRepository(this);
         public FabricacaoRepository Fabricacoes => new FabricacaoRepository(this);
+        public ItemDeImobilizadoRepository ItensDoImobilizado => new ItemDeImobilizadoRepository(this);
+        public ManutencaoDeAtivoFixoRepository ManutencoesDeAtivoFixo => new ManutencaoDeAtivoFixoRepository(this);
+        public ManutencaoAgendadaRepository ManutencoesAgendadas => new ManutencaoAgendadaRepository(this);
+        public MovimentoDeImobilizadoRepository MovimentosDeImobilizado => new MovimentoDeImobilizadoRepository(this);
         public EmpresaRepository Empresas => new EmpresaRepository(this);
         public InscricaoEstadualRepository InscricoesEstaduais => new InscricaoEstadualRepository(this);
         public ClienteFornecedorRepository ClientesFornecedores => new ClienteFornecedorRepository(this);
@@ -48,6 +52,12 @@ namespace DataAccess.Context
         public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
         public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
         public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);
+        public TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos => new TabelaDeClassificacaoDeGraosRepository(this);
+        public CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas => new CustoEstimadoDeProdutoAgricolaRepository(this);
+        public RomaneioDeEntradaRepository RomaneiosDeEntrada => new RomaneioDeEntradaRepository(this);
+        public RomaneioRepository Romaneios => new RomaneioRepository(this);
+        public CustoDeArmazenagemRepository CustosDeArmazenagem => new CustoDeArmazenagemRepository(this);
+        public ClassificacaoDeProdutoRepository ClassificacoesDeProdutos => new ClassificacaoDeProdutoRepository(this);
         public PackingHouseRepository PackingHouses => new PackingHouseRepository(this);
         public EmbaladeiraRepository Embaladeiras => new EmbaladeiraRepository(this);
         public PalletDaProducaoPackingRepository PalletDaProducaoPacking => new PalletDaProducaoPackingRepository(this);
