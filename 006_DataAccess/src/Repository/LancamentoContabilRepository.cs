@@ -32,9 +32,19 @@ namespace DataAccess.Repository
             lancamentos.ForEach(Inclui);
         }
 
+        public void Exclui(int id)
+        {
+            Remove(id);
+        }
+
         public void Exclui(string origem, int idOrigem)
         {
             Tabela.RemoveAll(l => l.Origem == origem && l.IdOrigem == idOrigem);
+        }
+
+        public void Exclui(string origem, IEnumerable<int> idsOrigem)
+        {
+            Tabela.RemoveAll(l => l.Origem == origem && idsOrigem.Contains(l.IdOrigem));
         }
     }
 }
