@@ -10,10 +10,11 @@ namespace Constants.Constants
         public const string DefensivosAgricolas = "Defensivos Agrícolas";
         public const string Fertilizantes = "Fertilizantes";
         public const string NaoEspecificada = "Não Especificada";
+        public const string Pecas = "Peças";
 
         /// <summary>
         /// Each read builds a new list, so edits by the caller do not persist.
         /// </summary>
-        public static List<string> Classes { get { return new List<string>() { DefensivosAgricolas, Fertilizantes, NaoEspecificada }; } }
+        public static List<string> Classes { get { return new List<string>() { DefensivosAgricolas, Fertilizantes, NaoEspecificada, Pecas }; } }
     }
 }
