@@ -56,7 +56,7 @@ namespace LandeVo
             };
 
             request.AddHeader("Content-Type", "application/json");
-            request.AddJsonBody(payload);
+            request.AddStringBody(JsonConvert.SerializeObject(payload), ContentType.Json);
 
             // Post throws when the request fails, so a false result only comes back if it returns
             // normally.

@@ -7,6 +7,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Web;
 using System.Threading;
 using DataAccess.Context;
+using VeldeVik.scheduled;
 using VeldeVik.services;
 
 namespace VeldeVik
@@ -19,12 +20,15 @@ namespace VeldeVik
         public static readonly Type[] Servicos =
         {
             typeof(EstoquesAPIService),
+            typeof(FrotaAPIService),
         };
 
         public static void Main(string[] args)
         {
             var parametros = AppDataContext.Parameters;
             var hosts = AbreServicos(parametros.EnderecoBase);
+            var periodo = TimeSpan.FromMinutes(parametros.MinutosEntreSincronizacoes);
+            SincronizacaoTortaRixService.Schedule(periodo, periodo);
             foreach (var host in hosts)
                 Console.WriteLine(host.BaseAddresses[0]);
             Console.WriteLine("Serviços abertos.");

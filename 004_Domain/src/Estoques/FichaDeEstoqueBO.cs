@@ -128,6 +128,16 @@ namespace Domain.Estoques
             return quantidade > 0 ? Math.Round(valor / quantidade, 6) : 0;
         }
 
+        /// <summary>Movimento lançado na ficha por um documento; ValorMovimento é o valor que o recálculo lhe deu.</summary>
+        public class Item : MovimentoDeEstoqueBO
+        {
+            [JsonIgnore]
+            public decimal ValorMovimento
+            {
+                get { return Valor; }
+            }
+        }
+
         /// <summary>Identifica uma ficha: local, item e lote.</summary>
         public class Chave
         {

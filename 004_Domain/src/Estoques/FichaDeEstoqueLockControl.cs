@@ -15,6 +15,16 @@ namespace Domain.Estoques
 
         private static readonly Dictionary<string, DateTime> Bloqueios = new Dictionary<string, DateTime>();
 
+        public bool BloqueiaFicha(int idLocal, int idItem, int? idLote = null)
+        {
+            return BloqueiaFichas(new List<int> { idLocal }, idItem, idLote);
+        }
+
+        public void DesbloqueiaFicha(int idLocal, int idItem, int? idLote = null)
+        {
+            DesbloqueiaFichas(new List<int> { idLocal }, idItem, idLote);
+        }
+
         public bool BloqueiaFichas(List<int> idsLocais, int idItem, int? idLote)
         {
             return BloqueiaFichas(Chaves(idsLocais, idItem, idLote));

@@ -221,7 +221,7 @@ namespace VeldeVik.scheduled
             }
         }
 
-        private List<FichaDeEstoqueBO.Chave> extraiChaves(List<AbastecimentoDeCombustivelBO> abastecimentos)
+        internal List<FichaDeEstoqueBO.Chave> extraiChaves(List<AbastecimentoDeCombustivelBO> abastecimentos)
         {
             // One key per storage place and item pair, so each stock card is locked and loaded
             // once no matter how many fills share it.
@@ -234,7 +234,7 @@ namespace VeldeVik.scheduled
                                               .ToList();
         }
 
-        private List<FichaDeEstoqueBO> recuperaFichasDeEstoque(Repositorio repositorio, FichaDeEstoqueLockControl locker,
+        internal List<FichaDeEstoqueBO> recuperaFichasDeEstoque(Repositorio repositorio, FichaDeEstoqueLockControl locker,
                                                   List<FichaDeEstoqueBO.Chave> chavesDasFichasDeEstoque,
                                                   DateTime dataDeReferencia)
         {
@@ -249,7 +249,7 @@ namespace VeldeVik.scheduled
             return fichasDeEstoque;
         }
 
-        private Dictionary<int, FichaDeEstoqueBO.Item> baixaEstoques(Repositorio repositorio, FichaDeEstoqueLockControl locker, List<FichaDeEstoqueBO> fichasDeEstoque, List<AbastecimentoDeCombustivelBO> abastecimentos, List<EventoBO> eventosDeEstoque)
+        internal Dictionary<int, FichaDeEstoqueBO.Item> baixaEstoques(Repositorio repositorio, FichaDeEstoqueLockControl locker, List<FichaDeEstoqueBO> fichasDeEstoque, List<AbastecimentoDeCombustivelBO> abastecimentos, List<EventoBO> eventosDeEstoque)
         {
             var baixasDeEstoqueDic = new Dictionary<int, FichaDeEstoqueBO.Item>();
             foreach (var abastecimento in abastecimentos)
@@ -280,7 +280,7 @@ namespace VeldeVik.scheduled
             return baixasDeEstoqueDic;
         }
 
-        private void contabiliza(Repositorio repositorio, ParametrosDeIntegracaoTortaRixBO parametros, List<AbastecimentoDeCombustivelBO> abastecimentos, Dictionary<int, FichaDeEstoqueBO.Item> baixasDeEstoqueDic)
+        internal void contabiliza(Repositorio repositorio, ParametrosDeIntegracaoBO parametros, List<AbastecimentoDeCombustivelBO> abastecimentos, Dictionary<int, FichaDeEstoqueBO.Item> baixasDeEstoqueDic)
         {
             var lancamentos = new List<LancamentoContabilBO>();
             foreach (var abastecimento in abastecimentos)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Domain.Administracao;
 using Domain.Estoques;
 
 namespace DataAccess.Cache
@@ -10,5 +11,8 @@ namespace DataAccess.Cache
 
         /// <summary>Cópias das unidades de medida por Id; nulo = a recarregar.</summary>
         public Dictionary<int, UnidadeDeMedidaBO> UnidadesDeMedida { get; set; }
+
+        /// <summary>Cópias dos parâmetros de sistema por nome; nulo = a recarregar.</summary>
+        public Dictionary<string, ParametroDeSistemaBO> ParametrosDeSistema { get; set; }
     }
 }

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using DataAccess.Repository;
 using Domain;
 using Domain.interfaces;
+using Domain.Nuntec;
+using Domain.TortaRix;
 
 namespace DataAccess.Context
 {
@@ -31,6 +33,14 @@ namespace DataAccess.Context
         public TransferenciaDeEstoqueRepository TransferenciasDeEstoque => new TransferenciaDeEstoqueRepository(this);
         public BeneficiamentoRepository Beneficiamentos => new BeneficiamentoRepository(this);
         public FabricacaoRepository Fabricacoes => new FabricacaoRepository(this);
+        public AbastecimentoDeCombustivelRepository AbastecimentosDeCombustiveis => new AbastecimentoDeCombustivelRepository(this);
+        public ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoTortaRixBO> ParametrosDeIntegracaoTortaRix => new ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoTortaRixBO>(this);
+        public ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoNuntecBO> ParametrosDeIntegracaoNuntec => new ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoNuntecBO>(this);
+        public EventoDeIntegracaoRepository<EventoTortaRixBO> EventosTortaRix => new EventoDeIntegracaoRepository<EventoTortaRixBO>(this);
+        public EventoDeIntegracaoRepository<EventoNuntecBO> EventosNuntec => new EventoDeIntegracaoRepository<EventoNuntecBO>(this);
+        public AdiantamentoAFornecedorRepository AdiantamentosAFornecedores => new AdiantamentoAFornecedorRepository(this);
+        public ContaDeAdiantamentoRepository ContasDeAdiantamento => new ContaDeAdiantamentoRepository(this);
+        public ContaContabilRepository ContasContabeis => new ContaContabilRepository(this);
         public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
         public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
         public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);

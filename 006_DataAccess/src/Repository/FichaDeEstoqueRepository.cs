@@ -41,6 +41,11 @@ namespace DataAccess.Repository
             }).ToList();
         }
 
+        public FichaDeEstoqueBO ConsultaFicha(int idLocal, int idItem, int? idLote, DateTime dataReferencia)
+        {
+            return ConsultaFicha(new FichaDeEstoqueBO.Chave { IdLocalDeArmazenagem = idLocal, IdItemDeEstoque = idItem, IdLote = idLote }, dataReferencia);
+        }
+
         /// <summary>A ficha com o saldo anterior à data e os movimentos da data em diante.</summary>
         public FichaDeEstoqueBO ConsultaFicha(FichaDeEstoqueBO.Chave chave, DateTime dataReferencia)
         {

@@ -16,6 +16,12 @@ namespace DataAccess.Repository
             return ConsultaPorId(id);
         }
 
+        /// <summary>O movimento do documento, ou null.</summary>
+        public MovimentoDeEstoqueBO Consulta(string origem, int idOrigem)
+        {
+            return Linhas.FirstOrDefault(m => m.Origem == origem && m.IdOrigem == idOrigem);
+        }
+
         public IEnumerable<MovimentoDeEstoqueBO> ListaMovimentos(string origem, int idOrigem)
         {
             return Linhas.Where(m => m.Origem == origem && m.IdOrigem == idOrigem).ToList();

@@ -1,0 +1,8 @@
+using Domain.Nuntec;
+
+namespace DataAccess.Reader
+{
+    public class EventoNuntecReader : EventoDeIntegracaoReader<EventoNuntecBO>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Domain.TortaRix;
+
+namespace DataAccess.Reader
+{
+    public class EventoTortaRixReader : EventoDeIntegracaoReader<EventoTortaRixBO>
+    {
+    }
+}
