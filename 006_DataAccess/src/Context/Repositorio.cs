@@ -33,6 +33,24 @@ namespace DataAccess.Context
         public TransferenciaDeEstoqueRepository TransferenciasDeEstoque => new TransferenciaDeEstoqueRepository(this);
         public BeneficiamentoRepository Beneficiamentos => new BeneficiamentoRepository(this);
         public FabricacaoRepository Fabricacoes => new FabricacaoRepository(this);
+        public ItemDeImobilizadoRepository ItensDoImobilizado => new ItemDeImobilizadoRepository(this);
+        public ManutencaoDeAtivoFixoRepository ManutencoesDeAtivoFixo => new ManutencaoDeAtivoFixoRepository(this);
+        public ManutencaoAgendadaRepository ManutencoesAgendadas => new ManutencaoAgendadaRepository(this);
+        public MovimentoDeImobilizadoRepository MovimentosDeImobilizado => new MovimentoDeImobilizadoRepository(this);
+        public EmpresaRepository Empresas => new EmpresaRepository(this);
+        public InscricaoEstadualRepository InscricoesEstaduais => new InscricaoEstadualRepository(this);
+        public ClienteFornecedorRepository ClientesFornecedores => new ClienteFornecedorRepository(this);
+        public UnidadeDeNegocioRepository UnidadesDeNegocio => new UnidadeDeNegocioRepository(this);
+        public MoedaRepository Moedas => new MoedaRepository(this);
+        public CentroDeCustoRepository CentrosDeCustos => new CentroDeCustoRepository(this);
+        public ContaContabilRepository ContasContabeis => new ContaContabilRepository(this);
+        public CulturaRepository Culturas => new CulturaRepository(this);
+        public MapaDeCotacoesRepository MapasDeCotacoes => new MapaDeCotacoesRepository(this);
+        public OrdemDeCompraRepository OrdensDeCompras => new OrdemDeCompraRepository(this);
+        public RequisicaoDeCompraRepository RequisicoesDeCompras => new RequisicaoDeCompraRepository(this);
+        public NotaFiscalDeCompraRepository NotasFiscaisDeCompra => new NotaFiscalDeCompraRepository(this);
+        public EntregaDeCompraRepository EntregasDeCompras => new EntregaDeCompraRepository(this);
+        public MedicaoDeServicoRepository MedicoesDeServicos => new MedicaoDeServicoRepository(this);
         public AbastecimentoDeCombustivelRepository AbastecimentosDeCombustiveis => new AbastecimentoDeCombustivelRepository(this);
         public ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoTortaRixBO> ParametrosDeIntegracaoTortaRix => new ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoTortaRixBO>(this);
         public ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoNuntecBO> ParametrosDeIntegracaoNuntec => new ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoNuntecBO>(this);
@@ -40,10 +58,15 @@ namespace DataAccess.Context
         public EventoDeIntegracaoRepository<EventoNuntecBO> EventosNuntec => new EventoDeIntegracaoRepository<EventoNuntecBO>(this);
         public AdiantamentoAFornecedorRepository AdiantamentosAFornecedores => new AdiantamentoAFornecedorRepository(this);
         public ContaDeAdiantamentoRepository ContasDeAdiantamento => new ContaDeAdiantamentoRepository(this);
-        public ContaContabilRepository ContasContabeis => new ContaContabilRepository(this);
         public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
         public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
         public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);
+        public TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos => new TabelaDeClassificacaoDeGraosRepository(this);
+        public CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas => new CustoEstimadoDeProdutoAgricolaRepository(this);
+        public RomaneioDeEntradaRepository RomaneiosDeEntrada => new RomaneioDeEntradaRepository(this);
+        public RomaneioRepository Romaneios => new RomaneioRepository(this);
+        public CustoDeArmazenagemRepository CustosDeArmazenagem => new CustoDeArmazenagemRepository(this);
+        public ClassificacaoDeProdutoRepository ClassificacoesDeProdutos => new ClassificacaoDeProdutoRepository(this);
 
         public void SubmitChanges()
         {

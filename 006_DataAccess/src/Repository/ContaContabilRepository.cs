@@ -1,6 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Context;
-using Domain.Administracao;
 using Domain.ContabilidadeGerencial;
 
 namespace DataAccess.Repository
@@ -16,11 +16,15 @@ namespace DataAccess.Repository
             return ConsultaPorId(id);
         }
 
-        /// <summary>A conta cujo Id é o valor do parâmetro de sistema de nome dado, ou null quando o parâmetro não existe.</summary>
-        public ContaContabilBO ConsultaContaParametrizada(string codigoDoParametro)
+        /// <summary>A conta cujo Id é o valor do parâmetro de sistema, ou null.</summary>
+        public ContaContabilBO ConsultaContaParametrizada(string nomeDoParametro)
         {
-            var idConta = Repositorio.ParametrosDeSistema.ValorDeParametroAsInt(codigoDoParametro);
-            return idConta == 0 ? null : ConsultaConta(idConta);
+            return ConsultaPorId(Repositorio.ParametrosDeSistema.ValorDeParametroAsInt(nomeDoParametro));
+        }
+
+        public List<ContaContabilBO> ListaContas()
+        {
+            return Linhas.OrderBy(c => c.Classificacao).ToList();
         }
     }
 }
