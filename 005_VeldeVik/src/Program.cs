@@ -21,6 +21,7 @@ namespace VeldeVik
         {
             typeof(EstoquesAPIService),
             typeof(FrotaAPIService),
+            typeof(PackingAPIService),
         };
 
         public static void Main(string[] args)

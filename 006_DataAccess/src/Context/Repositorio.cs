@@ -67,6 +67,15 @@ namespace DataAccess.Context
         public RomaneioRepository Romaneios => new RomaneioRepository(this);
         public CustoDeArmazenagemRepository CustosDeArmazenagem => new CustoDeArmazenagemRepository(this);
         public ClassificacaoDeProdutoRepository ClassificacoesDeProdutos => new ClassificacaoDeProdutoRepository(this);
+        public PackingHouseRepository PackingHouses => new PackingHouseRepository(this);
+        public EmbaladeiraRepository Embaladeiras => new EmbaladeiraRepository(this);
+        public PalletDaProducaoPackingRepository PalletDaProducaoPacking => new PalletDaProducaoPackingRepository(this);
+        public OrdemDeProducaoPackingRepository OrdemDeProducaoPacking => new OrdemDeProducaoPackingRepository(this);
+        public EntradaDeMateriaPrimaPackingRepository EntradaDeMateriaPrimaPacking => new EntradaDeMateriaPrimaPackingRepository(this);
+        public FichaTecnicaPackingRepository FichasTecnicasPacking => new FichaTecnicaPackingRepository(this);
+        public ExpedicaoPackingRepository ExpedicaoPacking => new ExpedicaoPackingRepository(this);
+        public ConfirmacaoDeEntregaPackingRepository ConfirmacaoDeEntregaPacking => new ConfirmacaoDeEntregaPackingRepository(this);
+        public DescarteDeMateriaPrimaPackingRepository DescarteDeMateriaPrimaPacking => new DescarteDeMateriaPrimaPackingRepository(this);
 
         public void SubmitChanges()
         {
