@@ -10,5 +10,8 @@ namespace Domain.Administracao
         public int IdPerfil { get; set; }
 
         public bool Ativo { get; set; } = true;
+
+        /// <summary>Valor líquido máximo (moeda corrente) das ordens de compra que o usuário aprova.</summary>
+        public decimal ValorAlcadaCompras { get; set; }
     }
 }

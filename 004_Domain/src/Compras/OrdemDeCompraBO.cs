@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Constants.Constants;
+using DataTransfer.DTO;
+using Domain.Administracao;
+using Infra.TypeExtension;
 using Newtonsoft.Json;
 
 namespace Domain.Compras
@@ -81,6 +84,74 @@ namespace Domain.Compras
         [JsonIgnore]
         public IEnumerable<MedicaoDeServicoBO> Medicoes => Repositorio.MedicoesDeServicos.ListaMedicoesDaOrdem(Id);
 
+        /// <summary>
+        /// Copia a ordem recebida (validada antes). Os itens ficam na ordem recebida e mantêm os Ids
+        /// dos itens de mesma posição. Uma ordem nova toma o tipo de aprovação do parâmetro
+        /// TIPO_DE_APROVACAO_DE_COMPRAS e chega aprovada quando o remetente assim a envia.
+        /// </summary>
+        public void Atualiza(OrdemDeCompraIntegracaoRequestDTO dto)
+        {
+            Data = dto.Data.ToDateTime().Value;
+            TipoDeOrdem = dto.TipoDeOrdem;
+            Titulo = dto.Titulo;
+            IdAnoAgricola = dto.IdAnoAgricola;
+            IdEmpresa = dto.IdEmpresa;
+            IdInscricaoEstadual = dto.IdInscricaoEstadual;
+            IdFornecedor = dto.IdFornecedor;
+            IdMapa = dto.IdMapa;
+            IdCultura = dto.IdCultura;
+            IdCentroDeInvestimento = dto.IdCentroDeInvestimento;
+            CondicaoDePagamento = dto.CondicaoDePagamento;
+            FormaDePagamento = dto.FormaDePagamento;
+            PrazoDeEntrega = dto.PrazoDeEntrega;
+            NumeroDoPedido = dto.NumeroDoPedido;
+            ValorBruto = dto.ValorBruto;
+            ValorDoDesconto = dto.ValorDoDesconto;
+            ValorLiquido = dto.ValorLiquido;
+            IdMoeda = dto.Cambio?.IdMoeda ?? 1;
+            DataDeReferenciaDoCambio = dto.Cambio?.DataDeReferencia.ToDateTime();
+            TaxaDeCambio = dto.Cambio?.TaxaDeCambio;
+            EnderecoDeEntrega = Endereco.De(dto.EnderecoDeEntrega);
+            EnderecoDeCobranca = Endereco.De(dto.EnderecoDeCobranca);
+            EnderecoDeFaturamento = Endereco.De(dto.EnderecoDeFaturamento);
+
+            var anteriores = Itens;
+            Itens = dto.Itens.Select((i, n) => new ItemBO
+            {
+                Id = n < anteriores.Count ? anteriores[n].Id : 0,
+                IdItemDeEstoque = i.IdItemDeEstoque,
+                NomeDoItem = i.IdItemDeEstoque == null ? i.NomeDoProduto : Repositorio.ItensDeEstoque.Consulta(i.IdItemDeEstoque.Value)?.Nome,
+                IdCultura = i.IdCultura,
+                IdOperacaoAgricola = i.IdOperacaoAgricola,
+                IdUnidadeDeMedida = i.IdUnidadeDeMedida,
+                Quantidade = i.Quantidade,
+                PrecoUnitario = i.PrecoUnitario,
+                ValorBruto = i.ValorBruto,
+                ValorDoDesconto = i.ValorDoDesconto,
+                ValorRateioDesconto = i.ValorRateioDesconto,
+                ValorLiquido = i.ValorLiquido,
+                Destino = i.Destino,
+                IdItemDeImobilizado = i.IdItemDeImobilizado,
+                Origens = (i.Origens ?? new List<OrdemDeCompraIntegracaoRequestDTO.OrigemDTO>()).Select(o => new OrigemBO { IdItemDeRequisicao = o.IdItemDeRequisicao, Quantidade = o.Quantidade }).ToList()
+            }).ToList();
+            Parcelas = dto.Parcelas.Select(p => new ParcelaBO { NumeroParcela = p.NumeroParcela, Valor = p.Valor, MesDeReferencia = p.MesDeReferencia, DataVencimento = p.DataVencimento.ToDateTime().Value }).ToList();
+            requisicoes = null;
+
+            if (Id == 0)
+                TipoDeAprovacao = Repositorio.ParametrosDeSistema.ValorDeParametroAsInt("TIPO_DE_APROVACAO_DE_COMPRAS");
+            IsAprovada = dto.IsAprovada;
+        }
+
+        /// <summary>Aprova a ordem pelo usuário; com aprovação por alçada, o valor líquido não pode passar a alçada dele.</summary>
+        public void Aprova(UsuarioBO usuario)
+        {
+            if (IsAprovacaoPorAlcada && usuario.ValorAlcadaCompras < ValorLiquidoEmMoedaCorrente)
+                throw new InvalidOperationException("Alçada insuficiente!");
+            IsAprovada = true;
+            DataDeAprovacao = DateTime.Now;
+            IdUsuarioAprovador = usuario.Id;
+        }
+
         public class ItemBO
         {
             public int Id { get; set; }
@@ -121,6 +192,11 @@ namespace Domain.Compras
 
         public class Endereco
         {
+            public static Endereco De(OrdemDeCompraIntegracaoRequestDTO.EnderecoDTO dto)
+            {
+                return dto == null ? null : new Endereco { Logradouro = dto.Logradouro, Numero = dto.Numero, Complemento = dto.Complemento, Bairro = dto.Bairro, Cidade = dto.Cidade, Estado = dto.Estado, Cep = dto.Cep };
+            }
+
             public string Logradouro { get; set; }
             public string Numero { get; set; }
             public string Complemento { get; set; }

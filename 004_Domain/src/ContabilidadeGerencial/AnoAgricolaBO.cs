@@ -8,5 +8,6 @@ namespace Domain.ContabilidadeGerencial
         public DateTime DataInicial { get; set; }
         public DateTime DataFinal { get; set; }
         public bool IsEncerrado { get; set; }
+        public bool Ativo { get; set; } = true;
     }
 }

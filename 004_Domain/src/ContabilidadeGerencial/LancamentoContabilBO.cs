@@ -14,6 +14,8 @@ namespace Domain.ContabilidadeGerencial
         public int IdOrigem { get; set; }
         public DateTime DataReferencia { get; set; }
         public string Historico { get; set; }
+        public int? IdEmpresa { get; set; }
+        public string NumeroDocumento { get; set; }
         public List<Partida> Partidas { get; set; } = new List<Partida>();
 
         public void Atualiza(LancamentoContabilDTO dto)
@@ -48,6 +50,8 @@ namespace Domain.ContabilidadeGerencial
         {
             public int IdContaContabil { get; set; }
             public int? IdCentroDeCusto { get; set; }
+            public int? IdUnidadeDeNegocio { get; set; }
+            public int? IdClienteFornecedor { get; set; }
             public decimal ValorDebito { get; set; }
             public decimal ValorCredito { get; set; }
         }

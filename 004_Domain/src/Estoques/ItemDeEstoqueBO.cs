@@ -24,6 +24,18 @@ namespace Domain.Estoques
 
         public bool IsProdutoAgricola { get; set; }
 
+        public bool Ativo { get; set; } = true;
+
+        /// <summary>Marcado por quem altera o item ao lançar um documento, para que ele seja gravado.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsChanged { get; set; }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public UnidadeDeMedidaBO Unidade
+        {
+            get { return IdUnidadeDeMedida == null ? null : Repositorio.UnidadesDeMedida.ConsultaUnidade(IdUnidadeDeMedida.Value); }
+        }
+
         /// <summary>Produto cujo peso em estoque é o líquido depois dos descontos de classificação.</summary>
         public bool DeduzirDescontos { get; set; }
 

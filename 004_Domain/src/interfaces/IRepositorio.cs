@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using DataAccess.Repository;
 
 namespace Domain.interfaces
@@ -34,6 +35,16 @@ namespace Domain.interfaces
         NotaFiscalDeCompraRepository NotasFiscaisDeCompra { get; }
         EntregaDeCompraRepository EntregasDeCompras { get; }
         MedicaoDeServicoRepository MedicoesDeServicos { get; }
+        EquivalenciaFornecedorRepository EquivalenciasFornecedores { get; }
+        UnidadeDaFederacaoRepository UnidadesDaFederacao { get; }
+        NotaDeDebitoRepository NotasDeDebito { get; }
+        IntegracaoDeNotaFiscalDeFornecedorRepository IntegracoesDeNotasFiscaisDeFornecedores { get; }
+        PesagemRepository Pesagens { get; }
+        LocalDeArmazenagemRepository LocaisDeArmazenagem { get; }
+        ClassificacaoDeProdutoRepository ClassificacoesDeProdutos { get; }
+        ContaAPagarRepository ContasAPagar { get; }
+
+        void Associa<T>(IEnumerable<T> objetos) where T : BasicBO;
         ParametroDeSistemaRepository ParametrosDeSistema { get; }
         LancamentoIRPFRepository LancamentosIRPF { get; }
         ContaIRPFRepository ContasIRPF { get; }

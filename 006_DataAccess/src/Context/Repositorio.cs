@@ -51,6 +51,12 @@ namespace DataAccess.Context
         public NotaFiscalDeCompraRepository NotasFiscaisDeCompra => new NotaFiscalDeCompraRepository(this);
         public EntregaDeCompraRepository EntregasDeCompras => new EntregaDeCompraRepository(this);
         public MedicaoDeServicoRepository MedicoesDeServicos => new MedicaoDeServicoRepository(this);
+        public UnidadeDaFederacaoRepository UnidadesDaFederacao => new UnidadeDaFederacaoRepository(this);
+        public NotaDeDebitoRepository NotasDeDebito => new NotaDeDebitoRepository(this);
+        public IntegracaoDeNotaFiscalDeFornecedorRepository IntegracoesDeNotasFiscaisDeFornecedores => new IntegracaoDeNotaFiscalDeFornecedorRepository(this);
+        public PesagemRepository Pesagens => new PesagemRepository(this);
+        public LocalDeArmazenagemRepository LocaisDeArmazenagem => new LocalDeArmazenagemRepository(this);
+        public ContaAPagarRepository ContasAPagar => new ContaAPagarRepository(this);
         public TokenDeAutenticacaoRepository TokensDeAutenticacao => new TokenDeAutenticacaoRepository();
         public AbastecimentoDeCombustivelRepository AbastecimentosDeCombustiveis => new AbastecimentoDeCombustivelRepository(this);
         public ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoTortaRixBO> ParametrosDeIntegracaoTortaRix => new ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoTortaRixBO>(this);

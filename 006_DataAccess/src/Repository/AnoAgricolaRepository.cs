@@ -11,6 +11,11 @@ namespace DataAccess.Repository
         {
         }
 
+        public AnoAgricolaBO ConsultaAno(int id)
+        {
+            return ConsultaPorId(id);
+        }
+
         /// <summary>O ano agrícola que contém a data, ou null.</summary>
         public AnoAgricolaBO ConsultaAnoAgricola(DateTime data)
         {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Context;
 using Domain.Estoques;
@@ -15,6 +16,12 @@ namespace DataAccess.Repository
         {
             valor = valor?.Trim();
             return Linhas.FirstOrDefault(e => e.IdFornecedor == idFornecedor && e.Classe == classe && e.Valor == valor);
+        }
+
+        /// <summary>As equivalências do fornecedor na classe, pelo código do fornecedor.</summary>
+        public Dictionary<string, EquivalenciaFornecedorBO> ListaEquivalenciasAsDictionary(int idFornecedor, string classe)
+        {
+            return Linhas.Where(e => e.IdFornecedor == idFornecedor && e.Classe == classe).ToDictionary(e => e.Valor);
         }
 
         public void SalvaEquivalencia(EquivalenciaFornecedorBO equivalencia)

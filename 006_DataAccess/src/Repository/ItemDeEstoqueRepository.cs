@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Cache;
 using DataAccess.Context;
@@ -29,6 +30,12 @@ namespace DataAccess.Repository
         public ItemDeEstoqueBO ConsultaSemUsarCache(int id)
         {
             return ConsultaPorId(id);
+        }
+
+        public void Salva(List<ItemDeEstoqueBO> itens)
+        {
+            foreach (var item in itens)
+                Salva(item);
         }
 
         public void Salva(ItemDeEstoqueBO item)
