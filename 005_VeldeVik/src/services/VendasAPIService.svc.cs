@@ -1,22 +1,7 @@
 using System.IO;
-using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using DataTransfer.DTO;
-using Domain.TipoStream;
-using BusinessObjectsFaturamento;
-using BusinessObjectsEncerrantes;
-using System.Drawing.Imaging;
-using System.Runtime.Remoting.Messaging;
-using System;
-using System.Data.Linq;
-using BusinessObjectsFaturamento.MDFe;
-using BusinessObjectsFaturamento.CTe;
-using Domain.Infra;
-using VeldeVik.services;
-using VeldeVik.faturamento;
-using BusinessObjects;
-using Domain;
 
 namespace VeldeVik.services
 {
@@ -251,6 +236,7 @@ namespace VeldeVik.services
         /// <param name="incluirFretesALiquidar"></param>
         /// <param name="incluirFretesLiquidados"></param>
         /// <returns></returns>
+        [OperationContract]
         [WebInvoke(Method = "GET", UriTemplate = "/FretesDeVendas/{sessionId}/{incluirFretesALiquidar}/{incluirFretesLiquidados}", ResponseFormat = WebMessageFormat.Json)]
         ApiResponseDTO ListaFretesDeVendas(string sessionId, string incluirFretesALiquidar, string incluirFretesLiquidados);
 

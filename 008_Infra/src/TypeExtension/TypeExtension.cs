@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 namespace Infra.TypeExtension
 {
@@ -50,6 +51,44 @@ namespace Infra.TypeExtension
         public static string ToSeparatedString(this IEnumerable<string> valores, string separador)
         {
             return string.Join(separador, valores);
+        }
+
+        /// <summary>Dias inteiros de uma data até a outra (datas sem hora).</summary>
+        public static int DiferencaEmDias(this DateTime de, DateTime ate)
+        {
+            return (int)(ate.Date - de.Date).TotalDays;
+        }
+
+        /// <summary>O CNPJ ou CPF sem pontos, barras e traços.</summary>
+        public static string DesformataCnpjCpf(this string valor)
+        {
+            return valor?.Replace(".", "").Replace("/", "").Replace("-", "").Trim();
+        }
+
+        public static string RemoveNonNumericChars(this string valor)
+        {
+            return valor == null ? null : new string(valor.Where(char.IsDigit).ToArray());
+        }
+
+        public static string Left(this string valor, int tamanho)
+        {
+            return valor == null || valor.Length <= tamanho ? valor : valor.Substring(0, tamanho);
+        }
+
+        public static string Right(this string valor, int tamanho)
+        {
+            return valor == null || valor.Length <= tamanho ? valor : valor.Substring(valor.Length - tamanho);
+        }
+
+        public static string Truncate(this string valor, int tamanhoMaximo)
+        {
+            return valor.Left(tamanhoMaximo);
+        }
+
+        /// <summary>O texto sem os seus últimos caracteres.</summary>
+        public static string RemoveRight(this string valor, int quantidade)
+        {
+            return valor == null || valor.Length <= quantidade ? "" : valor.Substring(0, valor.Length - quantidade);
         }
     }
 }
