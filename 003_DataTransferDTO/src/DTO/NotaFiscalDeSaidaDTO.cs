@@ -28,9 +28,9 @@ namespace DataTransfer.DTO
         public bool IsDevolucaoDeAtivoImobilizado { get; set; }
         public int? ModalidadeFrete { get; set; }
         public string PlacaDoVeiculo { get; set; }
-        public int? IdUnidadeDaFederacaoDoVeiculo { get; set; }
+        public JObject UnidadeDaFederacaoDoVeiculo { get; set; }
         public string PlacaDoReboque { get; set; }
-        public int? IdUnidadeDaFederacaoDoReboque { get; set; }
+        public JObject UnidadeDaFederacaoDoReboque { get; set; }
         public string InformacoesAdicionaisFisco { get; set; }
         public string InformacoesComplementares { get; set; }
         public string SituacaoNFe { get; set; }

@@ -1,19 +1,13 @@
 using Domain.Financeiro;
-using Newtonsoft.Json;
 
 namespace Domain.ContabilidadeGerencial
 {
-    /// <summary>Município, com o código do IBGE (os dois primeiros dígitos são os do estado).</summary>
     public class MunicipioBO : BasicBO
     {
         public string Nome { get; set; }
-        public string CodigoIBGE { get; set; }
-        public int IdEstado { get; set; }
 
-        [JsonIgnore]
-        public UnidadeDaFederacaoBO Estado
-        {
-            get { return Repositorio.UnidadesDaFederacao.Consulta(IdEstado); }
-        }
+        /// <summary>Código IBGE de 7 dígitos; os 2 primeiros são os do estado.</summary>
+        public string CodigoIBGE { get; set; }
+        public UnidadeDaFederacaoBO Estado { get; set; }
     }
 }

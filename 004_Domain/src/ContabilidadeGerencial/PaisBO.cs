@@ -1,9 +1,9 @@
 namespace Domain.ContabilidadeGerencial
 {
-    /// <summary>País, com o código da Receita Federal.</summary>
     public class PaisBO : BasicBO
     {
-        public string Nome { get; set; }
+        /// <summary>Código do país na tabela da Receita Federal (1058 = Brasil).</summary>
         public string CodigoRFB { get; set; }
+        public string Nome { get; set; }
     }
 }

@@ -43,9 +43,9 @@ namespace Domain.Vendas
         public bool IsDevolucaoDeAtivoImobilizado { get; set; }
         public int? ModalidadeFrete { get; set; }
         public string PlacaDoVeiculo { get; set; }
-        public int? IdUnidadeDaFederacaoDoVeiculo { get; set; }
+        public UnidadeDaFederacaoBO UnidadeDaFederacaoDoVeiculo { get; set; }
         public string PlacaDoReboque { get; set; }
-        public int? IdUnidadeDaFederacaoDoReboque { get; set; }
+        public UnidadeDaFederacaoBO UnidadeDaFederacaoDoReboque { get; set; }
         public string InformacoesAdicionaisFisco { get; set; }
         public string InformacoesComplementares { get; set; }
         public List<DuplicataBO> Duplicatas { get; set; } = new List<DuplicataBO>();
@@ -82,8 +82,6 @@ namespace Domain.Vendas
         [JsonIgnore] public ClienteFornecedorBO LocalDeEntrega => IdLocalDeEntrega == null ? null : Repositorio.ClientesFornecedores.Consulta(IdLocalDeEntrega.Value);
         [JsonIgnore] public ClienteFornecedorBO Transportadora => IdTransportadora == null ? null : Repositorio.ClientesFornecedores.Consulta(IdTransportadora.Value);
         [JsonIgnore] public NaturezaDeOperacaoBO NaturezaDeOperacao => Repositorio.NaturezasDeOperacoes.Consulta(IdNaturezaDeOperacao);
-        [JsonIgnore] public UnidadeDaFederacaoBO UnidadeDaFederacaoDoVeiculo => IdUnidadeDaFederacaoDoVeiculo == null ? null : Repositorio.UnidadesDaFederacao.Consulta(IdUnidadeDaFederacaoDoVeiculo.Value);
-        [JsonIgnore] public UnidadeDaFederacaoBO UnidadeDaFederacaoDoReboque => IdUnidadeDaFederacaoDoReboque == null ? null : Repositorio.UnidadesDaFederacao.Consulta(IdUnidadeDaFederacaoDoReboque.Value);
 
         /// <summary>Totais de IBS e CBS da nota, somados dos itens.</summary>
         [JsonIgnore]

@@ -48,6 +48,12 @@ namespace Infra.TypeExtension
             return valor.Kind == DateTimeKind.Local ? valor.ToUniversalTime() : DateTime.SpecifyKind(valor, DateTimeKind.Utc);
         }
 
+        /// <summary>O texto cortado em no máximo tamanho caracteres.</summary>
+        public static string Truncate(this string valor, int tamanho)
+        {
+            return valor == null || valor.Length <= tamanho ? valor : valor.Substring(0, tamanho);
+        }
+
         public static string ToSeparatedString(this IEnumerable<string> valores, string separador)
         {
             return string.Join(separador, valores);
@@ -78,11 +84,6 @@ namespace Infra.TypeExtension
         public static string Right(this string valor, int tamanho)
         {
             return valor == null || valor.Length <= tamanho ? valor : valor.Substring(valor.Length - tamanho);
-        }
-
-        public static string Truncate(this string valor, int tamanhoMaximo)
-        {
-            return valor.Left(tamanhoMaximo);
         }
 
         /// <summary>O texto sem os seus últimos caracteres.</summary>
