@@ -8,5 +8,8 @@ namespace DataTransfer.DTO
         public string Dados { get; set; }
 
         public string Mensagem { get; set; }
+
+        /// <summary>Resultado binário (um PDF).</summary>
+        public byte[] DadosAsByteArray { get; set; }
     }
 }

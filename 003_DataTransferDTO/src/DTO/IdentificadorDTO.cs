@@ -6,6 +6,9 @@ namespace DataTransfer.DTO
 
         public byte[] TimeStamp { get; set; }
 
+        /// <summary>Dado que acompanha o identificador (o número dado a um documento).</summary>
+        public string Dados { get; set; }
+
         public IdentificadorDTO()
         {
         }

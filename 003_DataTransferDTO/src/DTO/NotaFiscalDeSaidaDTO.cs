@@ -15,6 +15,7 @@ namespace DataTransfer.DTO
         public int IdNaturezaDeOperacao { get; set; }
         public int? IdLocalDeEntrega { get; set; }
         public int? IdTransportadora { get; set; }
+        public int? IdPedidoDeVenda { get; set; }
         public string SerieNotaFiscal { get; set; }
         public string NumeroNotaFiscal { get; set; }
         public DateTime DataDeEmissao { get; set; }
@@ -123,6 +124,7 @@ namespace DataTransfer.DTO
 
         public class AlteracaoDeDuplicatasDTO
         {
+            public int IdNota { get; set; }
             public string Justificativa { get; set; }
             public List<DuplicataDTO> Duplicatas { get; set; }
         }

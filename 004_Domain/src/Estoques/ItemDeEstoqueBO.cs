@@ -24,6 +24,21 @@ namespace Domain.Estoques
 
         public bool IsProdutoAgricola { get; set; }
 
+        /// <summary>Dados fiscais da NF-e: NCM, CEST, origem da mercadoria ("0" a "8") e a unidade tributável (sem ela, a do item).</summary>
+        public string CodigoNcm { get; set; }
+        public string Cest { get; set; }
+        public string OrigemMercadoria { get; set; }
+        public int? IdUnidadeDeMedidaTributavel { get; set; }
+
+        /// <summary>Dados ANP de um combustível; nulo para os demais itens.</summary>
+        public InfoCombustivelBO InfoCombustivel { get; set; }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public UnidadeDeMedidaBO UnidadeDeMedidaTributavel
+        {
+            get { return Repositorio.UnidadesDeMedida.ConsultaUnidade(IdUnidadeDeMedidaTributavel ?? IdUnidadeDeMedida ?? 0); }
+        }
+
         /// <summary>Produto cujo peso em estoque é o líquido depois dos descontos de classificação.</summary>
         public bool DeduzirDescontos { get; set; }
 

@@ -29,6 +29,7 @@ namespace Domain.Vendas
         public int IdNaturezaDeOperacao { get; set; }
         public int? IdLocalDeEntrega { get; set; }
         public int? IdTransportadora { get; set; }
+        public int? IdPedidoDeVenda { get; set; }
         public string SerieNotaFiscal { get; set; }
         public int NumeroNotaFiscal { get; set; }
         public DateTime DataDeEmissao { get; set; }

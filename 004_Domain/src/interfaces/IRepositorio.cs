@@ -40,5 +40,14 @@ namespace Domain.interfaces
         ImovelRuralRepository ImoveisRurais { get; }
         TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos { get; }
         CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas { get; }
+        NotaFiscalDeSaidaRepository NotasFiscaisDeSaida { get; }
+        NaturezaDeOperacaoRepository NaturezasDeOperacoes { get; }
+        ContaAReceberRepository ContasAReceber { get; }
+        LancamentoContabilRepository LancamentosContabeis { get; }
+        MDFeRepository MDFes { get; }
+        CTeRepository CTes { get; }
+        SituacaoTributariaRepository SituacoesTributarias { get; }
+        ClasseTributariaRepository ClassesTributarias { get; }
+        string DatabaseName { get; }
     }
 }

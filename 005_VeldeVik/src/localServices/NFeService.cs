@@ -29,8 +29,8 @@ namespace VeldeVik.localServices
         /// Each service instance creates its own COM objects from fixed class ids. The component
         /// and the dataset must be registered on the machine.
         /// </summary>
-        public NFeX.spdNFeX NFe { get; } = (NFeX.spdNFeX)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("443DDDD3-7E78-44C6-865C-7984C9D2B08A")));
-        public NFeDataSetX.spdNFeDataSetX NFeDataSet { get; } = (spdNFeDataSetX)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("CFDDD15C-C6AD-4396-9ED9-1245D1A0F52A")));
+        public NFeX.spdNFeX NFe { get; } = new NFeX.spdNFeX();
+        public NFeDataSetX.spdNFeDataSetX NFeDataSet { get; } = new spdNFeDataSetX();
         private readonly IRepositorio repositorio;
         private readonly IcmsService icmsService = new IcmsService();
         /// <summary>

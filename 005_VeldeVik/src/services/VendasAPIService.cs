@@ -2,7 +2,6 @@ using BusinessObjects.service;
 using DataAccess.Context;
 using DataAccess.Reader;
 using DataTransfer.DTO;
-using DataTransfer.Proxy;
 using Domain.Financeiro;
 using Domain.Administracao;
 using Domain.Estoques;
@@ -16,7 +15,6 @@ using System.Linq;
 using System.IO;
 using VeldeVik.localServices;
 using Domain.ContabilidadeGerencial;
-using Constants.Messages;
 using DataAccess.Cache;
 using Newtonsoft.Json;
 using Constants.VO;
@@ -43,7 +41,7 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
-                var dados = new ContratosDeVendaDeGraosReader().ListaContratosDoAno(idAnoAgricola.ToInt());
+                var dados = new ContratoDeVendaDeGraosReader().ListaContratosDoAno(idAnoAgricola.ToInt());
                 return new ApiResponseDTO() { Dados = JsonConvert.SerializeObject(dados), IsSucesso = true };
             }
             catch (Exception ex)
@@ -1502,7 +1500,7 @@ namespace VeldeVik.services
                 // In production with automatic numbering, only the manifest holding the latest
                 // number can be deleted. E.g. with last number 57, deleting 55 is refused and
                 // deleting 57 is allowed.
-                if (mdfe.IsAmbienteProducao && mdfe.InscricaoEstadual.IsNumeracaoAutomatica)
+                if (mdfe.IsAmbienteProducao && mdfe.InscricaoEstadual.IsNumeracaoAutomaticaMDFe)
                 {
                     int ultimoNumero = repositorio.MDFes.ConsultaNumeroDoUltimoManifesto(mdfe.IdInscricaoEstadual);
                     if (mdfe.NumeroDoManifesto.ToInt() < ultimoNumero)
@@ -1826,10 +1824,9 @@ namespace VeldeVik.services
             {
                 WorkingUnit.Init(sessionId);
                 WorkingUnit.StartTransaction();
-                // Only an audit entry is written and the CTe is not changed. The body is read with
-                // the manifest event DTO, so the Id comes from its IdMDFe field.
-                var aviso = JsonConvert.DeserializeObject<AvisoDeRejeicaoDeEventoDeMDFeDTO>(new StreamReader(inputStream).ReadToEnd());
-                new TransacaoRealizadaService().Salva(sessionId, "CTes", aviso.Evento, aviso.IdMDFe, aviso.Motivo);
+                // Only an audit entry is written and the CTe is not changed.
+                var aviso = JsonConvert.DeserializeObject<AvisoDeRejeicaoDeEventoDeCTeDTO>(new StreamReader(inputStream).ReadToEnd());
+                new TransacaoRealizadaService().Salva(sessionId, "CTes", aviso.Evento, aviso.IdCTe, aviso.Motivo);
 
                 WorkingUnit.CommitTransaction();
                 return new ApiResponseDTO() { IsSucesso = true };
@@ -2011,7 +2008,7 @@ namespace VeldeVik.services
                 // In production with automatic numbering, only the CTe holding the latest number
                 // may be deleted. Deleting an earlier one would leave a gap in the sequence, e.g.
                 // last 120 blocks deleting 118.
-                if (cte.IsAmbienteProducao && cte.InscricaoEstadual.IsNumeracaoAutomatica)
+                if (cte.IsAmbienteProducao && cte.InscricaoEstadual.IsNumeracaoAutomaticaCTe)
                 {
                     int ultimoNumero = repositorio.CTes.ConsultaNumeroDoUltimoCTe(cte.IdInscricaoEstadual);
                     if (cte.Identificacao.NumeroDoCTe.ToInt() < ultimoNumero)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Domain.ContabilidadeGerencial;
 using Domain.Estoques;
 
 namespace DataAccess.Cache
@@ -10,5 +11,8 @@ namespace DataAccess.Cache
 
         /// <summary>Cópias das unidades de medida por Id; nulo = a recarregar.</summary>
         public Dictionary<int, UnidadeDeMedidaBO> UnidadesDeMedida { get; set; }
+
+        /// <summary>Cópias dos clientes e fornecedores por Id; nulo = a recarregar.</summary>
+        public Dictionary<int, ClienteFornecedorBO> ClientesFornecedores { get; set; }
     }
 }

@@ -59,6 +59,18 @@ namespace DataAccess.Context
         public CustoDeArmazenagemRepository CustosDeArmazenagem => new CustoDeArmazenagemRepository(this);
         public ClassificacaoDeProdutoRepository ClassificacoesDeProdutos => new ClassificacaoDeProdutoRepository(this);
 
+        public NotaFiscalDeSaidaRepository NotasFiscaisDeSaida => new NotaFiscalDeSaidaRepository(this);
+        public NaturezaDeOperacaoRepository NaturezasDeOperacoes => new NaturezaDeOperacaoRepository(this);
+        public AprovacaoRepository Aprovacoes => new AprovacaoRepository(this);
+        public ContaAReceberRepository ContasAReceber => new ContaAReceberRepository(this);
+        public ContabilistaRepository Contabilistas => new ContabilistaRepository(this);
+        public MDFeRepository MDFes => new MDFeRepository(this);
+        public CTeRepository CTes => new CTeRepository(this);
+        public SituacaoTributariaRepository SituacoesTributarias => new SituacaoTributariaRepository(this);
+        public ClasseTributariaRepository ClassesTributarias => new ClasseTributariaRepository(this);
+
+        public string DatabaseName => WorkingUnit.DatabaseName;
+
         public void SubmitChanges()
         {
             if (!WorkingUnit.IsTransacaoAberta)

@@ -1,0 +1,9 @@
+namespace DataTransfer.DTO
+{
+    public class AvisoDeRejeicaoDeEventoDeCTeDTO
+    {
+        public int IdCTe { get; set; }
+        public string Evento { get; set; }
+        public string Motivo { get; set; }
+    }
+}

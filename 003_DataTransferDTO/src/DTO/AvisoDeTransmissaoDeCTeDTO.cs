@@ -1,0 +1,8 @@
+namespace DataTransfer.DTO
+{
+    public class AvisoDeTransmissaoDeCTeDTO
+    {
+        public int IdCTe { get; set; }
+        public string ChaveDeAcesso { get; set; }
+    }
+}

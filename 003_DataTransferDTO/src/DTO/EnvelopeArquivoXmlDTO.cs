@@ -1,0 +1,8 @@
+namespace DataTransfer.DTO
+{
+    public class EnvelopeArquivoXmlDTO
+    {
+        public int Id { get; set; }
+        public string ArquivoXml { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DataTransfer.DTO
+{
+    public class FiltroDeVendasPorPedidoDTO
+    {
+        public int IdPedidoDeVenda { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.Linq;
+using DataAccess.Context;
+using Domain.Vendas;
+
+namespace DataAccess.Repository
+{
+    public class ClasseTributariaRepository : BasicRepository<ClasseTributariaBO>
+    {
+        public ClasseTributariaRepository(Repositorio repositorio) : base(repositorio)
+        {
+        }
+
+        public ClasseTributariaBO ConsultaClasseTributaria(int id)
+        {
+            return ConsultaPorId(id);
+        }
+
+        public List<ClasseTributariaBO> Lista()
+        {
+            return Linhas.OrderBy(c => c.Codigo).ToList();
+        }
+    }
+}
