@@ -12,7 +12,7 @@ namespace Domain.ContabilidadeGerencial
     {
         public string Origem { get; set; }
         public int IdOrigem { get; set; }
-        public DateTime DataReferencia { get; set; }
+        public DateTime? DataReferencia { get; set; }
         public string Historico { get; set; }
         public List<Partida> Partidas { get; set; } = new List<Partida>();
 
@@ -39,7 +39,7 @@ namespace Domain.ContabilidadeGerencial
         /// <summary>Recusa a data de um ano agrícola encerrado.</summary>
         public void ValidaAnoAgricola()
         {
-            var ano = Repositorio.AnosAgricolas.ConsultaAnoAgricola(DataReferencia);
+            var ano = Repositorio.AnosAgricolas.ConsultaAnoAgricola(DataReferencia.Value);
             if (ano != null && ano.IsEncerrado)
                 throw new InvalidOperationException(string.Format("O ano agrícola {0} está encerrado!", ano.Nome));
         }

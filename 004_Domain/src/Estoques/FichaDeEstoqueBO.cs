@@ -69,6 +69,12 @@ namespace Domain.Estoques
             return saida;
         }
 
+        /// <summary>O movimento da ficha de um documento, ou null.</summary>
+        public MovimentoDeEstoqueBO RecuperaItem(string origem, int idOrigem)
+        {
+            return Itens.FirstOrDefault(i => i.Origem == origem && i.IdOrigem == idOrigem);
+        }
+
         private MovimentoDeEstoqueBO Adiciona(MovimentoDeEstoqueBO movimento)
         {
             movimento.IdLocalDeArmazenagem = IdLocalDeArmazenagem;

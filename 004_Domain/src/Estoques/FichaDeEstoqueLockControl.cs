@@ -25,6 +25,27 @@ namespace Domain.Estoques
             DesbloqueiaFichas(Chaves(idsLocais, idItem, idLote));
         }
 
+        public bool BloqueiaFicha(int idLocal, int idItem, int? idLote = null)
+        {
+            return BloqueiaFichas(new List<int> { idLocal }, idItem, idLote);
+        }
+
+        public void DesbloqueiaFicha(int idLocal, int idItem, int? idLote = null)
+        {
+            DesbloqueiaFichas(new List<int> { idLocal }, idItem, idLote);
+        }
+
+        /// <summary>As fichas sem lote dos itens no local.</summary>
+        public bool BloqueiaFichas(int idLocal, IEnumerable<int> idsItens)
+        {
+            return BloqueiaFichas(idsItens.Select(i => new FichaDeEstoqueBO.Chave { IdLocalDeArmazenagem = idLocal, IdItemDeEstoque = i }).ToList());
+        }
+
+        public void DesbloqueiaFichas(int idLocal, IEnumerable<int> idsItens)
+        {
+            DesbloqueiaFichas(idsItens.Select(i => new FichaDeEstoqueBO.Chave { IdLocalDeArmazenagem = idLocal, IdItemDeEstoque = i }).ToList());
+        }
+
         /// <summary>Bloqueia todas as fichas, ou nenhuma quando alguma já está bloqueada.</summary>
         public bool BloqueiaFichas(List<FichaDeEstoqueBO.Chave> chaves)
         {

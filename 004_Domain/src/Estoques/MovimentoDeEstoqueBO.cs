@@ -22,6 +22,12 @@ namespace Domain.Estoques
         /// <summary>Valor total; o de uma saída é calculado pelo custo médio da ficha.</summary>
         public decimal Valor { get; set; }
 
+        [JsonIgnore]
+        public decimal ValorMovimento
+        {
+            get { return Valor; }
+        }
+
         public string Historico { get; set; }
 
         /// <summary>Saldo em quantidade, valor e custo médio da ficha depois deste movimento.</summary>

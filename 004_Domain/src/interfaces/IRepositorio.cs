@@ -18,5 +18,10 @@ namespace Domain.interfaces
         OrdemDeServicoRepository OrdensDeServicos { get; }
         LoteDeEstoqueRepository LotesDeEstoque { get; }
         SaldoDeEstoqueRepository SaldosDeEstoque { get; }
+        ParametroDeSistemaRepository ParametrosDeSistema { get; }
+        LancamentoContabilRepository LancamentosContabeis { get; }
+        LavouraRepository Lavouras { get; }
+        ColaboradorRepository Colaboradores { get; }
+        OperacaoAgricolaRepository OperacoesAgricolas { get; }
     }
 }

@@ -31,6 +31,12 @@ namespace DataAccess.Context
         public TransferenciaDeEstoqueRepository TransferenciasDeEstoque => new TransferenciaDeEstoqueRepository(this);
         public BeneficiamentoRepository Beneficiamentos => new BeneficiamentoRepository(this);
         public FabricacaoRepository Fabricacoes => new FabricacaoRepository(this);
+        public LocalDeArmazenagemRepository LocaisDeArmazenagem => new LocalDeArmazenagemRepository(this);
+        public LavouraRepository Lavouras => new LavouraRepository(this);
+        public ColaboradorRepository Colaboradores => new ColaboradorRepository(this);
+        public OperacaoAgricolaRepository OperacoesAgricolas => new OperacaoAgricolaRepository(this);
+        public ApontamentoDeMaoDeObraRepository ApontamentosDeMaoDeObra => new ApontamentoDeMaoDeObraRepository(this);
+        public FichaDeAplicacaoDeInsumosRepository FichasDeAplicacaoDeInsumos => new FichaDeAplicacaoDeInsumosRepository(this);
 
         public void SubmitChanges()
         {

@@ -34,7 +34,7 @@ namespace DataAccess.Reader
                 {
                     Id = lancamento.Id,
                     Origem = lancamento.Origem,
-                    DataReferencia = lancamento.DataReferencia,
+                    DataReferencia = lancamento.DataReferencia.Value,
                     Historico = lancamento.Historico,
                     Partidas = lancamento.Partidas.Select(p => new LancamentoContabilDTO.PartidaDTO
                     {

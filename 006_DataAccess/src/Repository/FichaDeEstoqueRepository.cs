@@ -60,6 +60,11 @@ namespace DataAccess.Repository
             };
         }
 
+        public FichaDeEstoqueBO ConsultaFicha(int idLocal, int idItem, int? idLote, DateTime dataReferencia)
+        {
+            return ConsultaFicha(new FichaDeEstoqueBO.Chave { IdLocalDeArmazenagem = idLocal, IdItemDeEstoque = idItem, IdLote = idLote }, dataReferencia);
+        }
+
         public void SalvaFicha(FichaDeEstoqueBO ficha)
         {
             repositorio.MovimentosDeEstoque.SalvaMovimentos(ficha.Itens.Where(i => i.Id == 0).ToList());

@@ -36,5 +36,17 @@ namespace DataAccess.Repository
         {
             Tabela.RemoveAll(l => l.Origem == origem && l.IdOrigem == idOrigem);
         }
+
+        public List<LancamentoContabilBO> Lista(string origem, IEnumerable<int> idsOrigem)
+        {
+            var ids = idsOrigem.ToList();
+            return Linhas.Where(l => l.Origem == origem && ids.Contains(l.IdOrigem)).ToList();
+        }
+
+        public void Exclui(string origem, IEnumerable<int> idsOrigem)
+        {
+            var ids = idsOrigem.ToList();
+            Tabela.RemoveAll(l => l.Origem == origem && ids.Contains(l.IdOrigem));
+        }
     }
 }

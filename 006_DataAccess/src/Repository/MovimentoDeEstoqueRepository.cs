@@ -28,6 +28,11 @@ namespace DataAccess.Repository
                 .OrderBy(m => m.Data).ThenBy(m => m.IsEntrada ? 0 : 1).ThenBy(m => m.Id).ToList();
         }
 
+        public List<MovimentoDeEstoqueBO> ListaMovimentos(List<int> idsLocais, List<int> idsItens)
+        {
+            return Linhas.Where(m => idsLocais.Contains(m.IdLocalDeArmazenagem) && idsItens.Contains(m.IdItemDeEstoque)).ToList();
+        }
+
         public void SalvaMovimento(MovimentoDeEstoqueBO movimento)
         {
             Inclui(movimento);
@@ -46,6 +51,12 @@ namespace DataAccess.Repository
         public void ExcluiMovimentos(string origem, int idOrigem)
         {
             Tabela.RemoveAll(m => m.Origem == origem && m.IdOrigem == idOrigem);
+        }
+
+        public void ExcluiMovimentos(string origem, IEnumerable<int> idsOrigem)
+        {
+            var ids = idsOrigem.ToList();
+            Tabela.RemoveAll(m => m.Origem == origem && ids.Contains(m.IdOrigem));
         }
     }
 }

@@ -28,6 +28,21 @@ namespace DataAccess.Repository
                 repositorio.FichasDeEstoque.ConsultaFicha(ficha.Key, ficha.Min(m => m.Data)).Recalcula();
         }
 
+        /// <summary>O saldo atual de cada local, item e lote movimentado, dos locais e itens pedidos.</summary>
+        public Dictionary<FichaDeEstoqueBO.Chave, SaldoDeEstoque> ListaSaldosAtuais(IEnumerable<int> idsLocais, IEnumerable<int> idsItens)
+        {
+            var locais = idsLocais.ToList();
+            var itens = idsItens.ToList();
+            return repositorio.MovimentosDeEstoque.ListaMovimentos(locais, itens).GroupBy(m => m.Chave).ToDictionary(g => g.Key, g => new SaldoDeEstoque
+            {
+                IdLocalDeArmazenagem = g.Key.IdLocalDeArmazenagem,
+                IdItem = g.Key.IdItemDeEstoque,
+                IdLote = g.Key.IdLote,
+                Quantidade = g.Sum(m => m.IsEntrada ? m.Quantidade : -m.Quantidade),
+                Valor = g.Sum(m => m.IsEntrada ? m.Valor : -m.Valor)
+            });
+        }
+
         public void Valida(MovimentoDeEstoqueBO movimento)
         {
             Valida(new[] { movimento });

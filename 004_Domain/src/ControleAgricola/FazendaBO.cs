@@ -1,0 +1,7 @@
+namespace Domain.ControleAgricola
+{
+    public class FazendaBO : BasicBO
+    {
+        public string Nome { get; set; }
+    }
+}
