@@ -45,8 +45,7 @@ namespace DataAccess.Repository
 
         public void Exclui(string origem, IEnumerable<int> idsOrigem)
         {
-            var ids = idsOrigem.ToList();
-            Tabela.RemoveAll(l => l.Origem == origem && ids.Contains(l.IdOrigem));
+            Tabela.RemoveAll(l => l.Origem == origem && idsOrigem.Contains(l.IdOrigem));
         }
     }
 }

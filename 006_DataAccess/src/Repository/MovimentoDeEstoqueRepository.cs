@@ -55,8 +55,7 @@ namespace DataAccess.Repository
 
         public void ExcluiMovimentos(string origem, IEnumerable<int> idsOrigem)
         {
-            var ids = idsOrigem.ToList();
-            Tabela.RemoveAll(m => m.Origem == origem && ids.Contains(m.IdOrigem));
+            Tabela.RemoveAll(m => m.Origem == origem && idsOrigem.Contains(m.IdOrigem));
         }
     }
 }
