@@ -41,6 +41,8 @@ namespace Domain.interfaces
         TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos { get; }
         CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas { get; }
         LancamentoContabilRepository LancamentosContabeis { get; }
+        PackingHouseRepository PackingHouses { get; }
+        FichaTecnicaPackingRepository FichasTecnicasPacking { get; }
         LavouraRepository Lavouras { get; }
         ColaboradorRepository Colaboradores { get; }
         OperacaoAgricolaRepository OperacoesAgricolas { get; }

@@ -413,7 +413,7 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
-                var lista = new OrdemDeProducaoPackingReader().ConsultaOrdem(idOrdem.ToInt());
+                var lista = new OrdensDeProducaoPackingReader().ConsultaOrdem(idOrdem.ToInt());
 
                 return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(lista), IsSucesso = true };
             }
@@ -881,6 +881,7 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
+                WorkingUnit.StartTransaction();
 
                 var repo = new Repositorio();
                 var palletDTO = JsonConvert.DeserializeObject<PalletDaProducaoPackingDTO>(new StreamReader(inputStream).ReadToEnd());
