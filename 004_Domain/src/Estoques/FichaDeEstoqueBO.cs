@@ -134,6 +134,11 @@ namespace Domain.Estoques
             return quantidade > 0 ? Math.Round(valor / quantidade, 6) : 0;
         }
 
+        /// <summary>Movimento lançado na ficha por um documento; ValorMovimento é o valor que o recálculo lhe deu.</summary>
+        public class Item : MovimentoDeEstoqueBO
+        {
+        }
+
         /// <summary>Identifica uma ficha: local, item e lote.</summary>
         public class Chave
         {

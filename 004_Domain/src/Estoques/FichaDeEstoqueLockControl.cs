@@ -15,16 +15,6 @@ namespace Domain.Estoques
 
         private static readonly Dictionary<string, DateTime> Bloqueios = new Dictionary<string, DateTime>();
 
-        public bool BloqueiaFichas(List<int> idsLocais, int idItem, int? idLote)
-        {
-            return BloqueiaFichas(Chaves(idsLocais, idItem, idLote));
-        }
-
-        public void DesbloqueiaFichas(List<int> idsLocais, int idItem, int? idLote)
-        {
-            DesbloqueiaFichas(Chaves(idsLocais, idItem, idLote));
-        }
-
         public bool BloqueiaFicha(int idLocal, int idItem, int? idLote = null)
         {
             return BloqueiaFichas(new List<int> { idLocal }, idItem, idLote);
@@ -33,6 +23,16 @@ namespace Domain.Estoques
         public void DesbloqueiaFicha(int idLocal, int idItem, int? idLote = null)
         {
             DesbloqueiaFichas(new List<int> { idLocal }, idItem, idLote);
+        }
+
+        public bool BloqueiaFichas(List<int> idsLocais, int idItem, int? idLote)
+        {
+            return BloqueiaFichas(Chaves(idsLocais, idItem, idLote));
+        }
+
+        public void DesbloqueiaFichas(List<int> idsLocais, int idItem, int? idLote)
+        {
+            DesbloqueiaFichas(Chaves(idsLocais, idItem, idLote));
         }
 
         /// <summary>As fichas sem lote dos itens no local.</summary>
