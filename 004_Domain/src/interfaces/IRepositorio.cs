@@ -40,10 +40,15 @@ namespace Domain.interfaces
         ImovelRuralRepository ImoveisRurais { get; }
         TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos { get; }
         CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas { get; }
+        LancamentoContabilRepository LancamentosContabeis { get; }
+        PackingHouseRepository PackingHouses { get; }
+        FichaTecnicaPackingRepository FichasTecnicasPacking { get; }
+        LavouraRepository Lavouras { get; }
+        ColaboradorRepository Colaboradores { get; }
+        OperacaoAgricolaRepository OperacoesAgricolas { get; }
         NotaFiscalDeSaidaRepository NotasFiscaisDeSaida { get; }
         NaturezaDeOperacaoRepository NaturezasDeOperacoes { get; }
         ContaAReceberRepository ContasAReceber { get; }
-        LancamentoContabilRepository LancamentosContabeis { get; }
         MDFeRepository MDFes { get; }
         CTeRepository CTes { get; }
         SituacaoTributariaRepository SituacoesTributarias { get; }

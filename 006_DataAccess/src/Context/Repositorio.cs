@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using DataAccess.Repository;
 using Domain;
 using Domain.interfaces;
+using Domain.Nuntec;
+using Domain.TortaRix;
 
 namespace DataAccess.Context
 {
@@ -49,6 +51,13 @@ namespace DataAccess.Context
         public NotaFiscalDeCompraRepository NotasFiscaisDeCompra => new NotaFiscalDeCompraRepository(this);
         public EntregaDeCompraRepository EntregasDeCompras => new EntregaDeCompraRepository(this);
         public MedicaoDeServicoRepository MedicoesDeServicos => new MedicaoDeServicoRepository(this);
+        public AbastecimentoDeCombustivelRepository AbastecimentosDeCombustiveis => new AbastecimentoDeCombustivelRepository(this);
+        public ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoTortaRixBO> ParametrosDeIntegracaoTortaRix => new ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoTortaRixBO>(this);
+        public ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoNuntecBO> ParametrosDeIntegracaoNuntec => new ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoNuntecBO>(this);
+        public EventoDeIntegracaoRepository<EventoTortaRixBO> EventosTortaRix => new EventoDeIntegracaoRepository<EventoTortaRixBO>(this);
+        public EventoDeIntegracaoRepository<EventoNuntecBO> EventosNuntec => new EventoDeIntegracaoRepository<EventoNuntecBO>(this);
+        public AdiantamentoAFornecedorRepository AdiantamentosAFornecedores => new AdiantamentoAFornecedorRepository(this);
+        public ContaDeAdiantamentoRepository ContasDeAdiantamento => new ContaDeAdiantamentoRepository(this);
         public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
         public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
         public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);
@@ -58,6 +67,21 @@ namespace DataAccess.Context
         public RomaneioRepository Romaneios => new RomaneioRepository(this);
         public CustoDeArmazenagemRepository CustosDeArmazenagem => new CustoDeArmazenagemRepository(this);
         public ClassificacaoDeProdutoRepository ClassificacoesDeProdutos => new ClassificacaoDeProdutoRepository(this);
+        public PackingHouseRepository PackingHouses => new PackingHouseRepository(this);
+        public EmbaladeiraRepository Embaladeiras => new EmbaladeiraRepository(this);
+        public PalletDaProducaoPackingRepository PalletDaProducaoPacking => new PalletDaProducaoPackingRepository(this);
+        public OrdemDeProducaoPackingRepository OrdemDeProducaoPacking => new OrdemDeProducaoPackingRepository(this);
+        public EntradaDeMateriaPrimaPackingRepository EntradaDeMateriaPrimaPacking => new EntradaDeMateriaPrimaPackingRepository(this);
+        public FichaTecnicaPackingRepository FichasTecnicasPacking => new FichaTecnicaPackingRepository(this);
+        public ExpedicaoPackingRepository ExpedicaoPacking => new ExpedicaoPackingRepository(this);
+        public ConfirmacaoDeEntregaPackingRepository ConfirmacaoDeEntregaPacking => new ConfirmacaoDeEntregaPackingRepository(this);
+        public DescarteDeMateriaPrimaPackingRepository DescarteDeMateriaPrimaPacking => new DescarteDeMateriaPrimaPackingRepository(this);
+        public LocalDeArmazenagemRepository LocaisDeArmazenagem => new LocalDeArmazenagemRepository(this);
+        public LavouraRepository Lavouras => new LavouraRepository(this);
+        public ColaboradorRepository Colaboradores => new ColaboradorRepository(this);
+        public OperacaoAgricolaRepository OperacoesAgricolas => new OperacaoAgricolaRepository(this);
+        public ApontamentoDeMaoDeObraRepository ApontamentosDeMaoDeObra => new ApontamentoDeMaoDeObraRepository(this);
+        public FichaDeAplicacaoDeInsumosRepository FichasDeAplicacaoDeInsumos => new FichaDeAplicacaoDeInsumosRepository(this);
 
         public NotaFiscalDeSaidaRepository NotasFiscaisDeSaida => new NotaFiscalDeSaidaRepository(this);
         public NaturezaDeOperacaoRepository NaturezasDeOperacoes => new NaturezaDeOperacaoRepository(this);

@@ -32,9 +32,20 @@ namespace DataAccess.Repository
             lancamentos.ForEach(Inclui);
         }
 
+        public void Exclui(int id)
+        {
+            Remove(id);
+        }
+
         public void Exclui(string origem, int idOrigem)
         {
             Tabela.RemoveAll(l => l.Origem == origem && l.IdOrigem == idOrigem);
+        }
+
+        public List<LancamentoContabilBO> Lista(string origem, IEnumerable<int> idsOrigem)
+        {
+            var ids = idsOrigem.ToList();
+            return Linhas.Where(l => l.Origem == origem && ids.Contains(l.IdOrigem)).ToList();
         }
 
         public void Exclui(string origem, IEnumerable<int> idsOrigem)

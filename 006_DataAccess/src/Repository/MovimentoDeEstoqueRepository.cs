@@ -16,6 +16,12 @@ namespace DataAccess.Repository
             return ConsultaPorId(id);
         }
 
+        /// <summary>O movimento do documento, ou null.</summary>
+        public MovimentoDeEstoqueBO Consulta(string origem, int idOrigem)
+        {
+            return Linhas.FirstOrDefault(m => m.Origem == origem && m.IdOrigem == idOrigem);
+        }
+
         public IEnumerable<MovimentoDeEstoqueBO> ListaMovimentos(string origem, int idOrigem)
         {
             return Linhas.Where(m => m.Origem == origem && m.IdOrigem == idOrigem).ToList();
@@ -26,6 +32,11 @@ namespace DataAccess.Repository
         {
             return Linhas.Where(m => m.IdLocalDeArmazenagem == chave.IdLocalDeArmazenagem && m.IdItemDeEstoque == chave.IdItemDeEstoque && m.IdLote == chave.IdLote)
                 .OrderBy(m => m.Data).ThenBy(m => m.IsEntrada ? 0 : 1).ThenBy(m => m.Id).ToList();
+        }
+
+        public List<MovimentoDeEstoqueBO> ListaMovimentos(List<int> idsLocais, List<int> idsItens)
+        {
+            return Linhas.Where(m => idsLocais.Contains(m.IdLocalDeArmazenagem) && idsItens.Contains(m.IdItemDeEstoque)).ToList();
         }
 
         public void SalvaMovimento(MovimentoDeEstoqueBO movimento)
