@@ -34,6 +34,7 @@ namespace DataAccess.Context
         public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
         public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
         public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);
+        public ExportacaoEFDRepository ExportacoesEFD => new ExportacaoEFDRepository(this);
 
         public void SubmitChanges()
         {
