@@ -19,7 +19,11 @@ namespace VeldeVik
         public static readonly Type[] Servicos =
         {
             typeof(EstoquesAPIService),
+<<<<<<< HEAD
             typeof(IrpfAPIService),
+=======
+            typeof(PackingAPIService),
+>>>>>>> main
         };
 
         public static void Main(string[] args)

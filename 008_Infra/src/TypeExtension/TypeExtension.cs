@@ -53,7 +53,7 @@ namespace Infra.TypeExtension
             return valor == null || valor.Length <= tamanho ? valor : valor.Substring(0, tamanho);
         }
 
-        public static string ToSeparatedString(this IEnumerable<string> valores, string separador)
+        public static string ToSeparatedString<T>(this IEnumerable<T> valores, string separador)
         {
             return string.Join(separador, valores);
         }
