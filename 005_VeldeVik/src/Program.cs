@@ -19,11 +19,8 @@ namespace VeldeVik
         public static readonly Type[] Servicos =
         {
             typeof(EstoquesAPIService),
-<<<<<<< HEAD
             typeof(IrpfAPIService),
-=======
             typeof(PackingAPIService),
->>>>>>> main
         };
 
         public static void Main(string[] args)
