@@ -35,6 +35,17 @@ namespace Domain.Estoques
             DesbloqueiaFichas(Chaves(idsLocais, idItem, idLote));
         }
 
+        /// <summary>As fichas sem lote dos itens no local.</summary>
+        public bool BloqueiaFichas(int idLocal, IEnumerable<int> idsItens)
+        {
+            return BloqueiaFichas(idsItens.Select(i => new FichaDeEstoqueBO.Chave { IdLocalDeArmazenagem = idLocal, IdItemDeEstoque = i }).ToList());
+        }
+
+        public void DesbloqueiaFichas(int idLocal, IEnumerable<int> idsItens)
+        {
+            DesbloqueiaFichas(idsItens.Select(i => new FichaDeEstoqueBO.Chave { IdLocalDeArmazenagem = idLocal, IdItemDeEstoque = i }).ToList());
+        }
+
         /// <summary>Bloqueia todas as fichas, ou nenhuma quando alguma já está bloqueada.</summary>
         public bool BloqueiaFichas(List<FichaDeEstoqueBO.Chave> chaves)
         {

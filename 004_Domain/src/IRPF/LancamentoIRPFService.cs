@@ -42,7 +42,7 @@ namespace Domain.IRPF
                         IdLancamentoContabil = lancamento.Id,
                         Origem = lancamento.Origem,
                         IdOrigem = lancamento.IdOrigem,
-                        DataReferencia = lancamento.DataReferencia,
+                        DataReferencia = lancamento.DataReferencia.Value,
                         Historico = lancamento.Historico,
                         IdContaIRPF = conta.Id,
                         IdContaContabil = partida.IdContaContabil,
