@@ -20,8 +20,10 @@ namespace VeldeVik
         public static readonly Type[] Servicos =
         {
             typeof(EstoquesAPIService),
+            typeof(IrpfAPIService),
             typeof(FrotaAPIService),
             typeof(PackingAPIService),
+            typeof(VendasAPIService),
         };
 
         public static void Main(string[] args)

@@ -54,5 +54,16 @@ namespace Domain.interfaces
         LancamentoContabilRepository LancamentosContabeis { get; }
         PackingHouseRepository PackingHouses { get; }
         FichaTecnicaPackingRepository FichasTecnicasPacking { get; }
+        LavouraRepository Lavouras { get; }
+        ColaboradorRepository Colaboradores { get; }
+        OperacaoAgricolaRepository OperacoesAgricolas { get; }
+        NotaFiscalDeSaidaRepository NotasFiscaisDeSaida { get; }
+        NaturezaDeOperacaoRepository NaturezasDeOperacoes { get; }
+        ContaAReceberRepository ContasAReceber { get; }
+        MDFeRepository MDFes { get; }
+        CTeRepository CTes { get; }
+        SituacaoTributariaRepository SituacoesTributarias { get; }
+        ClasseTributariaRepository ClassesTributarias { get; }
+        string DatabaseName { get; }
     }
 }

@@ -68,6 +68,7 @@ namespace DataAccess.Context
         public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
         public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
         public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);
+        public ExportacaoEFDRepository ExportacoesEFD => new ExportacaoEFDRepository(this);
         public TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos => new TabelaDeClassificacaoDeGraosRepository(this);
         public CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas => new CustoEstimadoDeProdutoAgricolaRepository(this);
         public RomaneioDeEntradaRepository RomaneiosDeEntrada => new RomaneioDeEntradaRepository(this);
@@ -83,6 +84,24 @@ namespace DataAccess.Context
         public ExpedicaoPackingRepository ExpedicaoPacking => new ExpedicaoPackingRepository(this);
         public ConfirmacaoDeEntregaPackingRepository ConfirmacaoDeEntregaPacking => new ConfirmacaoDeEntregaPackingRepository(this);
         public DescarteDeMateriaPrimaPackingRepository DescarteDeMateriaPrimaPacking => new DescarteDeMateriaPrimaPackingRepository(this);
+        public LocalDeArmazenagemRepository LocaisDeArmazenagem => new LocalDeArmazenagemRepository(this);
+        public LavouraRepository Lavouras => new LavouraRepository(this);
+        public ColaboradorRepository Colaboradores => new ColaboradorRepository(this);
+        public OperacaoAgricolaRepository OperacoesAgricolas => new OperacaoAgricolaRepository(this);
+        public ApontamentoDeMaoDeObraRepository ApontamentosDeMaoDeObra => new ApontamentoDeMaoDeObraRepository(this);
+        public FichaDeAplicacaoDeInsumosRepository FichasDeAplicacaoDeInsumos => new FichaDeAplicacaoDeInsumosRepository(this);
+
+        public NotaFiscalDeSaidaRepository NotasFiscaisDeSaida => new NotaFiscalDeSaidaRepository(this);
+        public NaturezaDeOperacaoRepository NaturezasDeOperacoes => new NaturezaDeOperacaoRepository(this);
+        public AprovacaoRepository Aprovacoes => new AprovacaoRepository(this);
+        public ContaAReceberRepository ContasAReceber => new ContaAReceberRepository(this);
+        public ContabilistaRepository Contabilistas => new ContabilistaRepository(this);
+        public MDFeRepository MDFes => new MDFeRepository(this);
+        public CTeRepository CTes => new CTeRepository(this);
+        public SituacaoTributariaRepository SituacoesTributarias => new SituacaoTributariaRepository(this);
+        public ClasseTributariaRepository ClassesTributarias => new ClasseTributariaRepository(this);
+
+        public string DatabaseName => WorkingUnit.DatabaseName;
 
         public void SubmitChanges()
         {

@@ -34,6 +34,11 @@ namespace DataAccess.Repository
                 .OrderBy(m => m.Data).ThenBy(m => m.IsEntrada ? 0 : 1).ThenBy(m => m.Id).ToList();
         }
 
+        public List<MovimentoDeEstoqueBO> ListaMovimentos(List<int> idsLocais, List<int> idsItens)
+        {
+            return Linhas.Where(m => idsLocais.Contains(m.IdLocalDeArmazenagem) && idsItens.Contains(m.IdItemDeEstoque)).ToList();
+        }
+
         public void SalvaMovimento(MovimentoDeEstoqueBO movimento)
         {
             Inclui(movimento);

@@ -60,6 +60,7 @@ namespace Infra.TypeExtension
         {
             return string.Join(separador, valores);
         }
+
         /// <summary>
         /// O mesmo texto: uma string .NET não tem codificação; a codificação é a de quem grava os
         /// bytes (ToMemoryStream grava UTF-8).
@@ -80,17 +81,39 @@ namespace Infra.TypeExtension
         {
             return !string.IsNullOrEmpty(valor) && valor.All(char.IsDigit);
         }
-
-        /// <summary>Os primeiros n caracteres (o texto todo quando é mais curto).</summary>
-        public static string Left(this string valor, int n)
-        {
-            return valor == null || valor.Length <= n ? valor : valor.Substring(0, n);
         }
 
-        /// <summary>Os últimos n caracteres (o texto todo quando é mais curto).</summary>
-        public static string Right(this string valor, int n)
+        /// <summary>Dias inteiros de uma data até a outra (datas sem hora).</summary>
+        public static int DiferencaEmDias(this DateTime de, DateTime ate)
         {
-            return valor == null || valor.Length <= n ? valor : valor.Substring(valor.Length - n);
+            return (int)(ate.Date - de.Date).TotalDays;
+        }
+
+        /// <summary>O CNPJ ou CPF sem pontos, barras e traços.</summary>
+        public static string DesformataCnpjCpf(this string valor)
+        {
+            return valor?.Replace(".", "").Replace("/", "").Replace("-", "").Trim();
+        }
+
+        public static string RemoveNonNumericChars(this string valor)
+        {
+            return valor == null ? null : new string(valor.Where(char.IsDigit).ToArray());
+        }
+
+        public static string Left(this string valor, int tamanho)
+        {
+            return valor == null || valor.Length <= tamanho ? valor : valor.Substring(0, tamanho);
+        }
+
+        public static string Right(this string valor, int tamanho)
+        {
+            return valor == null || valor.Length <= tamanho ? valor : valor.Substring(valor.Length - tamanho);
+        }
+
+        /// <summary>O texto sem os seus últimos caracteres.</summary>
+        public static string RemoveRight(this string valor, int quantidade)
+        {
+            return valor == null || valor.Length <= quantidade ? "" : valor.Substring(0, valor.Length - quantidade);
         }
     }
 }

@@ -3,17 +3,11 @@ using System.Linq;
 
 namespace Constants.VO
 {
-    /// <summary>Código de situação tributária do ICMS.</summary>
+    /// <summary>Situações tributárias do ICMS (CST).</summary>
     public class CstIcmsVO
     {
-        public string Codigo { get; private set; }
-
-        private CstIcmsVO(string codigo)
-        {
-            Codigo = codigo;
-        }
-
         public static readonly CstIcmsVO TributadaIntegralmente00 = new CstIcmsVO("00");
+        public static readonly CstIcmsVO IcmsCobradoAnteriormentePorSubstituicao = new CstIcmsVO("00");
         public static readonly CstIcmsVO TributacaoMonofasica02 = new CstIcmsVO("02");
         public static readonly CstIcmsVO ComRedDaBcMaisCobCobradoAnteriormentePorSubstituicaoTributaria10 = new CstIcmsVO("10");
         public static readonly CstIcmsVO ComRedDaBc20 = new CstIcmsVO("20");
@@ -27,14 +21,16 @@ namespace Constants.VO
         public static readonly CstIcmsVO ComRedDaBcDoIcmsProprio70 = new CstIcmsVO("70");
         public static readonly CstIcmsVO Outras90 = new CstIcmsVO("90");
 
-        public static List<CstIcmsVO> Todos()
+        public string Codigo { get; }
+
+        private CstIcmsVO(string codigo)
         {
-            return new List<CstIcmsVO> { TributadaIntegralmente00, TributacaoMonofasica02, ComRedDaBcMaisCobCobradoAnteriormentePorSubstituicaoTributaria10, ComRedDaBc20, ComRedDaBc30, Isenta40, NaoTributada41, IcmsSuspenso50ou51sem, IcmsSuspenso50ou51comRed, ICMSCobradoAnteriormenteComSubtituicao60, TributacaoMonofasica61, ComRedDaBcDoIcmsProprio70, Outras90 };
+            Codigo = codigo;
         }
 
         public static List<string> Codigos()
         {
-            return Todos().Select(c => c.Codigo).ToList();
+            return new List<CstIcmsVO> { TributadaIntegralmente00, IcmsCobradoAnteriormentePorSubstituicao, TributacaoMonofasica02, ComRedDaBcMaisCobCobradoAnteriormentePorSubstituicaoTributaria10, ComRedDaBc20, ComRedDaBc30, Isenta40, NaoTributada41, IcmsSuspenso50ou51sem, IcmsSuspenso50ou51comRed, ICMSCobradoAnteriormenteComSubtituicao60, TributacaoMonofasica61, ComRedDaBcDoIcmsProprio70, Outras90 }.Select(c => c.Codigo).Distinct().ToList();
         }
     }
 }
