@@ -55,7 +55,6 @@ namespace DataAccess.Context
         public NotaDeDebitoRepository NotasDeDebito => new NotaDeDebitoRepository(this);
         public IntegracaoDeNotaFiscalDeFornecedorRepository IntegracoesDeNotasFiscaisDeFornecedores => new IntegracaoDeNotaFiscalDeFornecedorRepository(this);
         public PesagemRepository Pesagens => new PesagemRepository(this);
-        public LocalDeArmazenagemRepository LocaisDeArmazenagem => new LocalDeArmazenagemRepository(this);
         public ContaAPagarRepository ContasAPagar => new ContaAPagarRepository(this);
         public TokenDeAutenticacaoRepository TokensDeAutenticacao => new TokenDeAutenticacaoRepository();
         public AbastecimentoDeCombustivelRepository AbastecimentosDeCombustiveis => new AbastecimentoDeCombustivelRepository(this);

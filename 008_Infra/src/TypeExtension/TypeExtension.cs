@@ -81,7 +81,6 @@ namespace Infra.TypeExtension
         {
             return !string.IsNullOrEmpty(valor) && valor.All(char.IsDigit);
         }
-        }
 
         /// <summary>Dias inteiros de uma data até a outra (datas sem hora).</summary>
         public static int DiferencaEmDias(this DateTime de, DateTime ate)
