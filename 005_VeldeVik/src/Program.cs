@@ -22,6 +22,7 @@ namespace VeldeVik
             typeof(EstoquesAPIService),
             typeof(FrotaAPIService),
             typeof(PackingAPIService),
+            typeof(ControleAgricolaAPIService),
         };
 
         public static void Main(string[] args)

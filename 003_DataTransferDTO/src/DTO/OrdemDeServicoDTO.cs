@@ -15,6 +15,9 @@ namespace DataTransfer.DTO
         public int IdFazenda { get; set; }
         public int IdCultura { get; set; }
         public int IdOperacaoAgricola { get; set; }
+        public string NomeDaFazenda { get; set; }
+        public string NomeDaOperacao { get; set; }
+        public decimal AreaTotal { get; set; }
         public string Observacao { get; set; }
         public int NumeroDeAprovacoes { get; set; }
         public DateTime? DataDeEncerramento { get; set; }
