@@ -24,6 +24,7 @@ namespace VeldeVik
             typeof(FrotaAPIService),
             typeof(PackingAPIService),
             typeof(VendasAPIService),
+            typeof(ControleAgricolaAPIService),
         };
 
         public static void Main(string[] args)
