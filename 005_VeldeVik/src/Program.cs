@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.Xml;
 using System.ServiceModel.Web;
 using System.Threading;
 using DataAccess.Context;
@@ -25,6 +29,7 @@ namespace VeldeVik
             typeof(PackingAPIService),
             typeof(VendasAPIService),
             typeof(ControleAgricolaAPIService),
+            typeof(IntegracaoAPIService),
         };
 
         public static void Main(string[] args)
@@ -52,7 +57,9 @@ namespace VeldeVik
                 {
                     host = new WebServiceHost(servico, endereco);
                     var binding = new WebHttpBinding { ContentTypeMapper = new MapeadorDeConteudoBruto(), MaxReceivedMessageSize = int.MaxValue };
-                    host.AddServiceEndpoint(contrato, binding, "").Behaviors.Add(new WebHttpBehavior());
+                    var endpoint = host.AddServiceEndpoint(contrato, binding, "");
+                    endpoint.Behaviors.Add(new WebHttpBehavior());
+                    endpoint.Behaviors.Add(new CorpoJsonTipado());
                 }
                 else
                 {
@@ -73,6 +80,64 @@ namespace VeldeVik
             public override WebContentFormat GetMessageFormatForContentType(string contentType)
             {
                 return WebContentFormat.Raw;
+            }
+        }
+    
+        /// <summary>
+        /// O mapeador entrega todo corpo como bruto; nas operações cujo corpo é um objeto (não Stream),
+        /// este comportamento relê os bytes como JSON antes do formatador do WCF.
+        /// </summary>
+        public class CorpoJsonTipado : IEndpointBehavior
+        {
+            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+            {
+                foreach (var operacao in endpoint.Contract.Operations)
+                    if (operacao.SyncMethod.GetParameters().Any(p => p.ParameterType != typeof(string) && p.ParameterType != typeof(Stream) && !p.ParameterType.IsPrimitive))
+                    {
+                        var despacho = endpointDispatcher.DispatchRuntime.Operations[operacao.Name];
+                        despacho.Formatter = new FormatadorJson(despacho.Formatter);
+                    }
+            }
+
+            public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
+            {
+            }
+
+            public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
+            {
+            }
+
+            public void Validate(ServiceEndpoint endpoint)
+            {
+            }
+        }
+
+        public class FormatadorJson : IDispatchMessageFormatter
+        {
+            private readonly IDispatchMessageFormatter formatador;
+
+            public FormatadorJson(IDispatchMessageFormatter formatador)
+            {
+                this.formatador = formatador;
+            }
+
+            public void DeserializeRequest(Message message, object[] parameters)
+            {
+                if (!message.IsEmpty)
+                {
+                    var bytes = message.GetReaderAtBodyContents().ReadElementContentAsBase64();
+                    var json = Message.CreateMessage(message.Version, null, JsonReaderWriterFactory.CreateJsonReader(bytes, XmlDictionaryReaderQuotas.Max));
+                    json.Headers.CopyHeadersFrom(message);
+                    json.Properties.CopyProperties(message.Properties);
+                    json.Properties[WebBodyFormatMessageProperty.Name] = new WebBodyFormatMessageProperty(WebContentFormat.Json);
+                    message = json;
+                }
+                formatador.DeserializeRequest(message, parameters);
+            }
+
+            public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+            {
+                return formatador.SerializeReply(messageVersion, parameters, result);
             }
         }
     }

@@ -8,5 +8,8 @@ namespace Domain.ControleAgricola
     {
         public string Nome { get; set; }
         public int? IdContaContabil { get; set; }
+
+        /// <summary>Etapa do ciclo da lavoura (preparo do solo, plantio, tratos culturais, colheita).</summary>
+        public string Etapa { get; set; }
     }
 }
