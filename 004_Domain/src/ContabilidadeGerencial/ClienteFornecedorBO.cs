@@ -1,3 +1,5 @@
+using DataTransfer.DTO;
+
 namespace Domain.ContabilidadeGerencial
 {
     /// <summary>Cadastro único de clientes, fornecedores e transportadoras.</summary>
@@ -36,5 +38,25 @@ namespace Domain.ContabilidadeGerencial
         public PaisBO Pais { get; set; }
         public string Telefone { get; set; }
         public string EmailNFe { get; set; }
+
+        /// <summary>Copia nome, documentos e endereço do remetente ou destinatário de um CT-e.</summary>
+        public void Atualiza(CTeDTO.ParticipanteDTO dto)
+        {
+            Nome = dto.Nome;
+            Cnpj = string.IsNullOrWhiteSpace(dto.Cnpj) ? null : dto.Cnpj;
+            Cpf = string.IsNullOrWhiteSpace(dto.Cpf) ? null : dto.Cpf;
+            Juridica = Cnpj != null;
+            InscricaoEstadual = dto.InscricaoEstadual;
+            IsPossuiInscricaoEstadual = !string.IsNullOrWhiteSpace(dto.InscricaoEstadual);
+            Logradouro = dto.Logradouro;
+            Numero = dto.Numero;
+            Complemento = dto.Complemento;
+            Bairro = dto.Bairro;
+            Cep = dto.Cep;
+            Municipio = dto.Municipio?.ToObject<MunicipioBO>() ?? Municipio;
+            IdMunicipio = Municipio?.Id ?? IdMunicipio;
+            Telefone = dto.Telefone;
+            EmailNFe = dto.Email;
+        }
     }
 }

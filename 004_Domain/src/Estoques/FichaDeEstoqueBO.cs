@@ -69,6 +69,12 @@ namespace Domain.Estoques
             return saida;
         }
 
+        /// <summary>O movimento da ficha de um documento, ou null.</summary>
+        public MovimentoDeEstoqueBO RecuperaItem(string origem, int idOrigem)
+        {
+            return Itens.FirstOrDefault(i => i.Origem == origem && i.IdOrigem == idOrigem);
+        }
+
         private MovimentoDeEstoqueBO Adiciona(MovimentoDeEstoqueBO movimento)
         {
             movimento.IdLocalDeArmazenagem = IdLocalDeArmazenagem;
@@ -126,6 +132,11 @@ namespace Domain.Estoques
         private static decimal CustoMedioDe(decimal quantidade, decimal valor)
         {
             return quantidade > 0 ? Math.Round(valor / quantidade, 6) : 0;
+        }
+
+        /// <summary>Movimento lançado na ficha por um documento; ValorMovimento é o valor que o recálculo lhe deu.</summary>
+        public class Item : MovimentoDeEstoqueBO
+        {
         }
 
         /// <summary>Identifica uma ficha: local, item e lote.</summary>

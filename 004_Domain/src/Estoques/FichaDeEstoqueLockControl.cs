@@ -15,6 +15,16 @@ namespace Domain.Estoques
 
         private static readonly Dictionary<string, DateTime> Bloqueios = new Dictionary<string, DateTime>();
 
+        public bool BloqueiaFicha(int idLocal, int idItem, int? idLote = null)
+        {
+            return BloqueiaFichas(new List<int> { idLocal }, idItem, idLote);
+        }
+
+        public void DesbloqueiaFicha(int idLocal, int idItem, int? idLote = null)
+        {
+            DesbloqueiaFichas(new List<int> { idLocal }, idItem, idLote);
+        }
+
         public bool BloqueiaFichas(List<int> idsLocais, int idItem, int? idLote)
         {
             return BloqueiaFichas(Chaves(idsLocais, idItem, idLote));
@@ -23,6 +33,17 @@ namespace Domain.Estoques
         public void DesbloqueiaFichas(List<int> idsLocais, int idItem, int? idLote)
         {
             DesbloqueiaFichas(Chaves(idsLocais, idItem, idLote));
+        }
+
+        /// <summary>As fichas sem lote dos itens no local.</summary>
+        public bool BloqueiaFichas(int idLocal, IEnumerable<int> idsItens)
+        {
+            return BloqueiaFichas(idsItens.Select(i => new FichaDeEstoqueBO.Chave { IdLocalDeArmazenagem = idLocal, IdItemDeEstoque = i }).ToList());
+        }
+
+        public void DesbloqueiaFichas(int idLocal, IEnumerable<int> idsItens)
+        {
+            DesbloqueiaFichas(idsItens.Select(i => new FichaDeEstoqueBO.Chave { IdLocalDeArmazenagem = idLocal, IdItemDeEstoque = i }).ToList());
         }
 
         /// <summary>Bloqueia todas as fichas, ou nenhuma quando alguma já está bloqueada.</summary>

@@ -1,4 +1,8 @@
 using System;
+using System.Linq;
+using DataAccess.Context;
+using Domain.ContabilidadeGerencial;
+using Newtonsoft.Json;
 
 namespace Domain.Imobilizado
 {
@@ -14,6 +18,12 @@ namespace Domain.Imobilizado
 
         /// <summary>Dono do bem (cliente/fornecedor), quando o bem é de terceiros.</summary>
         public int? IdProprietario { get; set; }
+
+        [JsonIgnore]
+        public ClienteFornecedorBO Proprietario
+        {
+            get { return WorkingUnit.GetDb().Banco.Tabela<ClienteFornecedorBO>().FirstOrDefault(c => c.Id == IdProprietario); }
+        }
 
         /// <summary>Item da nota fiscal de compra pela qual o bem entrou.</summary>
         public int? IdItemDeNotaFiscalDeFornecedor { get; set; }

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using DataAccess.Repository;
 using Domain;
 using Domain.interfaces;
+using Domain.Nuntec;
+using Domain.TortaRix;
 
 namespace DataAccess.Context
 {
@@ -49,9 +51,17 @@ namespace DataAccess.Context
         public NotaFiscalDeCompraRepository NotasFiscaisDeCompra => new NotaFiscalDeCompraRepository(this);
         public EntregaDeCompraRepository EntregasDeCompras => new EntregaDeCompraRepository(this);
         public MedicaoDeServicoRepository MedicoesDeServicos => new MedicaoDeServicoRepository(this);
+        public AbastecimentoDeCombustivelRepository AbastecimentosDeCombustiveis => new AbastecimentoDeCombustivelRepository(this);
+        public ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoTortaRixBO> ParametrosDeIntegracaoTortaRix => new ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoTortaRixBO>(this);
+        public ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoNuntecBO> ParametrosDeIntegracaoNuntec => new ParametrosDeIntegracaoRepository<ParametrosDeIntegracaoNuntecBO>(this);
+        public EventoDeIntegracaoRepository<EventoTortaRixBO> EventosTortaRix => new EventoDeIntegracaoRepository<EventoTortaRixBO>(this);
+        public EventoDeIntegracaoRepository<EventoNuntecBO> EventosNuntec => new EventoDeIntegracaoRepository<EventoNuntecBO>(this);
+        public AdiantamentoAFornecedorRepository AdiantamentosAFornecedores => new AdiantamentoAFornecedorRepository(this);
+        public ContaDeAdiantamentoRepository ContasDeAdiantamento => new ContaDeAdiantamentoRepository(this);
         public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
         public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
         public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);
+        public ExportacaoEFDRepository ExportacoesEFD => new ExportacaoEFDRepository(this);
         public TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos => new TabelaDeClassificacaoDeGraosRepository(this);
         public CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas => new CustoEstimadoDeProdutoAgricolaRepository(this);
         public RomaneioDeEntradaRepository RomaneiosDeEntrada => new RomaneioDeEntradaRepository(this);
@@ -67,6 +77,24 @@ namespace DataAccess.Context
         public ExpedicaoPackingRepository ExpedicaoPacking => new ExpedicaoPackingRepository(this);
         public ConfirmacaoDeEntregaPackingRepository ConfirmacaoDeEntregaPacking => new ConfirmacaoDeEntregaPackingRepository(this);
         public DescarteDeMateriaPrimaPackingRepository DescarteDeMateriaPrimaPacking => new DescarteDeMateriaPrimaPackingRepository(this);
+        public LocalDeArmazenagemRepository LocaisDeArmazenagem => new LocalDeArmazenagemRepository(this);
+        public LavouraRepository Lavouras => new LavouraRepository(this);
+        public ColaboradorRepository Colaboradores => new ColaboradorRepository(this);
+        public OperacaoAgricolaRepository OperacoesAgricolas => new OperacaoAgricolaRepository(this);
+        public ApontamentoDeMaoDeObraRepository ApontamentosDeMaoDeObra => new ApontamentoDeMaoDeObraRepository(this);
+        public FichaDeAplicacaoDeInsumosRepository FichasDeAplicacaoDeInsumos => new FichaDeAplicacaoDeInsumosRepository(this);
+
+        public NotaFiscalDeSaidaRepository NotasFiscaisDeSaida => new NotaFiscalDeSaidaRepository(this);
+        public NaturezaDeOperacaoRepository NaturezasDeOperacoes => new NaturezaDeOperacaoRepository(this);
+        public AprovacaoRepository Aprovacoes => new AprovacaoRepository(this);
+        public ContaAReceberRepository ContasAReceber => new ContaAReceberRepository(this);
+        public ContabilistaRepository Contabilistas => new ContabilistaRepository(this);
+        public MDFeRepository MDFes => new MDFeRepository(this);
+        public CTeRepository CTes => new CTeRepository(this);
+        public SituacaoTributariaRepository SituacoesTributarias => new SituacaoTributariaRepository(this);
+        public ClasseTributariaRepository ClassesTributarias => new ClasseTributariaRepository(this);
+
+        public string DatabaseName => WorkingUnit.DatabaseName;
 
         public void SubmitChanges()
         {

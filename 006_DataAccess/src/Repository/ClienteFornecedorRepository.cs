@@ -21,6 +21,16 @@ namespace DataAccess.Repository
             return Linhas.OrderBy(c => c.Id).ToList();
         }
 
+        /// <summary>O cadastro com o CNPJ (ou, sem ele, o CPF) e a inscrição estadual dados, ou null.</summary>
+        public ClienteFornecedorBO ConsultaPeloCnpjCpfInscricaoEstadual(string cnpj, string cpf, string inscricaoEstadual)
+        {
+            string digitos(string valor) => string.IsNullOrWhiteSpace(valor) ? null : new string(valor.Where(char.IsDigit).ToArray());
+            var documento = digitos(cnpj) ?? digitos(cpf);
+            if (documento == null)
+                return null;
+            return Linhas.FirstOrDefault(c => digitos(c.Cnpj ?? c.Cpf) == documento && digitos(c.InscricaoEstadual) == digitos(inscricaoEstadual));
+        }
+
         public void Salva(ClienteFornecedorBO clienteFornecedor)
         {
             Inclui(clienteFornecedor);
