@@ -301,7 +301,7 @@ namespace Tests
             banco.Le(r =>
             {
                 foreach (var lancamento in WorkingUnit.GetDb().Banco.Tabela<LancamentoContabilBO>().ToList())
-                    r.LancamentosIRPF.Salva(new LancamentoIRPFBO { IdLancamentoContabil = lancamento.Id, Origem = lancamento.Origem, IdOrigem = lancamento.IdOrigem, DataReferencia = lancamento.DataReferencia });
+                    r.LancamentosIRPF.Salva(new LancamentoIRPFBO { IdLancamentoContabil = lancamento.Id, Origem = lancamento.Origem, IdOrigem = lancamento.IdOrigem, DataReferencia = lancamento.DataReferencia.Value });
                 r.SubmitChanges();
                 return 0;
             });
