@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Domain.Estoques
 {
     /// <summary>
@@ -7,5 +9,21 @@ namespace Domain.Estoques
     public class OrdemDeServicoBO : BasicBO
     {
         public string Situacao { get; set; }
+
+        /// <summary>Máquinas (itens do imobilizado) da ordem.</summary>
+        public List<MaquinaBO> Maquinas { get; set; } = new List<MaquinaBO>();
+
+        public class MaquinaBO
+        {
+            public int Id { get; set; }
+            public int IdItemDeImobilizado { get; set; }
+        }
+
+        /// <summary>Apontamento de operação da ordem, com a máquina usada.</summary>
+        public class ApontamentoBO : BasicBO
+        {
+            public int IdOrdemDeServico { get; set; }
+            public int? IdItemDeImobilizado { get; set; }
+        }
     }
 }

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using DataAccess.Context;
 using System.IO.Compression;
 using Domain;
-using Domain.Repository;
 using Constants.VO;
 using Domain.Compras;
 using BusinessObjects.service;
@@ -16,14 +15,10 @@ using Infra.TypeExtension;
 using System.ServiceModel.Configuration;
 using System.ServiceModel;
 using DataTransfer.Proxy;
-using Domain.ExtratoFinanceiro;
-using Domain.ControleAgricola.OrdemDeServicoBO;
+using OrdemDeServicoBO = Domain.Estoques.OrdemDeServicoBO;
 using Domain.Frota;
 using Domain.Estoques;
 using Domain.normalizer;
-using Domain.exception;
-using DataTransfer.XMLParser.Schemas;
-using Infra.FileExtension;
 using DataTransfer.DTO;
 
 namespace VeldeVik.services

@@ -26,7 +26,7 @@ namespace DataAccess.Reader
                 var mensal = item.ValorDeAquisicao * item.TaxaDeDepreciacao / 100 / 12;
                 var depreciavel = item.ValorDeAquisicao * (100 - item.TaxaDeValorResidual) / 100;
                 var acumulado = 0m;
-                for (var mes = new DateTime(item.DataDeAquisicao.Year, item.DataDeAquisicao.Month, 1); mensal > 0 && acumulado < depreciavel && mes <= filtro.DataFinal; mes = mes.AddMonths(1))
+                for (var mes = new DateTime(item.DataDeAquisicao.Year, item.DataDeAquisicao.Month, 1); mensal > 0 && Math.Round(depreciavel - acumulado, 2) > 0 && mes <= filtro.DataFinal; mes = mes.AddMonths(1))
                 {
                     var valor = Math.Min(mensal, depreciavel - acumulado);
                     acumulado += valor;

@@ -25,9 +25,12 @@ namespace DataAccess.Repository
             Inclui(item);
         }
 
+        /// <summary>Recusa o item que tem manutenções gravadas (a chave estrangeira delas).</summary>
         public void ExcluiItem(int id)
         {
             Existente(id);
+            if (Repositorio.ManutencoesDeAtivoFixo.ListaManutencoesDoItem(id).Any())
+                throw new InvalidOperationException("Não é possível excluir o item pois existem manutenções relacionadas!");
             Remove(id);
         }
 

@@ -19,6 +19,11 @@ namespace DataAccess.Repository
             return ConsultaPorId(id);
         }
 
+        public IEnumerable<ManutencaoDeAtivoFixoBO> ListaManutencoesDoItem(int idItemDeImobilizado)
+        {
+            return Linhas.Where(m => m.IdItemDeImobilizado == idItemDeImobilizado).ToList();
+        }
+
         /// <summary>Inclui a manutenção nova; os itens novos recebem Id.</summary>
         public void SalvaManutencao(ManutencaoDeAtivoFixoBO manutencao)
         {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using DataAccess.Context;
 using Domain.Estoques;
 
@@ -18,6 +20,16 @@ namespace DataAccess.Repository
         public void SalvaOrdem(OrdemDeServicoBO ordem)
         {
             Inclui(ordem);
+        }
+
+        public List<OrdemDeServicoBO.MaquinaBO> ListaMaquinasRelacionadasAItemDeImobilizado(int idItemDeImobilizado)
+        {
+            return Tabela.SelectMany(o => o.Maquinas).Where(m => m.IdItemDeImobilizado == idItemDeImobilizado).ToList();
+        }
+
+        public List<OrdemDeServicoBO.ApontamentoBO> ListaApontamentosRelacionadosAItemDeImobilizado(int idItemDeImobilizado)
+        {
+            return WorkingUnit.GetDb().Banco.Tabela<OrdemDeServicoBO.ApontamentoBO>().Where(a => a.IdItemDeImobilizado == idItemDeImobilizado).ToList();
         }
     }
 }
