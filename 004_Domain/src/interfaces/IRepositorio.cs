@@ -38,5 +38,10 @@ namespace Domain.interfaces
         LancamentoIRPFRepository LancamentosIRPF { get; }
         ContaIRPFRepository ContasIRPF { get; }
         ImovelRuralRepository ImoveisRurais { get; }
+        TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos { get; }
+        CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas { get; }
+        LancamentoContabilRepository LancamentosContabeis { get; }
+        PackingHouseRepository PackingHouses { get; }
+        FichaTecnicaPackingRepository FichasTecnicasPacking { get; }
     }
 }

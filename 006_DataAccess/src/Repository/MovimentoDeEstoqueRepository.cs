@@ -16,6 +16,12 @@ namespace DataAccess.Repository
             return ConsultaPorId(id);
         }
 
+        /// <summary>O movimento do documento, ou null.</summary>
+        public MovimentoDeEstoqueBO Consulta(string origem, int idOrigem)
+        {
+            return Linhas.FirstOrDefault(m => m.Origem == origem && m.IdOrigem == idOrigem);
+        }
+
         public IEnumerable<MovimentoDeEstoqueBO> ListaMovimentos(string origem, int idOrigem)
         {
             return Linhas.Where(m => m.Origem == origem && m.IdOrigem == idOrigem).ToList();
@@ -46,6 +52,11 @@ namespace DataAccess.Repository
         public void ExcluiMovimentos(string origem, int idOrigem)
         {
             Tabela.RemoveAll(m => m.Origem == origem && m.IdOrigem == idOrigem);
+        }
+
+        public void ExcluiMovimentos(string origem, IEnumerable<int> idsOrigem)
+        {
+            Tabela.RemoveAll(m => m.Origem == origem && idsOrigem.Contains(m.IdOrigem));
         }
     }
 }
