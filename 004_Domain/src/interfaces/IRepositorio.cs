@@ -43,5 +43,8 @@ namespace Domain.interfaces
         LancamentoContabilRepository LancamentosContabeis { get; }
         PackingHouseRepository PackingHouses { get; }
         FichaTecnicaPackingRepository FichasTecnicasPacking { get; }
+        LavouraRepository Lavouras { get; }
+        ColaboradorRepository Colaboradores { get; }
+        OperacaoAgricolaRepository OperacoesAgricolas { get; }
     }
 }
