@@ -21,6 +21,7 @@ namespace VeldeVik
         {
             typeof(EstoquesAPIService),
             typeof(ImobilizadoAPIService),
+            typeof(IrpfAPIService),
             typeof(FrotaAPIService),
             typeof(PackingAPIService),
         };
