@@ -24,6 +24,7 @@ namespace VeldeVik
             typeof(IrpfAPIService),
             typeof(FrotaAPIService),
             typeof(PackingAPIService),
+            typeof(VendasAPIService),
         };
 
         public static void Main(string[] args)

@@ -46,5 +46,13 @@ namespace Domain.interfaces
         LavouraRepository Lavouras { get; }
         ColaboradorRepository Colaboradores { get; }
         OperacaoAgricolaRepository OperacoesAgricolas { get; }
+        NotaFiscalDeSaidaRepository NotasFiscaisDeSaida { get; }
+        NaturezaDeOperacaoRepository NaturezasDeOperacoes { get; }
+        ContaAReceberRepository ContasAReceber { get; }
+        MDFeRepository MDFes { get; }
+        CTeRepository CTes { get; }
+        SituacaoTributariaRepository SituacoesTributarias { get; }
+        ClasseTributariaRepository ClassesTributarias { get; }
+        string DatabaseName { get; }
     }
 }
