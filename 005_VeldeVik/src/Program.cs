@@ -20,6 +20,7 @@ namespace VeldeVik
         public static readonly Type[] Servicos =
         {
             typeof(EstoquesAPIService),
+            typeof(ImobilizadoAPIService),
             typeof(IrpfAPIService),
             typeof(FrotaAPIService),
             typeof(PackingAPIService),
