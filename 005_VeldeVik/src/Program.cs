@@ -24,6 +24,7 @@ namespace VeldeVik
         public static readonly Type[] Servicos =
         {
             typeof(EstoquesAPIService),
+            typeof(ImobilizadoAPIService),
             typeof(IrpfAPIService),
             typeof(FrotaAPIService),
             typeof(PackingAPIService),
