@@ -98,6 +98,7 @@ namespace VeldeVik
                         var despacho = endpointDispatcher.DispatchRuntime.Operations[operacao.Name];
                         despacho.Formatter = new FormatadorJson(despacho.Formatter);
                     }
+                endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new ErroHttp());
             }
 
             public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
@@ -110,6 +111,26 @@ namespace VeldeVik
 
             public void Validate(ServiceEndpoint endpoint)
             {
+            }
+        }
+
+        /// <summary>Responde a WebFaultException&lt;string&gt; com o seu status HTTP e o texto como corpo JSON.</summary>
+        public class ErroHttp : IErrorHandler
+        {
+            public bool HandleError(Exception error)
+            {
+                return error is WebFaultException<string>;
+            }
+
+            public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+            {
+                if (!(error is WebFaultException<string> erro))
+                    return;
+                fault = Message.CreateMessage(version, null, erro.Detail, new DataContractJsonSerializer(typeof(string)));
+                fault.Properties[WebBodyFormatMessageProperty.Name] = new WebBodyFormatMessageProperty(WebContentFormat.Json);
+                var resposta = new HttpResponseMessageProperty { StatusCode = erro.StatusCode };
+                resposta.Headers[System.Net.HttpResponseHeader.ContentType] = "application/json; charset=utf-8";
+                fault.Properties[HttpResponseMessageProperty.Name] = resposta;
             }
         }
 
@@ -126,8 +147,20 @@ namespace VeldeVik
             {
                 if (!message.IsEmpty)
                 {
-                    var bytes = message.GetReaderAtBodyContents().ReadElementContentAsBase64();
-                    var json = Message.CreateMessage(message.Version, null, JsonReaderWriterFactory.CreateJsonReader(bytes, XmlDictionaryReaderQuotas.Max));
+                    // No Mono a mensagem bruta guarda o corpo num Stream (propriedade Stream do seu tipo interno);
+                    // no .NET o corpo bruto vem como um elemento Binary em base64.
+                    byte[] bytes;
+                    if (message.GetType().GetProperty("Stream")?.GetValue(message) is Stream bruto)
+                    {
+                        var corpo = new MemoryStream();
+                        bruto.CopyTo(corpo);
+                        bytes = corpo.ToArray();
+                    }
+                    else
+                        bytes = message.GetReaderAtBodyContents().ReadElementContentAsBase64();
+                    var leitorJson = JsonReaderWriterFactory.CreateJsonReader(bytes, XmlDictionaryReaderQuotas.Max);
+                    leitorJson.MoveToContent();
+                    var json = Message.CreateMessage(message.Version, null, leitorJson);
                     json.Headers.CopyHeadersFrom(message);
                     json.Properties.CopyProperties(message.Properties);
                     json.Properties[WebBodyFormatMessageProperty.Name] = new WebBodyFormatMessageProperty(WebContentFormat.Json);

@@ -238,7 +238,7 @@ namespace VeldeVik.localServices
             {
                 erros.Add("Número do pedido excede o limite de 50 caracteres!");
             }
-            if (ordemDTO != null)
+            if (ordemDTO.Itens != null)
             {
                 // Order totals are rebuilt from the items with exact decimal comparison, so the
                 // sender must round the same way. For example, items 2 x 10.00 and 1 x 5.50 give a
@@ -313,7 +313,8 @@ namespace VeldeVik.localServices
             }
             // Collects the requisition line ids from every origin of every item, without repeats,
             // so all requisitions are loaded in one repository call.
-            var idsDeItensDeRequisicao = ordemDTO.Itens
+            var itens = ordemDTO.Itens ?? new List<OrdemDeCompraIntegracaoRequestDTO.ItemDTO>();
+            var idsDeItensDeRequisicao = itens
                 .SelectMany(item => item.Origens ?? new List<OrdemDeCompraIntegracaoRequestDTO.OrigemDTO>(), (item, origem) => origem.IdItemDeRequisicao)
                 .Distinct();
             var idsItensDeRequisicoes = idsDeItensDeRequisicao.ToList();
@@ -333,7 +334,7 @@ namespace VeldeVik.localServices
                 .Select(a => a.ri)
                 .ToDictionary(ri => ri.Id);
             var index = 0;
-            foreach (var item in ordemDTO.Itens)
+            foreach (var item in itens)
             {
                 // The item number in messages starts at 1, in the order the items were sent.
                 index++;
@@ -398,7 +399,7 @@ namespace VeldeVik.localServices
                         {
                             erros.Add("Unidade de medida inativa para o item " + index + "!");
                         }
-                        else if (!unidadeDeMedida.IsCompativel(item.IdUnidadeDeMedida))
+                        else if (repositorio.ItensDeEstoque.Consulta(item.IdItemDeEstoque ?? 0)?.Unidade is var unidadeDoItem && unidadeDoItem != null && !unidadeDeMedida.IsCompativel(unidadeDoItem.Id))
                         {
                             erros.Add("Unidade de medida incompatível para o item " + index + "!");
                         }

@@ -210,6 +210,10 @@ namespace VeldeVik.services
 				// not checked here.
 				return new AbastecimentoDeCombustivelIntegracaoReader().ListaAbastecimentos(dICulture.Value, dFCulture.Value);
 			}
+			catch (WebFaultException<string>)
+			{
+				throw;
+			}
 			catch (Exception e)
 			{
 				throw new WebFaultException<string>(e.Message, HttpStatusCode.InternalServerError);
@@ -257,6 +261,10 @@ namespace VeldeVik.services
 					throw new WebFaultException<string>("Datas inválidas.", HttpStatusCode.BadRequest);
 
 				return new ManutencaoDeImobilizadoIntegracaoReader().ListaManutencoes(dICulture.Value, dFCulture.Value);
+			}
+			catch (WebFaultException<string>)
+			{
+				throw;
 			}
 			catch (Exception e)
 			{
@@ -607,7 +615,7 @@ namespace VeldeVik.services
 
 				foreach (var item in ordemDTO.Itens)
 				{
-					foreach (var origem in item.Origens)
+					foreach (var origem in item.Origens ?? new List<OrdemDeCompraIntegracaoRequestDTO.OrigemDTO>())
 					{
 						foreach (var requisicao in ordem.Requisicoes)
 						{
