@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Context;
@@ -36,6 +37,12 @@ namespace DataAccess.Repository
         public List<NotaFiscalDeCompraBO> ListaNotas(List<int> ids)
         {
             return Linhas.Where(n => ids.Contains(n.Id)).ToList();
+        }
+
+        /// <summary>As notas da empresa com data de entrada no período.</summary>
+        public List<NotaFiscalDeCompraBO> ListaNotasDoPeriodo(int idEmpresa, DateTime dataInicial, DateTime dataFinal)
+        {
+            return Linhas.Where(n => n.IdEmpresa == idEmpresa && n.DataDeEntrada.Date >= dataInicial.Date && n.DataDeEntrada.Date <= dataFinal.Date).ToList();
         }
 
         public List<NotaFiscalDeCompraBO> ListaNotasRelacionadasAItemDeImobilizado(int idItemDeImobilizado)
