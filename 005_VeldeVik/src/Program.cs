@@ -26,6 +26,7 @@ namespace VeldeVik
             typeof(PackingAPIService),
             typeof(VendasAPIService),
             typeof(ControleAgricolaAPIService),
+            typeof(MobileAPIService),
         };
 
         public static void Main(string[] args)

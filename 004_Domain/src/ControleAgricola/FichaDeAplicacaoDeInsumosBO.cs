@@ -85,6 +85,48 @@ namespace Domain.ControleAgricola
             return tocadas.SelectMany(f => f.Recalcula()).ToList();
         }
 
+        public void AdicionaAplicacao(Aplicacao aplicacao)
+        {
+            aplicacao.Repositorio = Repositorio;
+            aplicacao.IdFicha = Id;
+            Aplicacoes.Add(aplicacao);
+        }
+
+        public void RemoveAplicacao(Guid uid)
+        {
+            Aplicacoes.RemoveAll(a => a.Uid == uid);
+        }
+
+        /// <summary>A saída de uma aplicação na ficha de estoque, na data da ficha. Devolve o evento da ficha.</summary>
+        public List<EventoBO> BaixaEstoque(FichaDeEstoqueBO ficha, Aplicacao aplicacao)
+        {
+            if (aplicacao.QuantidadeTotal <= 0)
+                throw new InvalidOperationException("A quantidade de cada aplicação deve ser maior que zero!");
+            ficha.Saida(OrigemDasAplicacoes, aplicacao.Id, DataDaAplicacao, aplicacao.QuantidadeTotal, "Aplicação de insumos da ficha " + Id);
+            return ficha.Recalcula();
+        }
+
+        /// <summary>
+        /// Refaz a saída de uma aplicação alterada: tira a saída anterior da ficha de estoque de origem
+        /// e lança a nova, na data desta ficha, na ficha posterior (outro local ou item) ou na mesma.
+        /// </summary>
+        public List<EventoBO> AlteraBaixaDeEstoque(FichaDeEstoqueBO ficha, FichaDeEstoqueBO fichaPosterior, Aplicacao aplicacao)
+        {
+            var eventos = ExcluiBaixaDeEstoque(ficha, aplicacao);
+            if (fichaPosterior == null)
+                return BaixaEstoque(ficha, aplicacao);
+            eventos.AddRange(BaixaEstoque(fichaPosterior, aplicacao));
+            return eventos;
+        }
+
+        /// <summary>Tira a saída de uma aplicação da ficha de estoque. Devolve o evento da ficha.</summary>
+        public List<EventoBO> ExcluiBaixaDeEstoque(FichaDeEstoqueBO ficha, Aplicacao aplicacao)
+        {
+            ficha.Itens.RemoveAll(i => i.Origem == OrigemDasAplicacoes && i.IdOrigem == aplicacao.Id);
+            Repositorio.MovimentosDeEstoque.ExcluiMovimentos(OrigemDasAplicacoes, aplicacao.Id);
+            return ficha.Recalcula();
+        }
+
         /// <summary>
         /// O lançamento da ficha, com o valor das saídas das aplicações; substitui o lançamento
         /// anterior da ficha. Vazio quando as saídas não têm valor.

@@ -30,6 +30,9 @@ namespace Domain.Estoques
 
         public string Historico { get; set; }
 
+        [JsonIgnore]
+        public ItemDeEstoqueBO ItemDeEstoque { get; set; }
+
         public int IdUsuario { get; set; }
         public DateTime DataEHora { get; set; }
         public string NumeroDocumento { get; set; }

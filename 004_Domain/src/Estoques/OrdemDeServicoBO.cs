@@ -5,6 +5,7 @@ using DataTransfer.DTO;
 using Domain.ContabilidadeGerencial;
 using Domain.Evento;
 using Newtonsoft.Json;
+using RemoteMobileDataTransfer.Events;
 
 namespace Domain.Estoques
 {
@@ -160,6 +161,49 @@ namespace Domain.Estoques
             return movimentos.Where(m => m.Valor != 0).Select(m => Lancamento("MovimentoDeEstoque", m.Id, m.Data, m.Historico, ContaDaOperacao(), ContaDoItem(m.IdItemDeEstoque), m.Valor)).ToList();
         }
 
+        /// <summary>A saída de um insumo retirado pelo aplicativo, sem valor (SaldosDeEstoque.Valida a valoriza).</summary>
+        public MovimentoDeEstoqueBO BaixaEstoque(RetiradaDeInsumoIncluida evento)
+        {
+            ValidaMovimentacao();
+            if (evento.Quantidade <= 0)
+                throw new InvalidOperationException("A quantidade a retirar deve ser maior que zero!");
+            return ComItem(Movimento(evento.IdItemDeEstoque, evento.IdLote, evento.IdLocalDeArmazenagem, evento.Data, evento.Quantidade, false));
+        }
+
+        /// <summary>
+        /// A entrada de um insumo devolvido pelo aplicativo, pelo custo médio das retiradas do item na
+        /// ordem. Recusa devolver mais do que foi retirado.
+        /// </summary>
+        public MovimentoDeEstoqueBO DevolveEstoque(DevolucaoDeInsumoIncluida evento)
+        {
+            ValidaMovimentacao();
+            var retirado = Balanco.Itens.FirstOrDefault(i => i.IdItemDeEstoque == evento.IdItemDeEstoque);
+            if (evento.Quantidade <= 0 || retirado == null || evento.Quantidade > retirado.QuantidadeRetirada)
+                throw new InvalidOperationException(string.Format("A quantidade devolvida deve ser maior que zero e no máximo a retirada na OS ({0})!", retirado?.QuantidadeRetirada ?? 0));
+            var movimento = ComItem(Movimento(evento.IdItemDeEstoque, evento.IdLote, evento.IdLocalDeArmazenagem, evento.Data, evento.Quantidade, true));
+            movimento.Valor = evento.Quantidade == retirado.QuantidadeRetirada ? retirado.ValorRetirado
+                : Math.Round(evento.Quantidade * retirado.ValorRetirado / retirado.QuantidadeRetirada, 2);
+            return movimento;
+        }
+
+        /// <summary>A retirada: débito na conta da operação, crédito na conta de estoque do item.</summary>
+        public LancamentoContabilBO ContabilizaRetiradaDeEstoque(MovimentoDeEstoqueBO movimento)
+        {
+            return Lancamento("MovimentoDeEstoque", movimento.Id, movimento.Data, movimento.Historico, ContaDaOperacao(), ContaDoItem(movimento.IdItemDeEstoque), movimento.Valor);
+        }
+
+        /// <summary>A devolução: débito na conta de estoque do item, crédito na conta da operação.</summary>
+        public LancamentoContabilBO ContabilizaDevolucaoDeEstoque(MovimentoDeEstoqueBO movimento)
+        {
+            return Lancamento("MovimentoDeEstoque", movimento.Id, movimento.Data, movimento.Historico, ContaDoItem(movimento.IdItemDeEstoque), ContaDaOperacao(), movimento.Valor);
+        }
+
+        private MovimentoDeEstoqueBO ComItem(MovimentoDeEstoqueBO movimento)
+        {
+            movimento.ItemDeEstoque = Repositorio.ItensDeEstoque.Consulta(movimento.IdItemDeEstoque);
+            return movimento;
+        }
+
         /// <summary>Encerra a ordem na data informada (hoje, sem data). Recusa a ordem já encerrada ou cancelada.</summary>
         public void Encerra(EncerramentoDeOrdemDeServicoDTO dto)
         {
@@ -291,6 +335,20 @@ namespace Domain.Estoques
                 IdCombustivel = dto.IdCombustivel;
                 IdLocalDeAbastecimento = dto.IdLocalDeAbastecimento;
                 QuantidadeDeCombustivel = dto.QuantidadeDeCombustivel;
+            }
+
+            public void Atualiza(ApontamentoDeOrdemDeServicoAtualizado evento)
+            {
+                IdOrdemDeServico = evento.IdOrdem;
+                IdItemDeImobilizado = evento.IdItemDeImobilizado;
+                IdColaborador = evento.IdColaborador;
+                DataEHoraInicio = evento.DataEHoraInicio;
+                DataEHoraTermino = evento.DataEHoraTermino;
+                AreaTrabalhada = evento.AreaTrabalhada;
+                Horas = evento.Horas;
+                IdCombustivel = evento.IdCombustivel;
+                IdLocalDeAbastecimento = evento.IdLocalDeAbastecimento;
+                QuantidadeDeCombustivel = evento.QuantidadeDeCombustivel;
             }
 
             /// <summary>

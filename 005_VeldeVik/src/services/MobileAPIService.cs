@@ -158,10 +158,10 @@ namespace VeldeVik.services {
                 repositorio.FichasDeAplicacaoDeInsumos.SalvaFicha(ficha);
                 repositorio.SubmitChanges();
 
-                lockedFicha = new Tuple<int, int>(ficha.IdLocalDeArmazenagem, aplicacao.IdItemDeEstoque);
                 if (!lockControl.BloqueiaFicha(evento.IdLocalDeArmazenagem, evento.IdItemDeEstoque)) {
                     throw new Exception("Ficha de estoque em uso. Tente novamente mais tarde.");
                 }
+                lockedFicha = new Tuple<int, int>(ficha.IdLocalDeArmazenagem, aplicacao.IdItemDeEstoque);
                 var fichaDeEstoque = repositorio.FichasDeEstoque.ConsultaFicha(ficha.IdLocalDeArmazenagem, aplicacao.IdItemDeEstoque, null, ficha.DataDaAplicacao);
                 fichaDeEstoque.Repositorio = repositorio;
                 var eventos = ficha.BaixaEstoque(fichaDeEstoque, aplicacao);
@@ -291,7 +291,7 @@ namespace VeldeVik.services {
                 }
                 new TransacaoRealizadaService().Salva(sessionId, "FICHAS DE APLICAÇÃO DE INSUMOS", "ALTERAÇÃO", fichaInicial.Id);
                 if (!permanece) {
-                    new TransacaoRealizadaService().Salva(sessionId, "FICHAS DE APLICAÇÃO DE INSUMOS", operacao, fichaInicial.Id);
+                    new TransacaoRealizadaService().Salva(sessionId, "FICHAS DE APLICAÇÃO DE INSUMOS", operacao, fichaFinal.Id);
                 }
                 WorkingUnit.CommitTransaction();
                 EventosService.IncluiEventos(WorkingUnit.GetDb().Connection.Database, eventos);
@@ -329,10 +329,10 @@ namespace VeldeVik.services {
                 repositorio.FichasDeAplicacaoDeInsumos.SalvaFicha(ficha);
                 repositorio.SubmitChanges();
 
-                lockedFicha = new Tuple<int, int>(ficha.IdLocalDeArmazenagem, aplicacao.IdItemDeEstoque);
                 if (!lockControl.BloqueiaFicha(ficha.IdLocalDeArmazenagem, aplicacao.IdItemDeEstoque)) {
                     throw new Exception("Ficha de estoque em uso. Tente novamente mais tarde.");
                 }
+                lockedFicha = new Tuple<int, int>(ficha.IdLocalDeArmazenagem, aplicacao.IdItemDeEstoque);
                 var fichaDeEstoque = repositorio.FichasDeEstoque.ConsultaFicha(ficha.IdLocalDeArmazenagem, aplicacao.IdItemDeEstoque, null, ficha.DataDaAplicacao);
                 fichaDeEstoque.Repositorio = repositorio;
                 var eventos = ficha.ExcluiBaixaDeEstoque(fichaDeEstoque, aplicacao);

@@ -40,6 +40,13 @@ namespace DataAccess.Context
                 return Sessoes.Values.FirstOrDefault(s => s.NomeDoBancoDeDados == nomeDoBanco && s.Usuario.Id == idUsuario);
         }
 
+        /// <summary>As sessões do usuário no banco abertas por um dispositivo (com o nome do computador cliente).</summary>
+        public static List<Session> GetMobileSessions(string nomeDoBanco, int idUsuario)
+        {
+            lock (Sessoes)
+                return Sessoes.Values.Where(s => s.NomeDoBancoDeDados == nomeDoBanco && s.Usuario.Id == idUsuario && s.NomeDoComputadorCliente != null).ToList();
+        }
+
         public static void ValidateSession(string sessionId)
         {
             if (GetSession(sessionId) == null)

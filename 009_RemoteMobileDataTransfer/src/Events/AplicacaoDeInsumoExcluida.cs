@@ -1,0 +1,9 @@
+using System;
+
+namespace RemoteMobileDataTransfer.Events
+{
+    public class AplicacaoDeInsumoExcluida
+    {
+        public Guid UidAplicacao { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RemoteMobileDataTransfer.Events
+{
+    public class OrdemDeServicoAprovada
+    {
+        public int IdOrdem { get; set; }
+    }
+}

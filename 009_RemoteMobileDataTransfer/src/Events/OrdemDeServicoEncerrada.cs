@@ -1,0 +1,7 @@
+namespace RemoteMobileDataTransfer.Events
+{
+    public class OrdemDeServicoEncerrada
+    {
+        public int IdOrdem { get; set; }
+    }
+}
