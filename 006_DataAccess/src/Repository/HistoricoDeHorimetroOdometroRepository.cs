@@ -2,13 +2,15 @@ using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Context;
 using Domain.Estoques;
+using Domain.Frota;
 using Domain.Imobilizado;
 
 namespace DataAccess.Repository
 {
     /// <summary>
     /// Históricos de horímetro/odômetro dos itens do imobilizado, montados das leituras gravadas nas
-    /// manutenções de ativos fixos das requisições de materiais (data = emissão da requisição).
+    /// manutenções de ativos fixos das requisições de materiais (data = emissão da requisição) e nos
+    /// abastecimentos de combustível (o horímetro, ou o odômetro).
     /// </summary>
     public class HistoricoDeHorimetroOdometroRepository : BasicRepository<RequisicaoDeMaterialBO>
     {
@@ -22,6 +24,8 @@ namespace DataAccess.Repository
             var itens = WorkingUnit.GetDb().Banco.Tabela<ItemDeImobilizadoBO>();
             return Tabela
                 .SelectMany(r => r.ManutencoesDeAtivoFixo.Select(m => new { r.DataDeEmissao, m.IdItemDeImobilizado, m.LeituraHorimetro }))
+                .Concat(WorkingUnit.GetDb().Banco.Tabela<AbastecimentoDeCombustivelBO>().Where(a => (a.Horimetro ?? a.Odometro) != null)
+                    .Select(a => new { DataDeEmissao = a.DataReferencia, IdItemDeImobilizado = (int?)a.IdItemDeImobilizado, LeituraHorimetro = (a.Horimetro ?? a.Odometro).Value }))
                 .Where(l => l.IdItemDeImobilizado != null && idsItensDeImobilizado.Contains(l.IdItemDeImobilizado.Value))
                 .GroupBy(l => l.IdItemDeImobilizado.Value)
                 .Select(g => new HistoricoDeHorimetroOdometroBO
