@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Domain.Estoques
 {
     public class LocalDeArmazenagemBO : BasicBO
@@ -5,5 +7,7 @@ namespace Domain.Estoques
         public string Nome { get; set; }
 
         public int IdEmpresa { get; set; }
+        /// <summary>Os usuários que podem usar o local; vazia, todos.</summary>
+        public List<int> IdsUsuarios { get; set; } = new List<int>();
     }
 }

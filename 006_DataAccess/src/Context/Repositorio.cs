@@ -61,6 +61,7 @@ namespace DataAccess.Context
         public LancamentoIRPFRepository LancamentosIRPF => new LancamentoIRPFRepository(this);
         public ContaIRPFRepository ContasIRPF => new ContaIRPFRepository(this);
         public ImovelRuralRepository ImoveisRurais => new ImovelRuralRepository(this);
+        public ExportacaoEFDRepository ExportacoesEFD => new ExportacaoEFDRepository(this);
         public TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos => new TabelaDeClassificacaoDeGraosRepository(this);
         public CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas => new CustoEstimadoDeProdutoAgricolaRepository(this);
         public RomaneioDeEntradaRepository RomaneiosDeEntrada => new RomaneioDeEntradaRepository(this);
@@ -76,6 +77,12 @@ namespace DataAccess.Context
         public ExpedicaoPackingRepository ExpedicaoPacking => new ExpedicaoPackingRepository(this);
         public ConfirmacaoDeEntregaPackingRepository ConfirmacaoDeEntregaPacking => new ConfirmacaoDeEntregaPackingRepository(this);
         public DescarteDeMateriaPrimaPackingRepository DescarteDeMateriaPrimaPacking => new DescarteDeMateriaPrimaPackingRepository(this);
+        public LocalDeArmazenagemRepository LocaisDeArmazenagem => new LocalDeArmazenagemRepository(this);
+        public LavouraRepository Lavouras => new LavouraRepository(this);
+        public ColaboradorRepository Colaboradores => new ColaboradorRepository(this);
+        public OperacaoAgricolaRepository OperacoesAgricolas => new OperacaoAgricolaRepository(this);
+        public ApontamentoDeMaoDeObraRepository ApontamentosDeMaoDeObra => new ApontamentoDeMaoDeObraRepository(this);
+        public FichaDeAplicacaoDeInsumosRepository FichasDeAplicacaoDeInsumos => new FichaDeAplicacaoDeInsumosRepository(this);
 
         public void SubmitChanges()
         {
