@@ -20,9 +20,12 @@ namespace VeldeVik
         public static readonly Type[] Servicos =
         {
             typeof(EstoquesAPIService),
+            typeof(ImobilizadoAPIService),
             typeof(IrpfAPIService),
             typeof(FrotaAPIService),
             typeof(PackingAPIService),
+            typeof(VendasAPIService),
+            typeof(ControleAgricolaAPIService),
         };
 
         public static void Main(string[] args)

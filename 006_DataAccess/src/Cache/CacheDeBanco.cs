@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Domain.Administracao;
+using Domain.ContabilidadeGerencial;
 using Domain.Estoques;
 
 namespace DataAccess.Cache
@@ -14,5 +15,8 @@ namespace DataAccess.Cache
 
         /// <summary>Cópias dos parâmetros de sistema por nome; nulo = a recarregar.</summary>
         public Dictionary<string, ParametroDeSistemaBO> ParametrosDeSistema { get; set; }
+
+        /// <summary>Cópias dos clientes e fornecedores por Id; nulo = a recarregar.</summary>
+        public Dictionary<int, ClienteFornecedorBO> ClientesFornecedores { get; set; }
     }
 }
