@@ -371,6 +371,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AbastecimentosEEventosRespondemPelasRotasDoPrograma()
+        {
+            const string frota = "FrotaAPIService";
+            Entrada(new DateTime(2026, 3, 1), 100, 500);
+            var salvo = ServidorDeTeste.Posta(frota, "AbastecimentosDeCombustiveis/SalvaAbastecimento/" + Sessao, Abastecimento(new DateTime(2026, 3, 31, 9, 0, 0), 10)).Dados<AbastecimentoDeCombustivelDTO>();
+            Assert.Equal(50m, salvo.ValorTotal);
+            var periodo = ServidorDeTeste.Le(frota, "AbastecimentosDeCombustiveis/AbastecimentosDoPeriodo/" + Sessao + "/2026-03-01/2026-03-31T23:59:59").Dados<List<AbastecimentoDeCombustivelDTO>>();
+            Assert.Equal(new[] { salvo.Id }, periodo.Select(a => a.Id));
+            Assert.Equal(10m, ServidorDeTeste.Le(frota, "AbastecimentosDeCombustiveis/Abastecimento/" + Sessao + "/" + salvo.Id).Dados<AbastecimentoDeCombustivelDTO>().Quantidade);
+            Assert.True(ServidorDeTeste.Posta(frota, "AbastecimentosDeCombustiveis/ExcluiAbastecimento/" + Sessao, salvo.Id).IsSucesso);
+            Assert.Empty(Linhas<AbastecimentoDeCombustivelBO>());
+
+            TortaRix(ativa: false);
+            Assert.True(ServidorDeTeste.Posta(frota, "IntegracaoTortaRix/Sincroniza/" + Sessao, new { }).IsSucesso);
+            var evento = Assert.Single(ServidorDeTeste.Le(frota, "IntegracaoTortaRix/EventosDoDia/" + Sessao + "/" + DateTime.Today.ToString("yyyy-MM-dd")).Dados<List<EventoDeIntegracaoDTO>>());
+            Assert.Equal(3, ServidorDeTeste.Le(frota, "IntegracaoTortaRix/Evento/" + Sessao + "/" + evento.Id).Dados<EventoDeIntegracaoDTO>().NumeroDeItens);
+            Assert.Single(ServidorDeTeste.Le(frota, "IntegracaoTortaRix/ArvoreDeEventos/" + Sessao).Dados<ArvoreDeEventosDTO>().Anos);
+        }
+
+        [Fact]
         public void ParametrosDeIntegracaoSaoConsultadosEGravadosPeloPrograma()
         {
             var vazio = ServidorDeTeste.Le("FrotaAPIService", "IntegracaoNuntec/Parametros/" + Sessao).Dados<ParametrosDeIntegracaoNuntecDTO>();
