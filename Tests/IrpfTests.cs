@@ -10,6 +10,7 @@ using Domain.Administracao;
 using Domain.Compras;
 using Domain.ContabilidadeGerencial;
 using Domain.IRPF;
+using Domain.Vendas;
 using Newtonsoft.Json;
 using VeldeVik.services;
 using Xunit;
@@ -198,7 +199,7 @@ namespace Tests
             Assert.DoesNotContain(Lista(null), l => l.IdOrigem == 3);
         }
 
-        private void NotasDeEntrada()
+        private void NotasFiscais()
         {
             banco.Le(r =>
             {
@@ -223,6 +224,22 @@ namespace Tests
                 r.NotasFiscaisDeCompra.SalvaNota(Nota(10, "55", "2026-03-10", Item(8000m, 960m, 300m), Item(4000m, 480m, 200m)));
                 r.NotasFiscaisDeCompra.SalvaNota(Nota(11, "SE", "2026-03-11", Item(900m, 0m, 0m)));
                 r.NotasFiscaisDeCompra.SalvaNota(Nota(12, "55", "2026-04-01", Item(700m, 84m, 0m)));
+                NotaFiscalDeSaidaBO.Item Venda(string cst, int cfop, decimal aliquota, decimal valor) => new NotaFiscalDeSaidaBO.Item
+                {
+                    CstIcms = cst, CfopSaida = cfop, AliquotaIcms = aliquota, ValorTotal = valor, ValorLiquido = valor,
+                    ValorBcIcms = aliquota > 0 ? valor : 0, ValorIcms = valor * aliquota / 100
+                };
+                db.Tabela<NotaFiscalDeSaidaBO>().Add(new NotaFiscalDeSaidaBO
+                {
+                    Id = 1, IdEmpresa = 1, IdCliente = 1, TipoDeNotaFiscal = 1, SituacaoNFe = "Autorizada", SerieNotaFiscal = "1", NumeroNotaFiscal = 501,
+                    DataDeEmissao = new DateTime(2026, 3, 20), DataDeSaida = new DateTime(2026, 3, 20),
+                    Itens = { Venda("000", 5101, 12, 10000m), Venda("000", 5101, 12, 5000m), Venda("040", 5102, 0, 2000m) }
+                });
+                db.Tabela<NotaFiscalDeSaidaBO>().Add(new NotaFiscalDeSaidaBO
+                {
+                    Id = 2, IdEmpresa = 1, IdCliente = 1, TipoDeNotaFiscal = 1, SituacaoNFe = "Cancelada", SerieNotaFiscal = "1", NumeroNotaFiscal = 502,
+                    DataDeEmissao = new DateTime(2026, 3, 21), Itens = { Venda("000", 5101, 12, 100m) }
+                });
                 r.SubmitChanges();
                 return 0;
             });
@@ -236,18 +253,21 @@ namespace Tests
         [Fact]
         public void ExportacaoDaEfdGeraOArquivoDoMesComAsNotasDaEmpresaEGuardaAExportacao()
         {
-            NotasDeEntrada();
+            NotasFiscais();
 
             var exportacao = Exporta().Dados<ExportacaoEFDDTO>();
             var linhas = exportacao.Conteudo.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             Assert.StartsWith("|0000|020|0|01032026|31032026|AGRO LTDA|12345678000195||PR|90123|4104808|", linhas[0]);
             Assert.Contains("|0150|1|FORNECEDOR|01058|98765432000198|", exportacao.Conteudo);
-            var c100 = linhas.Single(l => l.StartsWith("|C100|")).Split('|');
+            var c100 = linhas.First(l => l.StartsWith("|C100|")).Split('|');
             Assert.Equal(new[] { "0", "1", "55", "10", "12500,00", "12000,00", "0", "500,00", "12000,00", "1440,00" },
                 new[] { c100[2], c100[3], c100[5], c100[8], c100[12], c100[16], c100[17], c100[18], c100[21], c100[22] });
-            Assert.Contains("|E110|0,00|0,00|0,00|0,00|1440,00|0,00|1440,00|0,00|0,00|0,00|0,00|0,00|1440,00|0,00|", linhas);
-            Assert.Contains("|C990|3|", linhas);
+            Assert.StartsWith("|C100|1|0|1|55|00|1|501||20032026|20032026|17000,00|0|", linhas[9]);
+            Assert.Equal(new[] { "|C190|000|5101|12,00|15000,00|15000,00|1800,00|0,00|0,00|0,00|0,00||", "|C190|040|5102|0,00|2000,00|0,00|0,00|0,00|0,00|0,00|0,00||" }, linhas.Skip(10).Take(2));
+            Assert.StartsWith("|C100|1|0||55|02|1|502|", linhas[12]);
+            Assert.Contains("|E110|1800,00|0,00|1800,00|0,00|1440,00|0,00|1440,00|0,00|0,00|360,00|0,00|360,00|0,00|0,00|", linhas);
+            Assert.Contains("|C990|7|", linhas);
             Assert.Contains("|9900|9900|" + (linhas.Count(l => l.StartsWith("|9900|"))) + "|", linhas);
             Assert.Equal("|9999|" + linhas.Length + "|", linhas.Last());
 
@@ -262,7 +282,7 @@ namespace Tests
         [Fact]
         public void ExportacaoDaEfdRecusaPeriodoDeMaisDeUmMesEEmpresaSemInscricao()
         {
-            NotasDeEntrada();
+            NotasFiscais();
             Assert.Equal("O período da EFD deve estar dentro de um mês!", Exporta("2026-04-30").Mensagem);
             banco.Le(r => WorkingUnit.GetDb().Banco.Tabela<InscricaoEstadualBO>().Single().Ativa = false);
             Assert.Equal("A empresa não tem inscrição estadual ativa!", Exporta().Mensagem);

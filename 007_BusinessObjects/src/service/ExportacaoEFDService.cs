@@ -8,13 +8,16 @@ using DataTransfer.DTO;
 using Domain.Compras;
 using Domain.ContabilidadeGerencial;
 using Domain.IRPF;
+using Domain.Vendas;
 
 namespace BusinessObjects.service
 {
     /// <summary>
     /// Gera o arquivo da EFD ICMS/IPI (registros separados por "|") de um mês da empresa, com os
-    /// documentos fiscais gravados: bloco 0 (empresa e participantes), bloco C (notas modelos 01, 1B,
-    /// 04, 55 e 65), bloco E (apuração do ICMS: créditos das entradas, débitos das saídas) e bloco 9;
+    /// documentos fiscais gravados: bloco 0 (empresa e participantes), bloco C (notas de fornecedores dos
+    /// modelos 01, 1B, 04, 55 e 65 pela data de entrada; NF-e emitidas autorizadas ou canceladas, pela data
+    /// de emissão, com o resumo por CST, CFOP e alíquota), bloco E (apuração do ICMS: créditos das entradas,
+    /// débitos das saídas) e bloco 9;
     /// os demais blocos vão abertos e fechados sem dados.
     /// </summary>
     public class ExportacaoEFDService
@@ -39,7 +42,12 @@ namespace BusinessObjects.service
             var entradas = repositorio.NotasFiscaisDeCompra.ListaNotasDoPeriodo(empresa.Id, dto.DataInicial, dto.DataFinal)
                 .Where(n => ModelosDoBlocoC.Contains(n.CodigoDocumentoFiscalIcms))
                 .OrderBy(n => n.DataDeEntrada).ThenBy(n => n.NumeroNotaFiscal).ToList();
-            var participantes = entradas.Select(n => n.IdFornecedor).Distinct()
+            var emitidas = repositorio.NotasFiscaisDeSaida.ListaNotas()
+                .Where(n => n.IdEmpresa == empresa.Id && (n.SituacaoNFe == "Autorizada" || n.SituacaoNFe == "Cancelada"))
+                .Where(n => n.DataDeEmissao.Date >= dto.DataInicial.Date && n.DataDeEmissao.Date <= dto.DataFinal.Date)
+                .OrderBy(n => n.DataDeEmissao).ThenBy(n => n.NumeroNotaFiscal).ToList();
+            var autorizadas = emitidas.Where(n => n.SituacaoNFe == "Autorizada").ToList();
+            var participantes = entradas.Select(n => n.IdFornecedor).Concat(autorizadas.Select(n => n.IdCliente)).Distinct()
                 .Select(id => repositorio.ClientesFornecedores.Consulta(id)).Where(p => p != null).OrderBy(p => p.Id).ToList();
             var isRetificadora = WorkingUnit.GetDb().Banco.Tabela<ExportacaoEFDBO>()
                 .Any(e => e.IdEmpresa == empresa.Id && e.DataInicial.Date == dto.DataInicial.Date);
@@ -58,14 +66,17 @@ namespace BusinessObjects.service
             FechaBloco("0");
 
             BlocoSemDados("B");
-            Registro("C001", entradas.Any() ? "0" : "1");
+            Registro("C001", entradas.Any() || emitidas.Any() ? "0" : "1");
             foreach (var nota in entradas)
+                RegistroC100(nota);
+            foreach (var nota in emitidas)
                 RegistroC100(nota);
             FechaBloco("C");
             BlocoSemDados("D");
 
-            var creditos = entradas.SelectMany(n => n.Itens).Sum(i => i.Icms?.ValorDoTributo ?? 0);
-            var debitos = 0m;
+            var creditos = entradas.SelectMany(n => n.Itens).Sum(i => i.Icms?.ValorDoTributo ?? 0)
+                + autorizadas.Where(n => n.IsEntrada).SelectMany(n => n.Itens).Sum(i => i.ValorIcms);
+            var debitos = autorizadas.Where(n => n.IsSaida).SelectMany(n => n.Itens).Sum(i => i.ValorIcms);
             Registro("E001", "0");
             Registro("E100", Data(dto.DataInicial), Data(dto.DataFinal));
             Registro("E110", Valor(debitos), Valor(0), Valor(debitos), Valor(0), Valor(creditos), Valor(0), Valor(creditos), Valor(0), Valor(0),
@@ -99,6 +110,30 @@ namespace BusinessObjects.service
                 frete > 0 ? "0" : "9", Valor(frete), Valor(Soma(i => i.ValorSeguro)), Valor(Soma(i => i.ValorOutrasDespesas)),
                 Valor(Tributo(i => i.Icms, true)), Valor(Tributo(i => i.Icms)), Valor(Tributo(i => i.IcmsSt, true)), Valor(Tributo(i => i.IcmsSt)),
                 Valor(Tributo(i => i.Ipi)), Valor(Tributo(i => i.Pis)), Valor(Tributo(i => i.Cofins)), Valor(Tributo(i => i.PisSt)), Valor(Tributo(i => i.CofinsSt)));
+        }
+
+        /// <summary>NF-e emitida pela empresa; a cancelada leva só a identificação, a autorizada os totais e o C190.</summary>
+        private void RegistroC100(NotaFiscalDeSaidaBO nota)
+        {
+            var operacao = nota.IsSaida ? "1" : "0";
+            if (nota.SituacaoNFe == "Cancelada")
+            {
+                Registro("C100", operacao, "0", "", "55", "02", nota.SerieNotaFiscal, nota.NumeroNotaFiscal.ToString(), nota.ChaveDeAcesso,
+                    "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "");
+                return;
+            }
+            decimal Soma(Func<NotaFiscalDeSaidaBO.Item, decimal> valor) => nota.Itens.Sum(valor);
+            Registro("C100", operacao, "0", nota.IdCliente.ToString(), "55", "00", nota.SerieNotaFiscal, nota.NumeroNotaFiscal.ToString(),
+                nota.ChaveDeAcesso, Data(nota.DataDeEmissao), Data(nota.DataDeSaida), Valor(nota.ValorLiquido),
+                nota.Duplicatas.Any(d => d.DataVencimento.Date > nota.DataDeEmissao.Date) ? "1" : "0", Valor(Soma(i => i.ValorDesconto)), Valor(0),
+                Valor(Soma(i => i.ValorTotal)), (nota.ModalidadeFrete ?? 9).ToString(), Valor(Soma(i => i.ValorFrete)), Valor(Soma(i => i.ValorSeguro)),
+                Valor(Soma(i => i.ValorOutrasDespesas)), Valor(Soma(i => i.ValorBcIcms)), Valor(Soma(i => i.ValorIcms)), Valor(Soma(i => i.ValorBcIcmsSt)),
+                Valor(Soma(i => i.ValorIcmsSt)), Valor(Soma(i => i.ValorIpi)), Valor(Soma(i => i.ValorPis)), Valor(Soma(i => i.ValorCofins)),
+                Valor(Soma(i => i.ValorPisSt)), Valor(Soma(i => i.ValorCofinsSt)));
+            foreach (var grupo in nota.Itens.GroupBy(i => new { Cst = i.CstIcms ?? i.Csosn, i.CfopSaida, i.AliquotaIcms }))
+                Registro("C190", grupo.Key.Cst, grupo.Key.CfopSaida?.ToString(), Valor(grupo.Key.AliquotaIcms), Valor(grupo.Sum(i => i.ValorLiquido)),
+                    Valor(grupo.Sum(i => i.ValorBcIcms)), Valor(grupo.Sum(i => i.ValorIcms)), Valor(grupo.Sum(i => i.ValorBcIcmsSt)),
+                    Valor(grupo.Sum(i => i.ValorIcmsSt)), Valor(0), Valor(grupo.Sum(i => i.ValorIpi)), "");
         }
 
         private void Registro(string registro, params string[] campos)
