@@ -31,6 +31,7 @@ namespace VeldeVik
             typeof(VendasAPIService),
             typeof(ControleAgricolaAPIService),
             typeof(IntegracaoAPIService),
+            typeof(MobileAPIService),
         };
 
         public static void Main(string[] args)
