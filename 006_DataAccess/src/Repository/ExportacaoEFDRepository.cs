@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using DataAccess.Context;
 using Domain.IRPF;
 
@@ -8,6 +10,12 @@ namespace DataAccess.Repository
     {
         public ExportacaoEFDRepository(Repositorio repositorio) : base(repositorio)
         {
+        }
+
+        /// <summary>Verdadeiro quando o período da empresa já foi exportado.</summary>
+        public bool IsExportado(int idEmpresa, DateTime dataInicial)
+        {
+            return Tabela.Any(e => e.IdEmpresa == idEmpresa && e.DataInicial.Date == dataInicial.Date);
         }
 
         public void SalvaExportacao(ExportacaoEFDBO exportacao)

@@ -7,7 +7,6 @@ using DataAccess.Context;
 using DataTransfer.DTO;
 using Domain.Compras;
 using Domain.ContabilidadeGerencial;
-using Domain.IRPF;
 using Domain.Vendas;
 
 namespace BusinessObjects.service
@@ -49,8 +48,7 @@ namespace BusinessObjects.service
             var autorizadas = emitidas.Where(n => n.SituacaoNFe == "Autorizada").ToList();
             var participantes = entradas.Select(n => n.IdFornecedor).Concat(autorizadas.Select(n => n.IdCliente)).Distinct()
                 .Select(id => repositorio.ClientesFornecedores.Consulta(id)).Where(p => p != null).OrderBy(p => p.Id).ToList();
-            var isRetificadora = WorkingUnit.GetDb().Banco.Tabela<ExportacaoEFDBO>()
-                .Any(e => e.IdEmpresa == empresa.Id && e.DataInicial.Date == dto.DataInicial.Date);
+            var isRetificadora = repositorio.ExportacoesEFD.IsExportado(empresa.Id, dto.DataInicial);
             var endereco = inscricao.Endereco ?? new EnderecoBO();
 
             Registro("0000", (dto.DataInicial.Year - 2006).ToString("000"), isRetificadora ? "1" : "0", Data(dto.DataInicial), Data(dto.DataFinal),
