@@ -19,6 +19,7 @@ namespace VeldeVik
         public static readonly Type[] Servicos =
         {
             typeof(EstoquesAPIService),
+            typeof(GraosService),
         };
 
         public static void Main(string[] args)

@@ -188,6 +188,63 @@ namespace VeldeVik.services
             }
         }
 
+        public IdentificadorDTO SalvaRomaneio(string sessionId, Romaneio romaneio)
+        {
+            SessionController.ValidateSession(sessionId);
+
+            try
+            {
+                WorkingUnit.Init(sessionId);
+                WorkingUnit.StartTransaction();
+
+                Repositorio repositorio = new Repositorio();
+
+                if (romaneio.Id != 0 && repositorio.Romaneios.Consulta(romaneio.Id) == null)
+                    throw new Exception("Romaneio não encontrado!");
+
+                var acao = romaneio.Id == 0 ? "INCLUSÃO" : "ALTERAÇÃO";
+
+                repositorio.Romaneios.SalvaRomaneio(romaneio);
+
+                repositorio.SubmitChanges();
+
+                var movimentosAnteriores = repositorio.MovimentosDeEstoque.ListaMovimentos("Romaneio", romaneio.Id).ToList();
+
+                repositorio.MovimentosDeEstoque.ExcluiMovimentos("Romaneio", romaneio.Id);
+
+                var itemDeEstoque = repositorio.ItensDeEstoque.Consulta(romaneio.IdItemDeEstoque);
+
+                if (itemDeEstoque == null)
+                    throw new Exception("Item de estoque não encontrado!");
+
+                var saldoDeEstoque = romaneio.IdLocalOrigem.HasValue ? repositorio.SaldosDeEstoque.ConsultaSaldo(romaneio.IdLocalOrigem.Value, romaneio.IdItemDeEstoque,
+                    romaneio.Lote == null ? (int?)null : romaneio.Lote.Id, romaneio.DataDaSaida) : new SaldoDeEstoqueDTO();
+
+                var movimentosDeEstoque = GeraMovimentoDeEstoqueParaSaidaDeOrigemEEntradaEmDestino(repositorio, itemDeEstoque, saldoDeEstoque, romaneio);
+
+                repositorio.MovimentosDeEstoque.SalvaMovimentos(movimentosDeEstoque);
+
+                repositorio.SubmitChanges();
+
+                repositorio.SaldosDeEstoque.Valida(movimentosAnteriores.Concat(movimentosDeEstoque));
+
+                new TransacaoRealizadaService().Salva(sessionId, "ROMANEIOS", acao, romaneio.Id);
+
+                WorkingUnit.CommitTransaction();
+
+                return romaneio.Identificador;
+            }
+            catch (Exception)
+            {
+                WorkingUnit.RollbackTransaction();
+                throw;
+            }
+            finally
+            {
+                WorkingUnit.FinalizeWork();
+            }
+        }
+
         /// <summary>
         /// Saves a batch of inbound loads in one transaction. The order is loads, then stock
         /// movements, then field-entry and freight accounting entries, then the income tax update
