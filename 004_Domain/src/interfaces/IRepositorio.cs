@@ -40,5 +40,8 @@ namespace Domain.interfaces
         ImovelRuralRepository ImoveisRurais { get; }
         TabelaDeClassificacaoDeGraosRepository TabelasDeClassificacaoDeGraos { get; }
         CustoEstimadoDeProdutoAgricolaRepository CustosEstimadosDeProdutosAgricolas { get; }
+        LancamentoContabilRepository LancamentosContabeis { get; }
+        PackingHouseRepository PackingHouses { get; }
+        FichaTecnicaPackingRepository FichasTecnicasPacking { get; }
     }
 }
