@@ -20,6 +20,7 @@ namespace VeldeVik
         public static readonly Type[] Servicos =
         {
             typeof(EstoquesAPIService),
+            typeof(IrpfAPIService),
             typeof(FrotaAPIService),
             typeof(PackingAPIService),
             typeof(GraosService),
