@@ -23,6 +23,7 @@ namespace VeldeVik
             typeof(IrpfAPIService),
             typeof(FrotaAPIService),
             typeof(PackingAPIService),
+            typeof(VendasAPIService),
             typeof(GraosService),
         };
 
