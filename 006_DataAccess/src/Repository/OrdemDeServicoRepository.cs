@@ -71,5 +71,15 @@ namespace DataAccess.Repository
         {
             Apontamentos.RemoveAll(a => a.Id == id);
         }
+
+        public List<OrdemDeServicoBO.MaquinaBO> ListaMaquinasRelacionadasAItemDeImobilizado(int idItemDeImobilizado)
+        {
+            return Tabela.SelectMany(o => o.Maquinas).Where(m => m.IdItemDeImobilizado == idItemDeImobilizado).ToList();
+        }
+
+        public List<OrdemDeServicoBO.ApontamentoBO> ListaApontamentosRelacionadosAItemDeImobilizado(int idItemDeImobilizado)
+        {
+            return Apontamentos.Where(a => a.IdItemDeImobilizado == idItemDeImobilizado).ToList();
+        }
     }
 }
