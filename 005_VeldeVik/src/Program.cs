@@ -26,6 +26,7 @@ namespace VeldeVik
             typeof(PackingAPIService),
             typeof(VendasAPIService),
             typeof(ControleAgricolaAPIService),
+            typeof(MobileAPIService),
             typeof(GraosService),
         };
 
