@@ -32,6 +32,7 @@ namespace VeldeVik
             typeof(ControleAgricolaAPIService),
             typeof(IntegracaoAPIService),
             typeof(MobileAPIService),
+            typeof(GraosService),
         };
 
         public static void Main(string[] args)
