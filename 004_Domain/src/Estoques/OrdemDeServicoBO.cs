@@ -43,6 +43,9 @@ namespace Domain.Estoques
         public List<LavouraDaOrdemBO> Lavouras { get; set; } = new List<LavouraDaOrdemBO>();
         public List<InsumoBO> Insumos { get; set; } = new List<InsumoBO>();
 
+        /// <summary>Máquinas (itens do imobilizado) da ordem.</summary>
+        public List<MaquinaBO> Maquinas { get; set; } = new List<MaquinaBO>();
+
         [JsonIgnore]
         public decimal AreaTotal
         {
@@ -249,6 +252,12 @@ namespace Domain.Estoques
             public int IdItemDeEstoque { get; set; }
             public decimal Dose { get; set; }
             public decimal Quantidade { get; set; }
+        }
+
+        public class MaquinaBO
+        {
+            public int Id { get; set; }
+            public int IdItemDeImobilizado { get; set; }
         }
 
         /// <summary>
