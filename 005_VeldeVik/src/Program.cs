@@ -27,6 +27,7 @@ namespace VeldeVik
             typeof(VendasAPIService),
             typeof(ControleAgricolaAPIService),
             typeof(MobileAPIService),
+            typeof(GraosService),
         };
 
         public static void Main(string[] args)
