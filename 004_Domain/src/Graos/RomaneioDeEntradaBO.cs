@@ -71,8 +71,8 @@ namespace Domain.Graos
             {
                 var tabela = Repositorio.TabelasDeClassificacaoDeGraos.ConsultaTabela(IdTabelaDeClassificacao.Value)
                     ?? throw new InvalidOperationException("Tabela de classificação não encontrada!");
-                DescontoDeUmidade = Math.Round(PesoLiquido * tabela.PercentualDeDesconto("UMIDADE", Umidade) / 100, 0);
-                DescontoDeImpureza = Math.Round(PesoLiquido * tabela.PercentualDeDesconto("IMPUREZA", Impureza) / 100, 0);
+                DescontoDeUmidade = Math.Round(PesoLiquido * tabela.PercentualDeDesconto("UMIDADE", Umidade) / 100, 0, MidpointRounding.AwayFromZero);
+                DescontoDeImpureza = Math.Round(PesoLiquido * tabela.PercentualDeDesconto("IMPUREZA", Impureza) / 100, 0, MidpointRounding.AwayFromZero);
             }
             PesoLiquidoFinal = PesoLiquido - DescontoDeUmidade - DescontoDeImpureza;
         }
