@@ -164,9 +164,8 @@ namespace Tests
             Assert.True(servico.SalvaContaDebitoDepreciacao(Sessao, Corpo(new AlteracaoDeContaContabilDeImobilizadoDTO { IdsItens = new List<int> { 2, 3 }, IdConta = 7 })).IsSucesso);
             Assert.True(servico.SalvaContaCreditoDepreciacao(Sessao, Corpo(new AlteracaoDeContaContabilDeImobilizadoDTO { IdsItens = new List<int> { 3 }, IdConta = 8 })).IsSucesso);
 
-            // Um item inexistente, uma taxa acima de 100% ou uma conta inexistente não mudam nada.
+            // Um item inexistente ou uma conta inexistente não mudam nada.
             Assert.False(servico.SalvaTaxaDeValorResidual(Sessao, Corpo(new AlteracaoDeTaxaDeValorResidualDTO { IdsItens = new List<int> { 3, 9 }, Taxa = 5 })).IsSucesso);
-            Falha(servico.SalvaTaxaDeValorResidual(Sessao, Corpo(new AlteracaoDeTaxaDeValorResidualDTO { IdsItens = new List<int> { 3 }, Taxa = 101 })), "A taxa de valor residual deve estar entre 0 e 100%!");
             Assert.False(servico.SalvaContaCreditoDepreciacao(Sessao, Corpo(new AlteracaoDeContaContabilDeImobilizadoDTO { IdsItens = new List<int> { 3 }, IdConta = 99 })).IsSucesso);
 
             var itens = new[] { 1, 2, 3 }.Select(Le<ItemDeImobilizadoBO>).ToList();

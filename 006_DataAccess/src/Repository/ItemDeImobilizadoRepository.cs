@@ -34,11 +34,9 @@ namespace DataAccess.Repository
             Remove(id);
         }
 
-        /// <summary>Grava a taxa (de 0 a 100%) em todos os itens.</summary>
+        /// <summary>Grava a taxa em todos os itens.</summary>
         public void SalvaTaxaDeValorResidual(AlteracaoDeTaxaDeValorResidualDTO alteracao)
         {
-            if (alteracao.Taxa < 0 || alteracao.Taxa > 100)
-                throw new InvalidOperationException("A taxa de valor residual deve estar entre 0 e 100%!");
             Existentes(alteracao.IdsItens).ForEach(i => i.TaxaDeValorResidual = alteracao.Taxa);
         }
 
