@@ -83,8 +83,10 @@ namespace NFeX
             var protNFe = Protocolo(tpAmb, chave, "100", "Autorizado o uso da NF-e", nProt);
             var nfeProc = new XElement(Nfe + "nfeProc", new XAttribute("versao", "4.00"),
                 new XElement(Nfe + "NFe", infNFe.Parent.Elements().Select(Renomeia)), protNFe);
-            Directory.CreateDirectory(DiretorioXmlDestinatario);
-            File.WriteAllText(DiretorioXmlDestinatario + "\\" + chave + "-nfe.xml", nfeProc.ToString(SaveOptions.DisableFormatting));
+            // the folders come with Windows separators, as the component's callers write them
+            var arquivo = (DiretorioXmlDestinatario + "\\" + chave + "-nfe.xml").Replace('\\', Path.DirectorySeparatorChar);
+            Directory.CreateDirectory(Path.GetDirectoryName(arquivo));
+            File.WriteAllText(arquivo, nfeProc.ToString(SaveOptions.DisableFormatting));
             return Retorno("104", "Lote processado", protNFe);
         }
 

@@ -301,6 +301,7 @@ namespace VeldeVik.services
                         var lancamentoBaixa = notaFiscal.ContabilizaEntradasEmEstoque();
                         repositorio.LancamentosContabeis.Salva(lancamentoBaixa);
                         repositorio.SubmitChanges();
+                        lockControl.DesbloqueiaFichas(chaves);
                     }
                 }
 
