@@ -300,6 +300,12 @@ namespace Tests
             Assert.Equal((50m, 350m), Saldo(Deposito, Diesel));
             Assert.Equal(350m, Lancamentos("Apontamento de OS").Single().Partidas[0].ValorDebito);
 
+            // Sem combustível, a saída e o lançamento anteriores saem; sem lançamento, o local muda.
+            Assert.True(servico.SalvaApontamentoDeOperacao(Sessao, Corpo(Abastecimento(id, idOrdem, 0, Deposito))).IsSucesso);
+            Assert.Equal((100m, 700m), Saldo(Deposito, Diesel));
+            Assert.Empty(Lancamentos("Apontamento de OS"));
+            Assert.True(servico.SalvaApontamentoDeOperacao(Sessao, Corpo(Abastecimento(id, idOrdem, 0, Posto))).IsSucesso);
+
             Falha(servico.SalvaApontamentoDeOperacao(Sessao, Corpo(Abastecimento(0, idOrdem, 60, null))), "Informe o combustível, o local de abastecimento e o término");
             Falha(servico.SalvaApontamentoDeOperacao(Sessao, Corpo(Abastecimento(0, idOrdem, 60, Posto, new DateTime(2026, 12, 11, 6, 0, 0)))), "anterior ao início");
             Falha(servico.ExcluiApontamentosDeOperacoes(Sessao, Corpo(new[] { 99 })), "Apontamentos não encontrados!");

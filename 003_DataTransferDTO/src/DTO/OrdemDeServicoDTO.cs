@@ -26,6 +26,7 @@ namespace DataTransfer.DTO
         public string SituacaoDePagamento { get; set; }
         public List<LavouraDTO> Lavouras { get; set; } = new List<LavouraDTO>();
         public List<InsumoDTO> Insumos { get; set; } = new List<InsumoDTO>();
+        public List<int> IdsItensDeImobilizado { get; set; } = new List<int>();
 
         public class LavouraDTO
         {

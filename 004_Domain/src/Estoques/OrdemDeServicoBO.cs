@@ -134,6 +134,7 @@ namespace Domain.Estoques
             SituacaoDePagamento = dto.SituacaoDePagamento;
             IdUsuario = idUsuario;
             Lavouras = lavouras.Select(l => new LavouraDaOrdemBO { IdLavoura = l.IdLavoura, Area = l.Area }).ToList();
+            Maquinas = (dto.IdsItensDeImobilizado ?? new List<int>()).Distinct().Select(i => new MaquinaBO { Id = Maquinas.FirstOrDefault(m => m.IdItemDeImobilizado == i)?.Id ?? 0, IdItemDeImobilizado = i }).ToList();
             Insumos = insumos.Select(i => new InsumoBO
             {
                 Id = Insumos.FirstOrDefault(a => a.IdItemDeEstoque == i.IdItemDeEstoque)?.Id ?? 0,

@@ -347,7 +347,7 @@ namespace VeldeVik.services
 
         /// <summary>
         /// Saves a fuel or operation entry on a work order. When an existing entry changes its fuel
-        /// or its fuelling location, the earlier stock movement and accounting entry are removed
+        /// or its fuelling location, or has no fuel quantity any more, the earlier stock movement and accounting entry are removed
         /// before the new ones are posted, so the old item and location are not left charged.
         /// </summary>
         public ApiResponseDTO SalvaApontamentoDeOperacao(string sessionId, Stream inputStream)
@@ -376,14 +376,15 @@ namespace VeldeVik.services
                 var localDeAbastecimentoAlterado = apontamento.IdLocalDeAbastecimento.HasValue &&
                                                    apontamento.IdLocalDeAbastecimento !=
                                                    dadosDoApontamento.IdLocalDeAbastecimento;
-                if (apontamentoAlteracao && (combustivelAlterado || localDeAbastecimentoAlterado))
+                if (apontamentoAlteracao && (combustivelAlterado || localDeAbastecimentoAlterado || dadosDoApontamento.QuantidadeDeCombustivel <= 0))
                 {
                     // The earlier accounting entry is looked up by origin name and entry id. Its
                     // reference date must pass the validator before anything is removed, so
-                    // entries in a period the validator rejects stay untouched.
+                    // entries in a period the validator rejects stay untouched. An entry saved with no
+                    // fuel quantity has none.
                     var lancamentoAnterior = db.LancamentosContabeis.Consulta("Apontamento de OS", apontamento.Id);
                     var lancamentoValidator = new LancamentoContabilValidator(db);
-                    lancamentoValidator.Valida(lancamentoAnterior.DataReferencia.Value);
+                    if (lancamentoAnterior != null) lancamentoValidator.Valida(lancamentoAnterior.DataReferencia.Value);
                     db.MovimentosDeEstoque.ExcluiMovimentos("Apontamento de OS", apontamento.Id);
                     db.LancamentosContabeis.Exclui("Apontamento de OS", apontamento.Id);
                     // Submitted before Atualiza so the removals are in the database before the new

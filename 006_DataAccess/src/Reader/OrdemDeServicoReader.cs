@@ -59,6 +59,7 @@ namespace DataAccess.Reader
                 IdOrdemDeCompra = ordem.IdOrdemDeCompra,
                 SituacaoDePagamento = ordem.SituacaoDePagamento,
                 Lavouras = ordem.Lavouras.Select(l => new OrdemDeServicoDTO.LavouraDTO { IdLavoura = l.IdLavoura, Nome = NomesDeCadastros.Lavoura(l.IdLavoura), Area = l.Area }).ToList(),
+                IdsItensDeImobilizado = ordem.Maquinas.Select(m => m.IdItemDeImobilizado).ToList(),
                 Insumos = ordem.Insumos.Select(i => new OrdemDeServicoDTO.InsumoDTO { Id = i.Id, IdItemDeEstoque = i.IdItemDeEstoque, Nome = NomesDeCadastros.Item(i.IdItemDeEstoque), Dose = i.Dose, Quantidade = i.Quantidade }).ToList()
             };
         }
