@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace Constants.VO
 {
     /// <summary>Situações tributárias do ICMS (CST).</summary>
@@ -23,6 +26,11 @@ namespace Constants.VO
         private CstIcmsVO(string codigo)
         {
             Codigo = codigo;
+        }
+
+        public static List<string> Codigos()
+        {
+            return new List<CstIcmsVO> { TributadaIntegralmente00, IcmsCobradoAnteriormentePorSubstituicao, TributacaoMonofasica02, ComRedDaBcMaisCobCobradoAnteriormentePorSubstituicaoTributaria10, ComRedDaBc20, ComRedDaBc30, Isenta40, NaoTributada41, IcmsSuspenso50ou51sem, IcmsSuspenso50ou51comRed, ICMSCobradoAnteriormenteComSubtituicao60, TributacaoMonofasica61, ComRedDaBcDoIcmsProprio70, Outras90 }.Select(c => c.Codigo).Distinct().ToList();
         }
     }
 }
