@@ -24,6 +24,11 @@ namespace Tests
             return endereco;
         });
 
+        public static string EnderecoBase
+        {
+            get { return Endereco.Value; }
+        }
+
         /// <summary>POST do corpo em JSON a {Serviço}.svc/{caminho}.</summary>
         public static ApiResponseDTO Posta(string servico, string caminho, object corpo)
         {
