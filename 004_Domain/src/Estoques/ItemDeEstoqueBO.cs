@@ -24,6 +24,18 @@ namespace Domain.Estoques
 
         public bool IsProdutoAgricola { get; set; }
 
+        public bool Ativo { get; set; } = true;
+
+        /// <summary>Marcado por quem altera o item ao lançar um documento, para que ele seja gravado.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public bool IsChanged { get; set; }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public UnidadeDeMedidaBO Unidade
+        {
+            get { return IdUnidadeDeMedida == null ? null : Repositorio.UnidadesDeMedida.ConsultaUnidade(IdUnidadeDeMedida.Value); }
+        }
+
         /// <summary>Dados fiscais da NF-e: NCM, CEST, origem da mercadoria ("0" a "8") e a unidade tributável (sem ela, a do item).</summary>
         public string CodigoNcm { get; set; }
         public string Cest { get; set; }

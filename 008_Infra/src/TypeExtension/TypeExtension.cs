@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text;
 
 namespace Infra.TypeExtension
 {
@@ -57,6 +59,27 @@ namespace Infra.TypeExtension
         public static string ToSeparatedString<T>(this IEnumerable<T> valores, string separador)
         {
             return string.Join(separador, valores);
+        }
+
+        /// <summary>
+        /// O mesmo texto: uma string .NET não tem codificação; a codificação é a de quem grava os
+        /// bytes (ToMemoryStream grava UTF-8).
+        /// </summary>
+        public static string ChangeEncodingTo(this string valor, Encoding codificacao)
+        {
+            return valor;
+        }
+
+        /// <summary>Os bytes UTF-8 do texto, na posição 0.</summary>
+        public static MemoryStream ToMemoryStream(this string valor)
+        {
+            return new MemoryStream(Encoding.UTF8.GetBytes(valor ?? ""));
+        }
+
+        /// <summary>Verdadeiro quando o texto tem só dígitos.</summary>
+        public static bool IsNumeric(this string valor)
+        {
+            return !string.IsNullOrEmpty(valor) && valor.All(char.IsDigit);
         }
 
         /// <summary>Dias inteiros de uma data até a outra (datas sem hora).</summary>

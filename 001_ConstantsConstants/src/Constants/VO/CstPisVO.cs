@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace Constants.VO
 {
     /// <summary>Situações tributárias do PIS.</summary>
@@ -18,6 +21,11 @@ namespace Constants.VO
         private CstPisVO(string codigo)
         {
             Codigo = codigo;
+        }
+
+        public static List<string> Codigos()
+        {
+            return new List<CstPisVO> { AliquotaNormalOperacaoTributavel01, AliquotaNormalOperacaoTributavelNcmExterceoes02, CalculoPelaQuantidadeDeProdutos03, OperacaoIsenta04, OperacaoComSuspensao05, OperacaoAliquotaZero06, OperacaoSemIncidencia07, OutrasOperacoesDeSaida08, ExigibilidadeSuspensaPisCobradoDeSubstituicaoTributaria09 }.Select(c => c.Codigo).Distinct().ToList();
         }
     }
 }
