@@ -105,5 +105,30 @@ namespace Tests
             servico.NFe.Ambiente = NFeX.Ambiente.akProducao;
             Assert.Equal("252", ((TProtNFe)servico.TransmiteNFe(xml).Item).infProt.cStat);
         }
+
+        [Fact]
+        public void TransmissaoConfereParametroDeIbsCbsEmitenteEDestinatarioAntesDoComponente()
+        {
+            var nota = NotaDeVenda();
+            nota.DataDeEmissao = DateTime.Today.AddDays(-7);
+            var id = vendas.SalvaNota(nota);
+            string transmite() => vendas.Servico.TransmiteNFe(vendas.Sessao, Corpo(new DataTransfer.DTO.EnvelopeArquivoXmlDTO { Id = id, ArquivoXml = "<NFe/>" })).Mensagem;
+            void altera(Action<Repositorio> alteracao) => vendas.Banco.Le(r => { alteracao(r); r.SubmitChanges(); return 0; });
+
+            vendas.Inclui(new Domain.Administracao.ParametroDeSistemaBO { Id = 1, Nome = "IBS_CBS_HABILITADO_NFE", Valor = "S" });
+            Assert.Equal("IBS/CBS não informado!", transmite());
+            altera(r => WorkingUnit.GetDb().Banco.Tabela<Domain.Administracao.ParametroDeSistemaBO>().Clear());
+            altera(r => r.InscricoesEstaduais.Consulta(1).IsEmissaoDeNFeHabilitada = false);
+            Assert.Equal("Inscrição estadual não habilitada para emissão de NFe!", transmite());
+            altera(r => r.InscricoesEstaduais.Consulta(1).IsEmissaoDeNFeHabilitada = true);
+            altera(r => r.Empresas.ConsultaEmpresa(1).CodigoRegimeTributario = 0);
+            Assert.Equal("Regime tributário do emitente não definido!", transmite());
+            altera(r => r.Empresas.ConsultaEmpresa(1).CodigoRegimeTributario = 3);
+            altera(r => r.ClientesFornecedores.Consulta(Cliente).Bairro = null);
+            Assert.Equal("Bairro do destinatário não informado!", transmite());
+            altera(r => r.ClientesFornecedores.Consulta(Cliente).Bairro = "CENTRO");
+            Assert.Equal("Componente NF-e: software house 00000000000000 sem licença de uso válida!", transmite());
+            Assert.Null(vendas.Linhas<NotaFiscalDeSaidaBO>().Single().SituacaoNFe);
+        }
     }
 }

@@ -206,5 +206,17 @@ namespace Tests
             Assert.Equal(new[] { "000", "410" }, Dados<List<SituacaoTributariaBO>>(vendas.Servico.ListaSituacoesTributarias(Sessao)).Select(s => s.Cst));
             Assert.Equal("000001", Dados<List<ClasseTributariaBO>>(vendas.Servico.ListaClassesTributarias(Sessao)).Single().Codigo);
         }
+
+        [Fact]
+        public void CTeSemNaturezaDeOperacaoNaoGravaNadaNemOsParticipantes()
+        {
+            var cte = CTe(100, 100);
+            cte.IdNaturezaDeOperacao = null;
+            Falha(vendas.Servico.SalvaCTe(Sessao, Corpo(cte)), "Natureza de operação do CT-e não encontrada!");
+
+            Assert.Empty(vendas.Linhas<CTeBO>());
+            Assert.Empty(vendas.Linhas<ContaAReceberBO>());
+            Assert.Equal(2, vendas.Linhas<ClienteFornecedorBO>().Count);
+        }
     }
 }
