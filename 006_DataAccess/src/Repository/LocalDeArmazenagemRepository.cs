@@ -11,6 +11,11 @@ namespace DataAccess.Repository
         {
         }
 
+        public LocalDeArmazenagemBO ConsultaLocal(int id)
+        {
+            return ConsultaPorId(id);
+        }
+
         /// <summary>Os locais que o usuário da sessão pode usar: os sem restrição e os que o nomeiam.</summary>
         public IEnumerable<int> ListaIdsDosLocaisPermitidos()
         {

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace Constants.VO
 {
     /// <summary>Situações tributárias da COFINS.</summary>
@@ -18,6 +21,11 @@ namespace Constants.VO
         private CstCofinsVO(string codigo)
         {
             Codigo = codigo;
+        }
+
+        public static List<string> Codigos()
+        {
+            return new List<CstCofinsVO> { AliquotaNormalCstTributaveis01, AliquotaNormalCstComSuspensao02, CalculoPelaQuantidadeDeProdutos03, OperacaoIsentaDaContCofins04, OperacaoComSuspensaoDaContCofins05, OperacaoComAliqNula06, OperacaoSemIncidenciaDaContCofins07, OutrasOperacoesCofins08, ExigibilidadSuspensaCofinsDetermSubstTrib09 }.Select(c => c.Codigo).Distinct().ToList();
         }
     }
 }
