@@ -24,7 +24,6 @@ namespace Tests
             return endereco;
         });
 
-        /// <summary>O endereço base dos hosts abertos.</summary>
         public static string EnderecoBase
         {
             get { return Endereco.Value; }
