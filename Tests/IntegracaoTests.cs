@@ -370,6 +370,32 @@ namespace Tests
         }
 
         [Fact]
+        public void SalvaNotaFiscalDeEntrada_RemessaDispensaOTituloEEntregaAlemDaOrdemDesfazTudo()
+        {
+            // Uma remessa não gera lançamento nem título: a nota ganha a dispensa do contas a pagar.
+            var remessa = Nota(2001);
+            remessa.IdTipoDeEntrada = 4;
+            remessa.Itens.RemoveAt(1);
+            remessa.Retencoes = null;
+            var id = SalvaNota(remessa).Dados<IdentificadorDTO>().Id;
+            Assert.Empty(Linhas<LancamentoContabilBO>());
+            Assert.Equal((id, false), Linhas<IntegracaoDeNotaFiscalDeFornecedorBO>().Select(i => (i.IdNotaFiscalDeCompra, i.IsContasAPagar)).Single());
+            Assert.Equal(5000m, Linhas<MovimentoDeEstoqueBO>().Single().Quantidade);
+
+            // 120 sacos contra os 100 da ordem: a verificação das quantidades recusa e nada fica gravado.
+            servico.SalvaOrdemDeCompra(token, Ordem());
+            var idItemDaOrdem = Linhas<OrdemDeCompraBO>().Single().Itens[0].Id;
+            var demais = Nota(2002, idItemDaOrdem);
+            demais.Itens[0].ProdutoOuServico = Produto(Adubo, "ADUBO", Saco, 120, 17760, null, null);
+            demais.Itens[0].Icms = null;
+            demais.ValorTotalDosProdutos = demais.ValorLiquido = 20260;
+            Assert.Equal("A quantidade entregue de ADUBO excede a da ordem de compra!", SalvaNota(demais).Mensagem);
+            Assert.Single(Linhas<NotaFiscalDeCompraBO>());
+            Assert.Empty(Linhas<EntregaDeCompraBO>());
+            Assert.Empty(Linhas<ContaAPagarBO>());
+        }
+
+        [Fact]
         public void SalvaOrdemDeCompra_PeloCorpoJsonAprovaAtualizaRequisicoesEAudita()
         {
             string resposta;
