@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Context;
 using Domain.ContabilidadeGerencial;
@@ -14,11 +13,6 @@ namespace DataAccess.Repository
         public ClienteFornecedorBO Consulta(int id)
         {
             return ConsultaPorId(id);
-        }
-
-        public List<ClienteFornecedorBO> ListaClientesFornecedores()
-        {
-            return Linhas.OrderBy(c => c.Id).ToList();
         }
 
         /// <summary>O cadastro com o CNPJ (ou, sem ele, o CPF) e a inscrição estadual dados, ou null.</summary>

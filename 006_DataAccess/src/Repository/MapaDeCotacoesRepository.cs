@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using DataAccess.Context;
 using Domain.Compras;
 
@@ -14,11 +12,6 @@ namespace DataAccess.Repository
         public MapaDeCotacoesBO ConsultaMapa(int id)
         {
             return ConsultaPorId(id);
-        }
-
-        public List<MapaDeCotacoesBO> ListaMapas()
-        {
-            return Linhas.OrderBy(o => o.Id).ToList();
         }
     }
 }
