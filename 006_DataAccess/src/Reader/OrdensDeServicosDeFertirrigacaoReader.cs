@@ -1,23 +1,13 @@
-using System.Collections.Generic;
-using System.Linq;
 using Constants.Constants;
-using DataAccess.Context;
-using DataTransfer.DTO;
-using Domain.Estoques;
 
 namespace DataAccess.Reader
 {
-    public class OrdensDeServicosDeFertirrigacaoReader
+    /// <summary>As fichas de fertirrigação: as de defensivos, com os insumos da classe dos fertilizantes.</summary>
+    public class OrdensDeServicosDeFertirrigacaoReader : OrdensDeServicosDeDefensivosReader
     {
-        /// <summary>As fichas de fertirrigação (fertilizantes) das ordens pedidas: cada ordem só com os insumos da classe, quando os tem.</summary>
-        public List<OrdemDeServicoDTO> ListaOrdens(IEnumerable<int> idsDasOrdens)
+        protected override string Classe
         {
-            var banco = WorkingUnit.GetDb().Banco;
-            var ids = idsDasOrdens.ToList();
-            var itensDaClasse = new HashSet<int>(banco.Tabela<ItemDeEstoqueBO>().Where(i => i.Classe == ClassesDeEstoque.Fertilizantes).Select(i => i.Id));
-            return banco.Tabela<OrdemDeServicoBO>().Where(o => ids.Contains(o.Id)).OrderBy(o => o.Id).Select(OrdemDeServicoReader.ParaDTO)
-                .Select(o => { o.Insumos = o.Insumos.Where(i => itensDaClasse.Contains(i.IdItemDeEstoque)).ToList(); return o; })
-                .Where(o => o.Insumos.Any()).ToList();
+            get { return ClassesDeEstoque.Fertilizantes; }
         }
     }
 }
