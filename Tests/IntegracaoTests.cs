@@ -182,7 +182,7 @@ namespace Tests
                         Destino = "Manutenção corretiva de ativo fixo",
                         ProdutoOuServico = Produto(null, "REPARO DO MOTOR", Unidade, 1, 2500, null, null),
                         ManutencaoDeImobilizado = new NotaFiscalDeEntradaIntegracaoRequestDTO.ManutencaoDeImobilizadoDTO { IdItemDeImobilizado = 1, LeituraHorimetro = 3520 },
-                        Debitos = new List<NotaFiscalDeEntradaIntegracaoRequestDTO.PartidaContabilDTO> { new NotaFiscalDeEntradaIntegracaoRequestDTO.PartidaContabilDTO { IdContaContabil = ContaManutencao, IdCentroDeCustos = 1, Valor = 2500 } }
+                        Debitos = new List<NotaFiscalDeEntradaIntegracaoRequestDTO.PartidaContabilDTO> { new NotaFiscalDeEntradaIntegracaoRequestDTO.PartidaContabilDTO { IdContaContabil = ContaManutencao, IdCentroDeCustos = 1, IdImovelRural = 7, Valor = 2500 } }
                     }
                 },
                 Retencoes = new List<NotaFiscalDeEntradaIntegracaoRequestDTO.RetencaoDTO> { new NotaFiscalDeEntradaIntegracaoRequestDTO.RetencaoDTO { NomeDoImposto = "IRRF", ValorDaBaseDeCalculo = 2500, Percentagem = 1.5m, ValorDaRetencao = 37.5m } }
@@ -311,7 +311,7 @@ namespace Tests
             Assert.Equal(("NotaFiscalDeFornecedor", id, Adubo, true, 5000m, 14800m, integracao.Id), (movimento.Origem, movimento.IdOrigem, movimento.IdItemDeEstoque, movimento.IsEntrada, movimento.Quantidade, movimento.Valor, movimento.IdUsuario));
             var lancamento = Linhas<LancamentoContabilBO>().Single();
             Assert.Equal(new[] { (ContaEstoque, 14800m, 0m), (ContaManutencao, 2500m, 0m), (ContaFornecedores, 0m, 17300m) }, lancamento.Partidas.Select(p => (p.IdContaContabil, p.ValorDebito, p.ValorCredito)));
-            Assert.Equal(1, lancamento.Partidas[1].IdCentroDeCusto);
+            Assert.Equal((1, 7), (lancamento.Partidas[1].IdCentroDeCusto, lancamento.Partidas[1].IdImovelRural));
             // A retenção vira título ao fornecedor dos tributos, no dia 20 do mês seguinte à emissão.
             var titulo = Linhas<ContaAPagarBO>().Single();
             Assert.Equal((Receita, 37.5m, new DateTime(2027, 1, 20)), (titulo.IdFornecedor, titulo.Valor, titulo.DataDeVencimento));

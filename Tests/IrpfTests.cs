@@ -64,7 +64,7 @@ namespace Tests
         {
             return new LancamentoContabilBO
             {
-                Origem = "Teste", IdOrigem = idOrigem, DataReferencia = DateTime.Parse(data), Historico = "NF " + idOrigem,
+                Origem = "Teste", IdOrigem = idOrigem, DataReferencia = DateTime.Parse(data), Historico = "NF " + idOrigem, NumeroDocumento = (5000 + idOrigem).ToString(),
                 Partidas =
                 {
                     new LancamentoContabilBO.Partida { IdContaContabil = debito, ValorDebito = valor },
@@ -133,12 +133,13 @@ namespace Tests
             var ids = Lista(new { DataInicial = "2026-03-01", DataFinal = "2026-03-31" }).Select(l => l.Id).ToList();
             Assert.True(Vincula(1, ids[0], ids[1]).IsSucesso);
             Assert.True(Vincula(2, ids[2], ids[3]).IsSucesso);
-            banco.Le(r => r.LancamentosIRPF.Consulta(ids[3]).DataReferencia = new DateTime(2026, 3, 14));
+            banco.Le(r => r.LancamentosIRPF.Lista(new[] { ids[3] }).Single().DataReferencia = new DateTime(2026, 3, 14));
 
             var lcdpr = servico.ListaLCDPRLayoutAlterData(Sessao, Corpo(new { IdEmpresa = 1, DataInicial = "2026-03-01", DataFinal = "2026-03-31" })).Dados<LCDPRDTO>();
 
             Assert.Equal(new[] { "001", "001", "002" }, lcdpr.Linhas.Select(l => l.CodigoDoImovel));
             Assert.Equal(new[] { 1, 2, 2 }, lcdpr.Linhas.Select(l => l.TipoDeLancamento));
+            Assert.Equal(new[] { "5123", "5456", "5789" }, lcdpr.Linhas.Select(l => l.NumeroDoDocumento));
             Assert.Equal(new[] { 50000m, 37500m, 34299.50m }, lcdpr.Linhas.Select(l => l.SaldoFinal));
             Assert.Equal(34299.50m, lcdpr.SaldoFinal);
             var outraEmpresa = servico.ListaLCDPRLayoutAlterData(Sessao, Corpo(new { IdEmpresa = 2, DataInicial = "2026-03-01", DataFinal = "2026-03-31" })).Dados<LCDPRDTO>();
@@ -175,6 +176,7 @@ namespace Tests
             Assert.True(Vincula(1, id).IsSucesso);
 
             lancamento.Partidas = Lancamento("2026-03-05", 123, 20, 10, 48000m).Partidas;
+            lancamento.Partidas[0].IdImovelRural = 3;
             banco.Le(r =>
             {
                 new LancamentoIRPFService(r).Contabiliza(lancamento);
@@ -184,7 +186,7 @@ namespace Tests
             var refeitos = Lista(null);
             Assert.Equal(new[] { 0m, 48000m }, refeitos.Select(l => l.ValorEntrada));
             Assert.Equal(new[] { 48000m, 0m }, refeitos.Select(l => l.ValorSaida));
-            Assert.Equal(new int?[] { null, 1 }, refeitos.Select(l => l.IdImovelRural));
+            Assert.Equal(new int?[] { 3, 1 }, refeitos.Select(l => l.IdImovelRural));
 
             banco.Le(r =>
             {
@@ -266,7 +268,7 @@ namespace Tests
             Assert.StartsWith("|C100|1|0|1|55|00|1|501||20032026|20032026|17000,00|0|", linhas[9]);
             Assert.Equal(new[] { "|C190|000|5101|12,00|15000,00|15000,00|1800,00|0,00|0,00|0,00|0,00||", "|C190|040|5102|0,00|2000,00|0,00|0,00|0,00|0,00|0,00|0,00||" }, linhas.Skip(10).Take(2));
             Assert.StartsWith("|C100|1|0||55|02|1|502|", linhas[12]);
-            Assert.Contains("|E110|1800,00|0,00|1800,00|0,00|1440,00|0,00|1440,00|0,00|0,00|360,00|0,00|360,00|0,00|0,00|", linhas);
+            Assert.Contains("|E110|1800,00|0,00|0,00|0,00|1440,00|0,00|0,00|0,00|0,00|360,00|0,00|360,00|0,00|0,00|", linhas);
             Assert.Contains("|C990|7|", linhas);
             Assert.Contains("|9900|9900|" + (linhas.Count(l => l.StartsWith("|9900|"))) + "|", linhas);
             Assert.Equal("|9999|" + linhas.Length + "|", linhas.Last());

@@ -247,7 +247,7 @@ namespace Domain.Compras
             foreach (var item in Itens)
             {
                 if (item.Debitos.Any())
-                    partidas.AddRange(item.Debitos.Select(d => new LancamentoContabilBO.Partida { IdContaContabil = d.IdContaContabil, IdCentroDeCusto = d.IdCentroDeCustos, IdUnidadeDeNegocio = d.IdUnidadeDeNegocio, IdClienteFornecedor = d.IdClienteFornecedor, ValorDebito = d.Valor }));
+                    partidas.AddRange(item.Debitos.Select(d => new LancamentoContabilBO.Partida { IdContaContabil = d.IdContaContabil, IdCentroDeCusto = d.IdCentroDeCustos, IdUnidadeDeNegocio = d.IdUnidadeDeNegocio, IdClienteFornecedor = d.IdClienteFornecedor, IdImovelRural = d.IdImovelRural, ValorDebito = d.Valor }));
                 else if (item.Destino == DestinosDeCompras.Estoque && item.ItemDeEstoque?.IdContaContabil != null)
                     partidas.Add(new LancamentoContabilBO.Partida { IdContaContabil = item.ItemDeEstoque.IdContaContabil.Value, ValorDebito = item.ValorFinalLiquido });
             }

@@ -52,6 +52,7 @@ namespace Domain.ContabilidadeGerencial
             public int? IdCentroDeCusto { get; set; }
             public int? IdUnidadeDeNegocio { get; set; }
             public int? IdClienteFornecedor { get; set; }
+            public int? IdImovelRural { get; set; }
             public decimal ValorDebito { get; set; }
             public decimal ValorCredito { get; set; }
         }

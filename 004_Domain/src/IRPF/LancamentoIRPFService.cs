@@ -19,8 +19,8 @@ namespace Domain.IRPF
 
         /// <summary>
         /// Com o IRPF ativado, refaz os lançamentos do IRPF de cada lançamento contábil posterior ao
-        /// encerramento do IRPF: um por partida numa conta contábil ligada a uma conta do IRPF. O imóvel
-        /// rural já vinculado à partida da mesma conta é mantido.
+        /// encerramento do IRPF: um por partida numa conta contábil ligada a uma conta do IRPF, no imóvel
+        /// rural da partida ou, sem ele, no já vinculado à partida da mesma conta.
         /// </summary>
         public void AtualizaLancamentoIRPF(IEnumerable<LancamentoContabilBO> lancamentos)
         {
@@ -46,7 +46,7 @@ namespace Domain.IRPF
                         Historico = lancamento.Historico,
                         IdContaIRPF = conta.Id,
                         IdContaContabil = partida.IdContaContabil,
-                        IdImovelRural = anteriores.FirstOrDefault(a => a.IdContaContabil == partida.IdContaContabil)?.IdImovelRural,
+                        IdImovelRural = partida.IdImovelRural ?? anteriores.FirstOrDefault(a => a.IdContaContabil == partida.IdContaContabil)?.IdImovelRural,
                         ValorEntrada = partida.ValorCredito,
                         ValorSaida = partida.ValorDebito
                     });

@@ -1,6 +1,7 @@
 using System.Linq;
 using DataAccess.Context;
 using DataTransfer.DTO;
+using Domain.ContabilidadeGerencial;
 using Domain.IRPF;
 
 namespace DataAccess.Reader
@@ -16,6 +17,7 @@ namespace DataAccess.Reader
             var banco = WorkingUnit.GetDb().Banco;
             var contas = banco.Tabela<ContaIRPFBO>().ToDictionary(c => c.Id);
             var imoveis = banco.Tabela<ImovelRuralBO>().ToDictionary(i => i.Id);
+            var contabeis = banco.Tabela<LancamentoContabilBO>().ToDictionary(l => l.Id);
             var lcdpr = new LCDPRDTO();
             var saldo = 0m;
             var lancamentos = banco.Tabela<LancamentoIRPFBO>()
@@ -30,7 +32,7 @@ namespace DataAccess.Reader
                 {
                     Data = lancamento.DataReferencia.Date,
                     CodigoDoImovel = imoveis[lancamento.IdImovelRural.Value].Codigo,
-                    NumeroDoDocumento = lancamento.IdOrigem.ToString(),
+                    NumeroDoDocumento = contabeis.TryGetValue(lancamento.IdLancamentoContabil, out var contabil) ? contabil.NumeroDocumento : null,
                     Historico = lancamento.Historico,
                     TipoDeLancamento = contas.TryGetValue(lancamento.IdContaIRPF, out var conta) && conta.IsReceita ? 1 : 2,
                     ValorEntrada = lancamento.ValorEntrada,

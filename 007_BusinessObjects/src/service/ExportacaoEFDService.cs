@@ -77,7 +77,7 @@ namespace BusinessObjects.service
             var debitos = autorizadas.Where(n => n.IsSaida).SelectMany(n => n.Itens).Sum(i => i.ValorIcms);
             Registro("E001", "0");
             Registro("E100", Data(dto.DataInicial), Data(dto.DataFinal));
-            Registro("E110", Valor(debitos), Valor(0), Valor(debitos), Valor(0), Valor(creditos), Valor(0), Valor(creditos), Valor(0), Valor(0),
+            Registro("E110", Valor(debitos), Valor(0), Valor(0), Valor(0), Valor(creditos), Valor(0), Valor(0), Valor(0), Valor(0),
                 Valor(Math.Max(debitos - creditos, 0)), Valor(0), Valor(Math.Max(debitos - creditos, 0)), Valor(Math.Max(creditos - debitos, 0)), Valor(0));
             FechaBloco("E");
             foreach (var bloco in new[] { "G", "H", "K", "1" })
