@@ -17,11 +17,6 @@ namespace DataAccess.Repository
             return ConsultaPorId(id);
         }
 
-        public List<CTeBO> ListaCTes()
-        {
-            return Linhas.ToList();
-        }
-
         public List<CTeBO> ListaCTes(IEnumerable<int> ids)
         {
             return Linhas.Where(c => ids.Contains(c.Id)).ToList();

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using DataAccess.Context;
 using Domain.Vendas;
 
@@ -14,11 +12,6 @@ namespace DataAccess.Repository
         public ClasseTributariaBO ConsultaClasseTributaria(int id)
         {
             return ConsultaPorId(id);
-        }
-
-        public List<ClasseTributariaBO> Lista()
-        {
-            return Linhas.OrderBy(c => c.Codigo).ToList();
         }
     }
 }

@@ -16,11 +16,6 @@ namespace DataAccess.Repository
             return ConsultaPorId(id);
         }
 
-        public void Salva(ClassificacaoDeProdutoBO classificacao)
-        {
-            Inclui(classificacao);
-        }
-
         public void Exclui(IEnumerable<int> ids)
         {
             Tabela.RemoveAll(c => ids.Contains(c.Id));

@@ -11,11 +11,6 @@ namespace DataAccess.Repository
         {
         }
 
-        public LancamentoIRPFBO Consulta(int id)
-        {
-            return ConsultaPorId(id);
-        }
-
         public List<LancamentoIRPFBO> Lista(IEnumerable<int> ids)
         {
             return Linhas.Where(l => ids.Contains(l.Id)).ToList();

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using DataAccess.Context;
 using Domain.Vendas;
@@ -15,11 +14,6 @@ namespace DataAccess.Repository
         public MDFeBO ConsultaMDFe(int id)
         {
             return ConsultaPorId(id);
-        }
-
-        public List<MDFeBO> ListaMDFes()
-        {
-            return Linhas.ToList();
         }
 
         /// <summary>O maior número de manifesto da inscrição estadual, ou 0.</summary>

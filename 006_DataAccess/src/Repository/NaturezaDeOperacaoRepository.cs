@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using DataAccess.Context;
 using Domain.Vendas;
 
@@ -14,11 +12,6 @@ namespace DataAccess.Repository
         public NaturezaDeOperacaoBO Consulta(int id)
         {
             return ConsultaPorId(id);
-        }
-
-        public List<NaturezaDeOperacaoBO> Lista()
-        {
-            return Linhas.OrderBy(n => n.Descricao).ToList();
         }
 
         public void Salva(NaturezaDeOperacaoBO natureza)

@@ -9,11 +9,6 @@ namespace DataAccess.Repository
         {
         }
 
-        public RomaneioDeEntradaBO Consulta(int id)
-        {
-            return ConsultaPorId(id);
-        }
-
         public void SalvaRomaneio(RomaneioDeEntradaBO romaneio)
         {
             Inclui(romaneio);

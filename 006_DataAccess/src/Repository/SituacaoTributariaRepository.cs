@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using DataAccess.Context;
 using Domain.Vendas;
 
@@ -14,11 +12,6 @@ namespace DataAccess.Repository
         public SituacaoTributariaBO ConsultaSituacaoTributaria(int id)
         {
             return ConsultaPorId(id);
-        }
-
-        public List<SituacaoTributariaBO> Lista()
-        {
-            return Linhas.OrderBy(s => s.Cst).ToList();
         }
     }
 }
