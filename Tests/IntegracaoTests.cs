@@ -510,6 +510,15 @@ namespace Tests
                 });
                 db.Tabela<MovimentoDeEstoqueBO>().Add(new MovimentoDeEstoqueBO { Id = 1, Origem = OrdemDeServicoBO.OrigemDasRetiradas, IdOrigem = 7, IdItemDeEstoque = Adubo, Quantidade = 2000, Valor = 5920 });
                 db.Tabela<MovimentoDeEstoqueBO>().Add(new MovimentoDeEstoqueBO { Id = 2, Origem = OrdemDeServicoBO.OrigemDasRetiradas, IdOrigem = 7, IdItemDeEstoque = Adubo, IsEntrada = true, Quantidade = 100, Valor = 296 });
+                // Venda de 10.000 do T01 (ICMS 1.200, PIS 165) e uma sem lavoura; devolução de 1.000 (ICMS 120); venda cancelada.
+                Domain.Vendas.NotaFiscalDeSaidaBO Venda(int id, int tipo, string situacao, params Domain.Vendas.NotaFiscalDeSaidaBO.Item[] itens) =>
+                    new Domain.Vendas.NotaFiscalDeSaidaBO { Id = id, TipoDeNotaFiscal = tipo, SituacaoNFe = situacao, Itens = itens.ToList() };
+                db.Tabela<Domain.Vendas.NotaFiscalDeSaidaBO>().AddRange(new[]
+                {
+                    Venda(1, 1, "Autorizada", new Domain.Vendas.NotaFiscalDeSaidaBO.Item { IdLavouraDeOrigem = 1, ValorTotal = 10000, ValorIcms = 1200, ValorPis = 165 }, new Domain.Vendas.NotaFiscalDeSaidaBO.Item { ValorTotal = 3000 }),
+                    Venda(2, 0, "Autorizada", new Domain.Vendas.NotaFiscalDeSaidaBO.Item { IdLavouraDeOrigem = 1, ValorTotal = 1000, ValorIcms = 120 }),
+                    Venda(3, 1, "Cancelada", new Domain.Vendas.NotaFiscalDeSaidaBO.Item { IdLavouraDeOrigem = 1, ValorTotal = 5000 })
+                });
                 r.SubmitChanges();
                 return 0;
             });
@@ -538,7 +547,10 @@ namespace Tests
                 custos.Skip(1).Select(l => string.Join(";", l.Split(';').Skip(5))));
             var balanco = LinhasCsv(Get("BalancosDeLavouras/" + token).corpo)[1].Split(';');
             Assert.Equal(("T01", "3374.4", "1200", "4574.4"), (balanco[5], balanco[14], balanco[15], balanco[16]));
-            Assert.Equal(2, servico.ListaBalancosDeLavourasJson(token).Dados<List<DataAccess.DBView.BalancoDeLavouraDBView>>().Count);
+            Assert.Equal(new[] { "9000", "1245", "7755" }, balanco.Skip(11).Take(3));
+            Assert.Equal(("4380.6", "3180.6"), (balanco[17], balanco[18]));
+            var balancos = servico.ListaBalancosDeLavourasJson(token).Dados<List<DataAccess.DBView.BalancoDeLavouraDBView>>();
+            Assert.Equal((0m, -3049.6m), (balancos[1].ReceitaBruta, balancos[1].MargemLiquida));
         }
     }
 }
