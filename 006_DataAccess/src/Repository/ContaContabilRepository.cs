@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using DataAccess.Context;
 using Domain.ContabilidadeGerencial;
 
@@ -20,11 +18,6 @@ namespace DataAccess.Repository
         public ContaContabilBO ConsultaContaParametrizada(string nomeDoParametro)
         {
             return ConsultaPorId(Repositorio.ParametrosDeSistema.ValorDeParametroAsInt(nomeDoParametro));
-        }
-
-        public List<ContaContabilBO> ListaContas()
-        {
-            return Linhas.OrderBy(c => c.Classificacao).ToList();
         }
     }
 }

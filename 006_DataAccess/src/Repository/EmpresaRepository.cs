@@ -16,11 +16,6 @@ namespace DataAccess.Repository
             return ConsultaPorId(id);
         }
 
-        public List<EmpresaBO> ListaEmpresas()
-        {
-            return Linhas.OrderBy(e => e.Id).ToList();
-        }
-
         /// <summary>
         /// As empresas a que o usuário da sessão da unidade de trabalho tem acesso
         /// (PermissaoDeAcessoAEmpresaBO). Uma unidade aberta sem sessão (por token de integração)

@@ -11,11 +11,6 @@ namespace DataAccess.Repository
         {
         }
 
-        public RequisicaoDeCompraBO Consulta(int id)
-        {
-            return ConsultaPorId(id);
-        }
-
         /// <summary>Cada requisição que tem alguma das linhas, uma vez.</summary>
         public List<RequisicaoDeCompraBO> ListaRequisicoesContendo(List<int> idsItensDeRequisicao)
         {

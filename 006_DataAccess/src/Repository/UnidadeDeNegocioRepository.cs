@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using DataAccess.Context;
 using Domain.ContabilidadeGerencial;
 
@@ -14,11 +12,6 @@ namespace DataAccess.Repository
         public UnidadeDeNegocioBO ConsultaUnidade(int id)
         {
             return ConsultaPorId(id);
-        }
-
-        public List<UnidadeDeNegocioBO> ListaUnidades()
-        {
-            return Linhas.OrderBy(o => o.Id).ToList();
         }
     }
 }
