@@ -377,7 +377,10 @@ namespace Tests
             Assert.Single(Linhas<LancamentoContabilBO>(), l => l.Origem == "MovimentoDeEstoque");
         }
 
-        /// <summary>Apontamento com combustível: saída e lançamento ao custo médio, refeitos sem duplicar na alteração, excluídos com ele.</summary>
+        /// <summary>
+        /// Apontamento com combustível: o recusado por falta de saldo não deixa a ficha bloqueada; saída e
+        /// lançamento ao custo médio, refeitos sem duplicar na alteração, excluídos com ele.
+        /// </summary>
         [Fact]
         public void ApontamentoBaixaOCombustivel()
         {
@@ -385,8 +388,10 @@ namespace Tests
             var evento = new ApontamentoDeOrdemDeServicoAtualizado
             {
                 IdOrdem = ordem, DataEHoraInicio = Dia.AddHours(7), DataEHoraTermino = Dia.AddHours(17), AreaTrabalhada = 100, Horas = 10,
-                IdCombustivel = Diesel, IdLocalDeAbastecimento = Posto, QuantidadeDeCombustivel = 100
+                IdCombustivel = Diesel, IdLocalDeAbastecimento = Posto, QuantidadeDeCombustivel = 2001
             };
+            Recusa(servico.SalvaApontamentoDeOrdemDeServico(Sessao, Json(evento)), "Saldo insuficiente");
+            evento.QuantidadeDeCombustivel = 100;
             Sucesso(servico.SalvaApontamentoDeOrdemDeServico(Sessao, Json(evento)));
             var id = Linhas<OrdemDeServicoBO.ApontamentoBO>().Single().Id;
             Assert.Equal((1900m, 11400m), Saldo(Posto, Diesel));

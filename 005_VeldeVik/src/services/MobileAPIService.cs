@@ -54,7 +54,7 @@ namespace VeldeVik.services {
                     throw new Exception("Acesso negado!");
                 }
                 if (!usr.Ativo) {
-                    new TransacaoRealizadaService().Salva(credenciais, "LOGIN", "LOGIN,", "Acesso negado. Usuário inativo!");
+                    new TransacaoRealizadaService().Salva(credenciais, "LOGIN", "LOGIN", "Acesso negado. Usuário inativo!");
                     throw new Exception("Acesso negado!");
                 }                
                 usr.Repositorio = repositorio;
@@ -489,12 +489,13 @@ namespace VeldeVik.services {
         }
 
         public ApiResponseMDTO SalvaApontamentoDeOrdemDeServico(string sessionId, Stream inputStream) {
+            var lockControl = new FichaDeEstoqueLockControl();
+            var lockedFicha = null as Tuple<int, int>;
             try {
                 SessionController.ValidateSession(sessionId);
                 WorkingUnit.Init(sessionId);
                 WorkingUnit.StartTransaction();
                 var repositorio = new Repositorio();
-                var lockControl = new FichaDeEstoqueLockControl();
                 string data = new StreamReader(inputStream).ReadToEnd();
                 var evento = JsonConvert.DeserializeObject<ApontamentoDeOrdemDeServicoAtualizado>(data);
                 var apontamento = evento.IdApontamento == 0 ? new OrdemDeServicoBO.ApontamentoBO() : repositorio.OrdensDeServicos.ConsultaApontamento(evento.IdApontamento);
@@ -521,12 +522,14 @@ namespace VeldeVik.services {
                     if (!lockControl.BloqueiaFicha(apontamento.IdLocalDeAbastecimento.Value, apontamento.IdCombustivel.Value)) {
                         throw new Exception("Ficha de estoque do combustível em uso");
                     }
+                    lockedFicha = new Tuple<int, int>(apontamento.IdLocalDeAbastecimento.Value, apontamento.IdCombustivel.Value);
                     var fichaDeEstoque = repositorio.FichasDeEstoque.ConsultaFicha(apontamento.IdLocalDeAbastecimento.Value, apontamento.IdCombustivel.Value, null, apontamento.DataEHoraTermino.Value.Date);
                     fichaDeEstoque.Repositorio = repositorio;
                     var eventos = apontamento.BaixaEstoqueDeCombustivel(fichaDeEstoque);
                     repositorio.FichasDeEstoque.SalvaFicha(fichaDeEstoque);
                     repositorio.SubmitChanges();
                     lockControl.DesbloqueiaFicha(fichaDeEstoque.IdLocalDeArmazenagem, fichaDeEstoque.IdItemDeEstoque);
+                    lockedFicha = null;
 
                     var custo = fichaDeEstoque.RecuperaItem("Apontamento de OS", apontamento.Id)?.ValorMovimento ?? decimal.Zero;
                     var lancamento = apontamento.ContabilizaConsumoDeCombustivel(custo);
@@ -549,6 +552,9 @@ namespace VeldeVik.services {
                 return new ApiResponseMDTO { IsSucesso = false, Mensagem = ex.Message };
             }
             finally {
+                if (lockedFicha != null) {
+                    lockControl.DesbloqueiaFicha(lockedFicha.Item1, lockedFicha.Item2);
+                }
                 WorkingUnit.FinalizeWork();
             }
         }
@@ -628,7 +634,7 @@ namespace VeldeVik.services {
                     throw new Exception("A ordem já contém as aprovações necessárias!");
                 }
                 var historico = repositorio.TransacoesRealizadas.ListaTransacoes("ORDENS DE SERVIÇO", evento.IdOrdem);
-                if (historico.Any(t => t.NomeDoUsuario == usuario.Nome)) {
+                if (historico.Any(t => t.NomeDoUsuario == usuario.Nome && new[] { "INCLUSÃO", "ALTERAÇÃO", "APROVAÇÃO" }.Contains(t.Operacao))) {
                     throw new Exception("Um usuário só pode aprovar cada OS uma única vez!");
                 }
                 ordem.NumeroDeAprovacoes += 1;
