@@ -379,7 +379,8 @@ namespace Tests
 
         /// <summary>
         /// Apontamento com combustível: o recusado por falta de saldo não deixa a ficha bloqueada; saída e
-        /// lançamento ao custo médio, refeitos sem duplicar na alteração, excluídos com ele.
+        /// lançamento ao custo médio, refeitos sem duplicar na alteração, desfeitos com o combustível zerado
+        /// e excluídos com ele.
         /// </summary>
         [Fact]
         public void ApontamentoBaixaOCombustivel()
@@ -407,6 +408,12 @@ namespace Tests
             evento.IdCombustivel = null;
             Recusa(servico.SalvaApontamentoDeOrdemDeServico(Sessao, Json(evento)), "Informe o combustível");
             Assert.Equal((1920m, 11520m), Saldo(Posto, Diesel));
+
+            evento.IdCombustivel = Diesel;
+            evento.QuantidadeDeCombustivel = 0;
+            Sucesso(servico.SalvaApontamentoDeOrdemDeServico(Sessao, Json(evento)));
+            Assert.Equal((2000m, 12000m), Saldo(Posto, Diesel));
+            Assert.Null(Debitos(OrdemDeServicoBO.ApontamentoBO.Origem, id));
 
             Sucesso(servico.ExcluiApontamentoDeOrdemDeServico(Sessao, Json(new ApontamentoDeOrdemDeServicoExcluido { IdApontamento = id, IdOrdem = ordem })));
             Assert.Empty(Linhas<OrdemDeServicoBO.ApontamentoBO>());

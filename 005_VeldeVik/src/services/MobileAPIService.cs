@@ -506,7 +506,7 @@ namespace VeldeVik.services {
                 if (apontamento.Id > 0) {
                     var alterouComb = apontamento.IdCombustivel != null && apontamento.IdCombustivel != evento.IdCombustivel;
                     var alterouLocalAbt = apontamento.IdLocalDeAbastecimento != null && apontamento.IdLocalDeAbastecimento != evento.IdLocalDeAbastecimento;
-                    if (alterouComb || alterouLocalAbt) {
+                    if (alterouComb || alterouLocalAbt || evento.QuantidadeDeCombustivel <= decimal.Zero) {
                         repositorio.MovimentosDeEstoque.ExcluiMovimentos("Apontamento de OS", apontamento.Id);
                         repositorio.LancamentosContabeis.Exclui("Apontamento de OS", apontamento.Id);
                         repositorio.SubmitChanges();
