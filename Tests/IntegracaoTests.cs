@@ -396,6 +396,54 @@ namespace Tests
         }
 
         [Fact]
+        public void SalvaNotaFiscalDeEntrada_PesagemSemItensDaOsErrosEPesoLiquidoExatoBasta()
+        {
+            banco.Le(r =>
+            {
+                WorkingUnit.GetDb().Banco.Tabela<PesagemBO>().Add(new PesagemBO { Id = 1, PesoBruto = 131, Tara = 30, IdItemDeEstoque = Adubo, IsEncerrada = true });
+                r.SubmitChanges();
+                return 0;
+            });
+            var semItens = Nota(3001);
+            semItens.IdPesagem = 1;
+            semItens.Itens = null;
+            Assert.Contains("A nota fiscal deve conter ao menos um item", SalvaNota(semItens).Mensagem.Split(new[] { "\r\n" }, StringSplitOptions.None));
+
+            // 100 sacos e 1 serviço tomam os 101 de peso líquido da pesagem, nem mais nem menos.
+            var exata = Nota(3002);
+            exata.IdPesagem = 1;
+            SalvaNota(exata).Dados<IdentificadorDTO>();
+        }
+
+        [Fact]
+        public void SalvaNotaFiscalDeEntrada_UnidadeAusenteContraOrdemEOrdemObrigatoriaSoNoTipoQueAAceita()
+        {
+            // Na moeda 1, sem a unidade do item ou com a da ordem inválida, só se dizem os erros das unidades.
+            servico.SalvaOrdemDeCompra(token, Ordem());
+            var idItemDaOrdem = Linhas<OrdemDeCompraBO>().Single().Itens[0].Id;
+            var semUnidade = Nota(4001, idItemDaOrdem);
+            semUnidade.Itens[0].ProdutoOuServico.IdUnidade = null;
+            Assert.Equal("Id da unidade de medida 1 inválido", SalvaNota(semUnidade).Mensagem);
+            var ordemSemUnidade = Nota(4002, idItemDaOrdem);
+            ordemSemUnidade.Itens[0].OrdemDeCompra.IdUnidadeDeMedida = 0;
+            Assert.Equal("Id da unidade de medida da ordem de compra do item 1 inválido", SalvaNota(ordemSemUnidade).Mensagem);
+
+            // Com VALIDA_NOTA_CONTRA_ORDEM, a compra exige a ordem; a remessa, que não a aceita, não.
+            banco.Le(r =>
+            {
+                WorkingUnit.GetDb().Banco.Tabela<ParametroDeSistemaBO>().Add(new ParametroDeSistemaBO { Id = 7, Nome = "VALIDA_NOTA_CONTRA_ORDEM", Valor = "S" });
+                r.SubmitChanges();
+                return 0;
+            });
+            Assert.StartsWith("Ordem de compra obrigatória não informada para o item 1", SalvaNota(Nota(4003)).Mensagem);
+            var remessa = Nota(4004);
+            remessa.IdTipoDeEntrada = 4;
+            remessa.Itens.RemoveAt(1);
+            remessa.Retencoes = null;
+            SalvaNota(remessa).Dados<IdentificadorDTO>();
+        }
+
+        [Fact]
         public void SalvaOrdemDeCompra_PeloCorpoJsonAprovaAtualizaRequisicoesEAudita()
         {
             string resposta;
@@ -429,6 +477,7 @@ namespace Tests
         public void SalvaOrdemDeCompra_RecusaLoginAlcadaEErrosDeValidacaoSemGravar()
         {
             Assert.Equal(new[] { "Acesso negado!" }, servico.SalvaOrdemDeCompra(token, Ordem(senha: "errada")).Erros);
+            Assert.Contains(Linhas<TransacaoRealizadaBO>(), t => t.Modulo == "LOGIN" && t.Complemento == "Acesso negado. Nome e/ou senha incorretos!");
             // Uma ordem nova aprovada por quem não tem alçada para o seu valor.
             Assert.Equal(new[] { "Alçada insuficiente!" }, servico.SalvaOrdemDeCompra(token, Ordem(usuario: "ESTAGIARIO")).Erros);
 

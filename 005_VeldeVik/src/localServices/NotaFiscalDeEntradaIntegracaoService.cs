@@ -185,7 +185,7 @@ namespace VeldeVik.localServices
                         {
                             erros.Add("O item de estoque da pesagem não corresponde aos itens da nota");
                         }
-                        else if (pesagem.PesoLiquido != null && pesagem.PesoLiquido <= (decimal)pesagem.PesoVinculadoEntrada + notaDTO.Itens.Sum(i => (i.ProdutoOuServico?.Quantidade ?? 0)))
+                        else if (pesagem.PesoLiquido != null && pesagem.PesoLiquido < (decimal)pesagem.PesoVinculadoEntrada + (notaDTO.Itens?.Sum(i => (i.ProdutoOuServico?.Quantidade ?? 0)) ?? 0))
                         {
                             erros.Add("O peso líquido da pesagem é insuficiente para os itens da nota");
                         }
@@ -234,7 +234,7 @@ namespace VeldeVik.localServices
             {
                 erros.Add("Data de emissão inválida");
             }
-            else if (notaDTO.DataDeEmissao <= SqlDateTime.MinValue || notaDTO.DataDeEmissao >= SqlDateTime.MaxValue)
+            else if (notaDTO.DataDeEmissao <= SqlDateTime.MinValue.Value || notaDTO.DataDeEmissao >= SqlDateTime.MaxValue.Value)
             {
                 erros.Add("Data de emissão inválida");
             }
@@ -247,7 +247,7 @@ namespace VeldeVik.localServices
             {
                 erros.Add("Data de entrada inválida");
             }
-            else if (notaDTO.DataDeEntrada <= SqlDateTime.MinValue || notaDTO.DataDeEntrada >= SqlDateTime.MaxValue)
+            else if (notaDTO.DataDeEntrada <= SqlDateTime.MinValue.Value || notaDTO.DataDeEntrada >= SqlDateTime.MaxValue.Value)
             {
                 erros.Add("Data de entrada inválida");
             }
@@ -262,7 +262,7 @@ namespace VeldeVik.localServices
                 {
                     erros.Add("DataDeVencimento inválida");
                 }
-                else if (notaDTO.DataDeVencimento.Value <= SqlDateTime.MinValue || notaDTO.DataDeVencimento.Value >= SqlDateTime.MaxValue)
+                else if (notaDTO.DataDeVencimento.Value <= SqlDateTime.MinValue.Value || notaDTO.DataDeVencimento.Value >= SqlDateTime.MaxValue.Value)
                 {
                     erros.Add("DataDeVencimento inválida");
                 }
@@ -782,7 +782,7 @@ namespace VeldeVik.localServices
 
                 // With this parameter on, every item of an order-compatible entry type must carry
                 // an order.
-                if (repositorio.ParametrosDeSistema.ValorDeParametroAsBool("VALIDA_NOTA_CONTRA_ORDEM") && itemDTO.OrdemDeCompra == null)
+                if (tipoDeEntrada.IsCompativelComOrdemDeCompra && repositorio.ParametrosDeSistema.ValorDeParametroAsBool("VALIDA_NOTA_CONTRA_ORDEM") && itemDTO.OrdemDeCompra == null)
                 {
                     erros.Add($"Ordem de compra obrigatória não informada para o item {numeroItem}");
                     return;
@@ -904,8 +904,15 @@ namespace VeldeVik.localServices
                 {
                     decimal limiteDeVariacao = repositorio.ParametrosDeSistema.ValorDeParametroAsDecimal("LIMITE_VARIACAO_PRECOS_DE_COMPRA");
 
-                    UnidadeDeMedidaBO unidadeDaNota = repositorio.UnidadesDeMedida.ConsultaUnidade((int)itemDTO.ProdutoOuServico.IdUnidade);
+                    UnidadeDeMedidaBO unidadeDaNota = repositorio.UnidadesDeMedida.ConsultaUnidade(itemDTO.ProdutoOuServico.IdUnidade ?? 0);
                     UnidadeDeMedidaBO unidadeDaOrdemDeCompra = repositorio.UnidadesDeMedida.ConsultaUnidade(itemDTO.OrdemDeCompra.IdUnidadeDeMedida);
+
+                    // A missing or unknown unit was already reported above, and leaves no quantity
+                    // to convert.
+                    if (unidadeDaNota == null || unidadeDaOrdemDeCompra == null)
+                    {
+                        return;
+                    }
 
                     decimal quantidadeConvertida = ConverteQuantidade(itemDTO, unidadeDaNota, unidadeDaOrdemDeCompra);
 

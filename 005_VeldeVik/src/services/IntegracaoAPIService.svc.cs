@@ -563,15 +563,18 @@ namespace VeldeVik.services
 
 				if (usuario == null || usuario.Id == 0)
 				{
-					// The denied attempt is audited before throwing. The caller only sees "Acesso
-					// negado!", with no detail on whether the name, password or status failed.
+					// The denied attempt is audited and committed before throwing, so the rollback
+					// below keeps it. The caller only sees "Acesso negado!", with no detail on
+					// whether the name, password or status failed.
 					new TransacaoRealizadaService().Salva(credenciais, "LOGIN", "LOGIN", "Acesso negado. Nome e/ou senha incorretos!");
+					WorkingUnit.CommitTransaction();
 					throw new Exception("Acesso negado!");
 				}
 
 				if (!usuario.Ativo)
 				{
-					new TransacaoRealizadaService().Salva(credenciais, "LOGIN", "LOGIN,", "Acesso negado. Usuário inativo!");
+					new TransacaoRealizadaService().Salva(credenciais, "LOGIN", "LOGIN", "Acesso negado. Usuário inativo!");
+					WorkingUnit.CommitTransaction();
 					throw new Exception("Acesso negado!");
 				}
 
@@ -1144,8 +1147,8 @@ namespace VeldeVik.services
 				// Each date must parse and lie strictly inside the range SqlDateTime allows.
 				// Otherwise the request fails with "Datas inválidas.", returned in the body as
 				// text.
-				if (!dataIDaConvert.HasValue || (SqlDateTime)dataIDaConvert.Value <= SqlDateTime.MinValue || (SqlDateTime)dataIDaConvert.Value >= SqlDateTime.MaxValue ||
-					!dataFDaConvert.HasValue || (SqlDateTime)dataFDaConvert.Value <= SqlDateTime.MinValue || (SqlDateTime)dataFDaConvert.Value >= SqlDateTime.MaxValue)
+				if (!dataIDaConvert.HasValue || dataIDaConvert.Value <= SqlDateTime.MinValue.Value || dataIDaConvert.Value >= SqlDateTime.MaxValue.Value ||
+					!dataFDaConvert.HasValue || dataFDaConvert.Value <= SqlDateTime.MinValue.Value || dataFDaConvert.Value >= SqlDateTime.MaxValue.Value)
 					throw new ArgumentException("Datas inválidas.");
 
 				var lancamentos = new BILancamentoContabilReader().ListaLancamentos(dataIDaConvert.Value, dataFDaConvert.Value);
