@@ -121,7 +121,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TransferenciaAlemDoSaldoERecusadaSemGravarNada()
+        public void TransferenciaAlemDoSaldoERecusadaSemGravarNadaNemPrenderAsFichas()
         {
             var idItem = Item("ADUBO", 101);
             Entrada(1, idItem, 10, 100);
@@ -133,6 +133,10 @@ namespace Tests
             Assert.Null(banco.Le(r => r.TransferenciasDeEstoque.Consulta(1)));
             Assert.Equal((10m, 100m), Saldo(1, idItem));
             Assert.Equal((0m, 0m), Saldo(2, idItem));
+
+            // a recusa liberou as fichas: a transferência do saldo é aceita logo em seguida
+            Sucesso(Posta("SalvaTransferenciaDeEstoque", new TransferenciaDeEstoqueDTO { DataReferencia = Dia, IdLocalDeOrigem = 1, IdLocalDeDestino = 2, IdItemDeEstoque = idItem, Quantidade = 10 }));
+            Assert.Equal((10m, 100m), Saldo(2, idItem));
         }
 
         private BeneficiamentoDTO Beneficiamento(int idSoja, int idMilho, int idLimpa, int idResiduo)
@@ -206,6 +210,11 @@ namespace Tests
             Assert.Contains("Saldo insuficiente", resposta.Mensagem);
             Assert.Equal(saldoDaSojaLimpa, Saldo(2, idLimpa));
             Assert.Equal((20m, 255m), Saldo(2, idResiduo));
+
+            // a recusa liberou as fichas: o beneficiamento que cabe no saldo é aceito logo em seguida
+            dto.Produtos.Insert(0, new BeneficiamentoDTO.ItemDTO { IdLocalDeArmazenagem = 2, IdItemDeEstoque = idLimpa, Quantidade = 50, PercentualDoCusto = 70 });
+            dto.Produtos[1].PercentualDoCusto = 30;
+            Sucesso(Posta("Beneficiamentos/Salva", dto));
         }
 
         [Fact]

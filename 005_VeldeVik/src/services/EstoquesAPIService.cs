@@ -161,6 +161,11 @@ namespace VeldeVik.services
         {
             SessionController.ValidateSession(sessionId);
 
+            // The cards are unlocked in the finally block, also when the request fails, but only
+            // when this request locked them.
+            var lockControl = new FichaDeEstoqueLockControl();
+            var fichasBloqueadas = null as Tuple<List<int>, int, int?>;
+
             try
             {
                 WorkingUnit.Init(sessionId);
@@ -228,11 +233,10 @@ namespace VeldeVik.services
                 // Several requests can touch the same card. The lock key is the pair of locations
                 // plus the item and the lot Id (the unlock below uses the same key), and if it cannot
                 // be taken the whole request fails with a retry message.
-                var lockControl = new FichaDeEstoqueLockControl();
-
                 // bloqueia a ficha para alteração
                 if (!lockControl.BloqueiaFichas(idsLocais, transferencia.IdItemDeEstoque, transferencia.Lote?.Id))
                     throw new Exception("Fichas de estoque em uso. Aguarde alguns segundos e tente novamente!");
+                fichasBloqueadas = new Tuple<List<int>, int, int?>(idsLocais, transferencia.IdItemDeEstoque, transferencia.Lote?.Id);
 
                 // recupera as fichas
                 var fichas = repo.FichasDeEstoque.ListaFichas(idsLocais, transferencia.IdItemDeEstoque, transferencia.Lote?.Id, transferencia.DataReferencia.AddDays(1));
@@ -250,9 +254,6 @@ namespace VeldeVik.services
                 // The cards are persisted before they are unlocked, so another request that takes
                 // the lock afterwards reads the updated values.
                 repo.SubmitChanges();
-
-                // desbloqueia as fichas com a mesma chave do bloqueio (o Id do lote)
-                lockControl.DesbloqueiaFichas(idsLocais, transferencia.IdItemDeEstoque, transferencia.Lote?.Id);
 
                 // salva os eventos
                 if (eventos.Any())
@@ -293,6 +294,10 @@ namespace VeldeVik.services
             }
             finally
             {
+                // desbloqueia as fichas com a mesma chave do bloqueio (o Id do lote)
+                if (fichasBloqueadas != null)
+                    lockControl.DesbloqueiaFichas(fichasBloqueadas.Item1, fichasBloqueadas.Item2, fichasBloqueadas.Item3);
+
                 WorkingUnit.FinalizeWork();
             }
         }
@@ -384,6 +389,12 @@ namespace VeldeVik.services
         {
             SessionController.ValidateSession(sessionId);
 
+            // Created early but used only after the run is saved, once the stock keys are known.
+            // The cards are unlocked in the finally block, also when the request fails, but only
+            // when this request locked them.
+            var lockControl = new FichaDeEstoqueLockControl();
+            var fichasBloqueadas = null as List<FichaDeEstoqueBO.Chave>;
+
             try
             {
                 WorkingUnit.Init(sessionId);
@@ -392,10 +403,6 @@ namespace VeldeVik.services
                 WorkingUnit.StartTransaction();
 
                 var repo = new Repositorio();
-
-                // Created early but used only after the run is saved, once the stock keys are
-                // known.
-                var lockControl = new FichaDeEstoqueLockControl();
 
                 // lê o conteúdo da requisição
                 var json = new StreamReader(inputStream).ReadToEnd();
@@ -456,6 +463,7 @@ namespace VeldeVik.services
                 // bloqueia as fichas para alteração
                 if (!lockControl.BloqueiaFichas(chaves))
                     throw new Exception("Ficha(s) de estoque em uso. Aguarde alguns segundos e tente novamente!");
+                fichasBloqueadas = chaves;
 
                 // recupera as fichas
                 var fichas = repo.FichasDeEstoque.ListaFichas(chaves, beneficiamento.Data);
@@ -473,9 +481,6 @@ namespace VeldeVik.services
                 // The cards are written before the lock is released, so no other request can read
                 // an intermediate state.
                 repo.SubmitChanges();
-
-                // desbloqueia as fichas
-                lockControl.DesbloqueiaFichas(chaves);
 
                 // contabiliza o beneficiamento
                 var lancamentoContabil = beneficiamento.Contabiliza();
@@ -517,6 +522,10 @@ namespace VeldeVik.services
             }
             finally
             {
+                // desbloqueia as fichas
+                if (fichasBloqueadas != null)
+                    lockControl.DesbloqueiaFichas(fichasBloqueadas);
+
                 WorkingUnit.FinalizeWork();
             }
         }
