@@ -196,6 +196,9 @@ namespace Tests
             Sucesso(Enche(Pallets(idOrdem, 1)[0], idOrdem, ana));
 
             Recusa(servico.ExcluiEmbaladeiras(Sessao, Corpo(new List<int> { ana })), "associada(s)");
+            // a recusa de uma desfaz a exclusão das anteriores
+            Recusa(servico.ExcluiEmbaladeiras(Sessao, Corpo(new List<int> { bia, ana })), "associada(s)");
+            Assert.Equal(2, servico.ListaEmbaladeiras(Sessao).Dados<List<EmbaladeiraDTO>>().Count);
             Recusa(servico.ExcluiEmbaladeiras(Sessao, Corpo(new List<int> { bia, 99 })), "não encontradas");
             Sucesso(servico.ExcluiEmbaladeiras(Sessao, Corpo(new List<int> { bia })));
 
@@ -359,6 +362,8 @@ namespace Tests
             Assert.Equal(pequena, servico.ConsultaFichaTecnicaPelaDescricao(Sessao, "uva cx 4kg").Dados<FichaTecnicaPackingDTO>().Id);
 
             Recusa(servico.ExcluiFichasTecnicas(Sessao, Corpo(new List<int> { grande })), "utilizadas em ordens");
+            Recusa(servico.ExcluiFichasTecnicas(Sessao, Corpo(new List<int> { pequena, grande })), "utilizadas em ordens");
+            Assert.Equal(2, servico.ListaFichasTecnicas(Sessao).Dados<List<FichaTecnicaPackingDTO>>().Count);
             Sucesso(servico.ExcluiFichasTecnicas(Sessao, Corpo(new List<int> { pequena })));
             Assert.Equal(new[] { grande }, servico.ListaFichasTecnicas(Sessao).Dados<List<FichaTecnicaPackingDTO>>().Select(f => f.Id));
         }
@@ -373,6 +378,9 @@ namespace Tests
             Assert.Equal(new[] { (1, "1"), (2, "2") }, numeros.Select(i => (i.Id, i.Dados)));
             Assert.Equal("1", servico.SalvaPalletsDaProducao(Sessao, Corpo(new[] { new PalletDaProducaoPackingDTO { IdOrdemDeProducao = Ordem(idFicha, Dia, 12), IdPackingHouse = 12 } })).Dados<List<IdentificadorDTO>>()[0].Dados);
             Assert.Equal("3", servico.SalvaPalletsDaProducao(Sessao, Corpo(new[] { new PalletDaProducaoPackingDTO { IdOrdemDeProducao = idOrdem, IdPackingHouse = idPacking } })).Dados<List<IdentificadorDTO>>()[0].Dados);
+            // um pallet gravado de novo fica com o seu número; um lote recusado não grava nenhum
+            Assert.Equal("2", servico.SalvaPalletsDaProducao(Sessao, Corpo(new[] { new PalletDaProducaoPackingDTO { Id = 2, IdOrdemDeProducao = idOrdem, IdPackingHouse = idPacking } })).Dados<List<IdentificadorDTO>>()[0].Dados);
+            Recusa(servico.SalvaPalletsDaProducao(Sessao, Corpo(new[] { new PalletDaProducaoPackingDTO { IdOrdemDeProducao = idOrdem, IdPackingHouse = idPacking }, new PalletDaProducaoPackingDTO { Id = 99 } })), "não encontrado");
             Assert.Equal(new[] { 1, 2, 4 }, servico.ListaPalletsDaProducao(Sessao, idOrdem.ToString()).Dados<List<PalletDaProducaoPackingDTO>>().Select(p => p.Id));
 
             var reservados = servico.GeraIdsDeNovasCaixas(Sessao, "3").Dados<List<int>>();
@@ -519,6 +527,8 @@ namespace Tests
                 new ConfirmacaoDeEntregaPackingDTO { IdPalletDaProducao = outroPallet, DataEHora = Dia.AddHours(32), Evento = "ENTREGUE" }
             };
             Sucesso(servico.SalvaConfirmacoesDeEntrega(Sessao, Corpo(confirmacoes)));
+            // pallet inexistente: nada do pedido fica gravado
+            Assert.False(servico.SalvaConfirmacoesDeEntrega(Sessao, Corpo(new[] { new ConfirmacaoDeEntregaPackingDTO { IdPalletDaProducao = pallets[1], DataEHora = Dia, Evento = "PORTARIA" }, new ConfirmacaoDeEntregaPackingDTO { IdPalletDaProducao = 99 } })).IsSucesso);
 
             var pallet = servico.ConsultaPalletDaProducao(Sessao, pallets[0].ToString()).Dados<PalletDaProducaoPackingDTO>();
             Assert.Equal((2, Dia.AddHours(31)), (pallet.IdUltimoEvento, pallet.DataDaConfirmacao));
@@ -545,7 +555,9 @@ namespace Tests
 
             var outraOrdem = servico.ConsultaOrdemDeProducao(Sessao, Ordem(Ficha("OUTRA"), Dia).ToString()).Dados<OrdemDeProducaoPackingDTO>();
             outraOrdem.PalletsConfirmados = gravada.PalletsConfirmados;
+            outraOrdem.NotasFiscaisDeSaida = new List<IdentificadorDTO> { new IdentificadorDTO { Id = 503 } };
             Recusa(servico.SalvaNota(Sessao, Corpo(outraOrdem)), "Pallet da produção não encontrado");
+            Assert.Empty(servico.ConsultaOrdemDeProducao(Sessao, outraOrdem.Id.ToString()).Dados<OrdemDeProducaoPackingDTO>().NotasFiscaisDeSaida);
         }
     }
 }

@@ -175,6 +175,7 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
+                WorkingUnit.StartTransaction();
 
                 var repo = new Repositorio();
                 var listaId = JsonConvert.DeserializeObject<List<int>>(new StreamReader(inputStream).ReadToEnd());
@@ -195,8 +196,8 @@ namespace VeldeVik.services
                 foreach (var id in listaId)
                 {
                     // Each embaladeira is checked just before its own delete. If one of them has
-                    // boxes, the exception stops the loop, and the ones already handled in earlier
-                    // iterations have already been submitted.
+                    // boxes, the exception stops the loop, and the deletes of earlier iterations
+                    // are rolled back with the transaction.
                     var listaPallets = repo.PalletDaProducaoPacking.ListaCaixasDeEmbaladeira(id);
 
                     if (listaPallets != null && listaPallets.Count > 0)
@@ -770,6 +771,7 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
+                WorkingUnit.StartTransaction();
 
                 var repo = new Repositorio();
                 var listaId = JsonConvert.DeserializeObject<List<int>>(new StreamReader(inputStream).ReadToEnd());
@@ -819,13 +821,14 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
+                WorkingUnit.StartTransaction();
 
                 var repo = new Repositorio();
                 var listaPalletsDTO = JsonConvert.DeserializeObject<List<PalletDaProducaoPackingDTO>>(new StreamReader(inputStream).ReadToEnd());
                 var reader = new PalletDaProducaoPackingReader();
                 // The last pallet number is read once, from the first pallet's packing house. An
                 // empty list makes First() throw, and the call returns a failed response. Every
-                // pallet in the request is numbered from that one packing house's sequence.
+                // new pallet in the request is numbered from that one packing house's sequence.
                 var numeroDoUltimoPallet = reader.ConsultaNumeroDoUltimoPallet(listaPalletsDTO.First().IdPackingHouse);
                 var listaIdentificadores = new List<IdentificadorDTO>();
 
@@ -840,10 +843,13 @@ namespace VeldeVik.services
 
                     pallet.Repositorio = repo;
                     pallet.Atualiza(palletDTO);
-                    // Numbers are given in request order, continuing from the last stored number.
-                    // For example, with last number 40 and three pallets, they get 41, 42 and 43.
-                    // This also renumbers pallets whose Id is not zero.
-                    pallet.NumeroDoPallet = ++numeroDoUltimoPallet;
+                    // New pallets are numbered in request order, continuing from the last stored
+                    // number. For example, with last number 40 and three new pallets, they get 41,
+                    // 42 and 43. Pallets whose Id is not zero keep their number.
+                    if (palletDTO.Id == 0)
+                    {
+                        pallet.NumeroDoPallet = ++numeroDoUltimoPallet;
+                    }
 
                     // Only the header is saved here. Boxes, stock and accounting are handled by
                     // SalvaPalletDaProducao.
@@ -1254,6 +1260,7 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
+                WorkingUnit.StartTransaction();
 
                 var repo = new Repositorio();
                 var confirmacaoDTOs = JsonConvert.DeserializeObject<List<ConfirmacaoDeEntregaPackingDTO>>(new StreamReader(inputStream).ReadToEnd());
@@ -1393,6 +1400,7 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
+                WorkingUnit.StartTransaction();
 
                 var repo = new Repositorio();
                 var ordemDTO = JsonConvert.DeserializeObject<OrdemDeProducaoPackingDTO>(new StreamReader(inputStream).ReadToEnd());
