@@ -427,6 +427,16 @@ namespace Tests
         }
 
         [Fact]
+        public void SalvasRecusadasPorSaldo_NaoDeixamAFichaBloqueada()
+        {
+            var idOrdem = OrdemComDoisInsumos();
+            Falha(servico.SalvaApontamentoDeOperacao(Sessao, Corpo(Abastecimento(0, idOrdem, 5000))), "Saldo insuficiente");
+            Assert.True(servico.SalvaApontamentoDeOperacao(Sessao, Corpo(Abastecimento(0, idOrdem, 10))).IsSucesso);
+            Falha(servico.SalvaFichaDeAplicacaoDeInsumos(Sessao, Corpo(Ficha(0, (Guid.Empty, 1, Herbicida, 5000)))), "Saldo insuficiente");
+            Assert.True(servico.SalvaFichaDeAplicacaoDeInsumos(Sessao, Corpo(Ficha(0, (Guid.Empty, 1, Herbicida, 10)))).IsSucesso);
+        }
+
+        [Fact]
         public void RelatoriosEConsultas_PeloProgramaIniciado()
         {
             const string Servico = "ControleAgricolaAPIService";

@@ -234,6 +234,9 @@ namespace Tests
 
             Assert.Empty(Linhas<AbastecimentoDeCombustivelBO>());
             Assert.Single(Linhas<MovimentoDeEstoqueBO>());
+
+            // A recusa por saldo não deixa a ficha bloqueada.
+            Assert.True(servico.SalvaAbastecimentoDeCombustivel(Sessao, Json(Abastecimento(new DateTime(2026, 3, 5), 5))).IsSucesso);
         }
 
         [Fact]
@@ -264,6 +267,11 @@ namespace Tests
             Assert.Single(Linhas<ContaDeAdiantamentoBO>());
             Assert.Equal(new[] { 50m }, Linhas<AdiantamentoAFornecedorBO>().Select(x => x.Valor));
             Assert.Equal(new[] { 50m }, Linhas<LancamentoContabilBO>().Select(l => l.Partidas[0].ValorDebito));
+
+            // A exclusão leva o adiantamento e o seu lançamento.
+            Assert.True(servico.ExcluiAbastecimentoDeCombustivel(Sessao, Json(a.Id)).IsSucesso);
+            Assert.Empty(Linhas<AdiantamentoAFornecedorBO>());
+            Assert.Empty(Linhas<LancamentoContabilBO>());
         }
 
         [Fact]
@@ -315,6 +323,24 @@ namespace Tests
             var evento = Assert.Single(Linhas<EventoTortaRixBO>());
             Assert.Equal((3, 0, 1), (evento.NumeroDeItens, evento.NumeroDeSucessos, evento.NumeroDeExcecoes));
             Assert.Contains("Saldo insuficiente", evento.Excecoes);
+        }
+
+        [Fact]
+        public void SincronizaTortaRixQueNaoGravaNaoConfirmaEImportaNaExecucaoSeguinte()
+        {
+            Entrada(new DateTime(2026, 3, 1), 1000, 6000);
+            var servidor = TortaRix();
+            // Uma pasta no lugar do arquivo do banco faz falhar a gravação.
+            var arquivo = Path.Combine(AppDataContext.Parameters.PastaDosBancosDeDados, banco.Nome + ".json");
+            File.Delete(arquivo);
+            Directory.CreateDirectory(arquivo);
+            Assert.False(servico.SincronizaTortaRix(Sessao, Json(new { })).IsSucesso);
+            Directory.Delete(arquivo);
+            Assert.Empty(servidor.Confirmacoes);
+
+            Assert.True(servico.SincronizaTortaRix(Sessao, Json(new { })).IsSucesso);
+            Assert.Equal(new[] { "T1", "T2" }, Linhas<AbastecimentoDeCombustivelBO>().Select(a => a.IdExterno));
+            Assert.Equal(3, servidor.Confirmacoes.Count);
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace LandeVo
                 Authenticator = new JwtAuthenticator(token)
             };
 
-            var client = new RestClient(options);
+            using var client = new RestClient(options);
             var request = new RestRequest
             {
                 Resource = "SvWebSincronizaAbastecimentos",
@@ -49,7 +49,7 @@ namespace LandeVo
                 Authenticator = new JwtAuthenticator(token)
             };
 
-            var client = new RestClient(options);
+            using var client = new RestClient(options);
             var request = new RestRequest
             {
                 Resource = "SvWebInformaSincronismoAbastecimentos?formato=json"

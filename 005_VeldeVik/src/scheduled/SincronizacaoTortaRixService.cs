@@ -198,15 +198,16 @@ namespace VeldeVik.scheduled
                 repositorio.EventosTortaRix.SalvaEvento(eventoDeIntegracao);
                 repositorio.SubmitChanges();
 
-                // Status is reported to the service before the local commit, so a failure in the
-                // commit still leaves the service told the records were handled.
-                client.EnviaStatus(parametros.EnderecoDoServidor, parametros.Token, envelope.AbastecimentosPayload);
-
                 WorkingUnit.CommitTransaction();
 
                 // Stock events go out only after the commit, so nothing is published for
                 // withdrawals that a rollback would undo.
                 EventosService.IncluiEventos(WorkingUnit.GetDb().Connection.Database, eventosDeEstoque);
+
+                // Status is reported to the service only after the local commit, so a failed commit
+                // leaves the records to be sent again; a record already imported is reported again
+                // as handled without a second import.
+                client.EnviaStatus(parametros.EnderecoDoServidor, parametros.Token, envelope.AbastecimentosPayload);
             }
             catch (Exception ex)
             {

@@ -353,12 +353,13 @@ namespace VeldeVik.services
         public ApiResponseDTO SalvaApontamentoDeOperacao(string sessionId, Stream inputStream)
         {
             SessionController.ValidateSession(sessionId);
+            var fichaDeEstoqueLockControl = new FichaDeEstoqueLockControl();
+            Tuple<int, int> fichaBloqueada = null;
             try
             {
                 WorkingUnit.Init(sessionId);
                 WorkingUnit.StartTransaction();
                 var db = new Repositorio();
-                var fichaDeEstoqueLockControl = new FichaDeEstoqueLockControl();
                 var dadosDoApontamento = JsonConvert.DeserializeObject<ApontamentoDeOrdemDeServicoDTO>(
                     new StreamReader(inputStream).ReadToEnd());
                 var apontamento = dadosDoApontamento.Id == 0
@@ -409,6 +410,7 @@ namespace VeldeVik.services
                     // another request holds the lock, and the save fails.
                     if (!fichaDeEstoqueLockControl.BloqueiaFicha(apontamento.IdLocalDeAbastecimento.Value, apontamento.IdCombustivel.Value, null))
                         throw new Exception("Ficha de estoque do combustível em uso. Aguarde alguns segundos e tente novamente!");
+                    fichaBloqueada = Tuple.Create(apontamento.IdLocalDeAbastecimento.Value, apontamento.IdCombustivel.Value);
                     // The card is loaded for the date the work ended, so the withdrawal is dated
                     // by DataEHoraTermino, not by the request time.
                     var fichaDeEstoque = db.FichasDeEstoque.ConsultaFicha(
@@ -424,6 +426,7 @@ namespace VeldeVik.services
                     // accounting step.
                     fichaDeEstoqueLockControl.DesbloqueiaFicha(fichaDeEstoque.IdLocalDeArmazenagem,
                         fichaDeEstoque.IdItemDeEstoque, null);
+                    fichaBloqueada = null;
                     // The accounting date is checked separately from the stock step, against the
                     // end date of the work.
                     new LancamentoContabilValidator(db).Valida(apontamento.DataEHoraTermino.Value.Date);
@@ -450,6 +453,9 @@ namespace VeldeVik.services
             }
             finally
             {
+                // A card this request locked and did not release is released on failure too.
+                if (fichaBloqueada != null)
+                    fichaDeEstoqueLockControl.DesbloqueiaFicha(fichaBloqueada.Item1, fichaBloqueada.Item2, null);
                 WorkingUnit.FinalizeWork();
             }
         }
@@ -757,12 +763,13 @@ namespace VeldeVik.services
         public ApiResponseDTO SalvaFichaDeAplicacaoDeInsumos(string sessionId, Stream inputStream)
         {
             SessionController.ValidateSession(sessionId);
+            var fichaDeEstoqueLockControl = new FichaDeEstoqueLockControl();
+            Tuple<int, List<int>> fichasBloqueadas = null;
             try
             {
                 WorkingUnit.Init(sessionId);
                 WorkingUnit.StartTransaction();
                 var db = new Repositorio();
-                var fichaDeEstoqueLockControl = new FichaDeEstoqueLockControl();
                 var dadosDaFichaDTO = JsonConvert.DeserializeObject<FichaDeAplicacaoDeInsumosDTO>(
                     new StreamReader(inputStream).ReadToEnd());
                 var ficha = dadosDaFichaDTO.Id == 0
@@ -783,6 +790,7 @@ namespace VeldeVik.services
                 var idsDosItens = ficha.Aplicacoes.Select(a => a.IdItemDeEstoque).Distinct().ToList();
                 if (!fichaDeEstoqueLockControl.BloqueiaFichas(ficha.IdLocalDeArmazenagem, idsDosItens))
                     throw new Exception("Ficha(s) de estoque em uso. Aguarde alguns segundos e tente novamente!");
+                fichasBloqueadas = Tuple.Create(ficha.IdLocalDeArmazenagem, idsDosItens);
                 // Stock cards are read for the sheet's storage place and application date.
                 var fichasDeEstoque = db.FichasDeEstoque.ListaFichas(ficha.IdLocalDeArmazenagem, idsDosItens, ficha.DataDaAplicacao);
                 // Associa attaches the loaded cards to this repository so the changes made by
@@ -793,6 +801,7 @@ namespace VeldeVik.services
                 db.SubmitChanges();
                 // Locks are released once the cards are submitted, before the accounting step.
                 fichaDeEstoqueLockControl.DesbloqueiaFichas(ficha.IdLocalDeArmazenagem, idsDosItens);
+                fichasBloqueadas = null;
                 var lancamentos = ficha.Contabiliza();
                 db.LancamentosContabeis.Salva(lancamentos);
                 db.SubmitChanges();
@@ -818,6 +827,9 @@ namespace VeldeVik.services
             }
             finally
             {
+                // Cards this request locked and did not release are released on failure too.
+                if (fichasBloqueadas != null)
+                    fichaDeEstoqueLockControl.DesbloqueiaFichas(fichasBloqueadas.Item1, fichasBloqueadas.Item2);
                 WorkingUnit.FinalizeWork();
             }
         }

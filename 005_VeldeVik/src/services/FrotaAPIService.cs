@@ -561,13 +561,14 @@ namespace VeldeVik.services
         public ApiResponseDTO SalvaAbastecimentoDeCombustivel(string sessionId, Stream inputStream)
         {
             SessionController.ValidateSession(sessionId);
+            var fichaDeEstoqueLockControl = new FichaDeEstoqueLockControl();
+            Tuple<int, int> fichaBloqueada = null;
             try
             {
                 WorkingUnit.Init(sessionId);
                 WorkingUnit.StartTransaction();
 
                 var repositorio = new Repositorio();
-                var fichaDeEstoqueLockControl = new FichaDeEstoqueLockControl();
                 var jsonTexto = new StreamReader(inputStream).ReadToEnd();
                 var dto = JsonConvert.DeserializeObject<AbastecimentoDeCombustivelDTO>(jsonTexto);
                 // Id 0 means a new refuelling; any other Id must already exist, otherwise the
@@ -614,13 +615,13 @@ namespace VeldeVik.services
                 }
 
                 // The stock card is locked only after the old movement and advance are removed,
-                // and it is released only on the success path below; if anything between here and
-                // the release throws, the rollback runs but this method does not call
-                // DesbloqueiaFicha for this card.
+                // and it is released on the success path below; if anything between here and
+                // the release throws, the finally block releases it.
                 if (!fichaDeEstoqueLockControl.BloqueiaFicha(abastecimentoDeCombustivelBO.IdLocalDeArmazenagem, abastecimentoDeCombustivelBO.IdItemDeEstoque))
                 {
                     throw new Exception("Ficha de estoque em uso. Aguarde alguns segundos e tente novamente!");
                 }
+                fichaBloqueada = Tuple.Create(abastecimentoDeCombustivelBO.IdLocalDeArmazenagem, abastecimentoDeCombustivelBO.IdItemDeEstoque);
 
                 // The card is read for the storage place, item and reference date of the
                 // refuelling after the old movement was deleted, so the recalculation no longer
@@ -644,6 +645,7 @@ namespace VeldeVik.services
                 repositorio.SubmitChanges();
 
                 fichaDeEstoqueLockControl.DesbloqueiaFicha(abastecimentoDeCombustivelBO.IdLocalDeArmazenagem, abastecimentoDeCombustivelBO.IdItemDeEstoque);
+                fichaBloqueada = null;
 
                 if (eventos.Any())
                 {
@@ -746,6 +748,12 @@ namespace VeldeVik.services
             }
             finally
             {
+                // Only a card this request locked is released, before the working unit whose
+                // database names the lock is finalized.
+                if (fichaBloqueada != null)
+                {
+                    fichaDeEstoqueLockControl.DesbloqueiaFicha(fichaBloqueada.Item1, fichaBloqueada.Item2);
+                }
                 WorkingUnit.FinalizeWork();
             }
         }
@@ -785,6 +793,25 @@ namespace VeldeVik.services
                     lancamentoDoMovimentoDeEstoque.ValidaAnoAgricola();
 
                     repositorio.LancamentosContabeis.Exclui("MovimentoDeEstoque", abastecimentoDeCombustivelBO.Id);
+                    repositorio.SubmitChanges();
+                }
+
+                // A refuelling saved against the supplier-advance account has an advance instead;
+                // it goes with its accounting entry, checked the same way.
+                var adiantamentoAFornecedorBO = repositorio.AdiantamentosAFornecedores.ConsultaAdiantamentoVinculadoAAbastecimentoDeCombustivel(id);
+
+                if (adiantamentoAFornecedorBO != null)
+                {
+                    var lancamentoDoAdiantamento = repositorio.LancamentosContabeis.Consulta("Adiantamento", adiantamentoAFornecedorBO.Id);
+
+                    if (lancamentoDoAdiantamento != null)
+                    {
+                        lancamentoDoAdiantamento.Repositorio = repositorio;
+                        lancamentoDoAdiantamento.ValidaAnoAgricola();
+                    }
+
+                    repositorio.AdiantamentosAFornecedores.Exclui(adiantamentoAFornecedorBO.Id);
+                    repositorio.LancamentosContabeis.Exclui("Adiantamento", adiantamentoAFornecedorBO.Id);
                     repositorio.SubmitChanges();
                 }
 
