@@ -69,6 +69,8 @@ namespace Tests
             Assert.StartsWith("Saldo insuficiente do item 2", resposta.Mensagem);
             Assert.Empty(vendas.Linhas<NotaFiscalDeSaidaBO>());
             Assert.Equal((100000m, 180000m), vendas.Saldo(Soja));
+            // as fichas da nota recusada ficam livres para a nota seguinte
+            vendas.SalvaNota(NotaDeVenda(30000, 20000));
         }
 
         [Fact]

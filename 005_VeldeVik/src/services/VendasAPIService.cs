@@ -146,6 +146,8 @@ namespace VeldeVik.services
         {
             SessionController.ValidateSession(sessionId);
             List<EventoBO> eventos = null;
+            var lockControl = new FichaDeEstoqueLockControl();
+            List<FichaDeEstoqueBO.Chave> chavesBloqueadas = null;
 
             try
             {
@@ -153,7 +155,6 @@ namespace VeldeVik.services
                 WorkingUnit.StartTransaction();
                 var repositorio = new Repositorio();
                 var usuario = SessionController.GetSession(sessionId).Usuario;
-                var lockControl = new FichaDeEstoqueLockControl();
                 var dados = JsonConvert.DeserializeObject<NotaFiscalDeSaidaDTO>(new StreamReader(inputStream).ReadToEnd());
 
                 // Editing an existing note rebuilds all its derived records from scratch. The
@@ -263,6 +264,8 @@ namespace VeldeVik.services
                     {
                         throw new Exception("Ficha(s) de estoque em uso. Aguarde alguns segundos e tente novamente!");
                     }
+
+                    chavesBloqueadas = chaves;
 
                     // Cards are loaded as of the note's exit date. Associa attaches them to this
                     // repository so the changes made by GeraSaidasDeEstoque are tracked by
@@ -446,7 +449,15 @@ namespace VeldeVik.services
                 WorkingUnit.RollbackTransaction();
                 return new ApiResponseDTO() { IsSucesso = false, Mensagem = ex.Message };
             }
-            finally { WorkingUnit.FinalizeWork(); }
+            finally
+            {
+                // A failed save must not leave the cards it locked held until the lock expires.
+                if (chavesBloqueadas != null)
+                {
+                    lockControl.DesbloqueiaFichas(chavesBloqueadas);
+                }
+                WorkingUnit.FinalizeWork();
+            }
         }
 
         public ApiResponseDTO SalvaSolicitacaoDeVendaAInadimplente(string sessionId, Stream inputStream)
@@ -620,6 +631,7 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
+                WorkingUnit.StartTransaction();
                 var repositorio = new Repositorio();
                 var resultado = new RetornoSefazDTO();
                 // The body carries the note Id and the XML to send. The XML is sent exactly as
@@ -777,6 +789,7 @@ namespace VeldeVik.services
             }
             catch (Exception ex)
             {
+                WorkingUnit.RollbackTransaction();
                 return new ApiResponseDTO() { IsSucesso = false, Mensagem = ex.Message };
             }
             finally { WorkingUnit.FinalizeWork(); }
