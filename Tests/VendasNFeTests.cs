@@ -84,6 +84,32 @@ namespace Tests
         }
 
         [Fact]
+        public void XmlTemReducaoDaBaseSobreOTotalEAliquotaDoPisPorUnidadeComQuatroCasas()
+        {
+            var nota = NotaDeVenda(30000, 20000);
+            var (soja, milho) = (nota.Itens[0], nota.Itens[1]);
+            (soja.CstIcms, soja.ValorBcIcms, soja.CstPis, soja.ValorPis) = ("60", 50400, "03", 495);
+            (milho.CstIcms, milho.ModalidadeBcIcms, milho.ModalidadeBcIcmsSt, milho.ValorBcIcms) = ("70", 3, 5, 14000);
+            var id = vendas.SalvaNota(nota);
+            var itens = XDocument.Parse(vendas.Banco.Le(r => GeraXml(new NFeService(r), id))).Descendants(Nfe + "det").ToList();
+
+            // 63000 com base 50400 e 21000 com base 14000: reduções de 20% e 33,33% do total
+            Assert.Equal("20.00", (string)itens[0].Descendants(Nfe + "pRedBCEfet").Single());
+            Assert.Equal("33.33", (string)itens[1].Descendants(Nfe + "pRedBC").Single());
+            Assert.Equal("0.0165", (string)itens[0].Descendants(Nfe + "PISQtde").Single().Element(Nfe + "vAliqProd"));
+        }
+
+        [Fact]
+        public void XmlDeItemMonofasicoSemDadosDeCombustivelSaiComAliquotaAdRemZero()
+        {
+            var nota = NotaDeVenda();
+            nota.Itens[0].CstIcms = "02";
+            var id = vendas.SalvaNota(nota);
+            var xml = XDocument.Parse(vendas.Banco.Le(r => GeraXml(new NFeService(r), id)));
+            Assert.Equal("0.0000", (string)xml.Descendants(Nfe + "ICMS02").Single().Element(Nfe + "adRemICMS"));
+        }
+
+        [Fact]
         public void TransmissaoAutorizaEGuardaOXmlQueAConsultaLe()
         {
             var id = vendas.SalvaNota(NotaDeVenda());

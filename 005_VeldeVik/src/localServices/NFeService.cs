@@ -779,7 +779,7 @@ namespace VeldeVik.localServices
                             break;
 
                         case var s when s == Constants.VO.CstIcmsVO.TributacaoMonofasica02.Codigo:
-                            var aliquotaAdRem = item.ItemDeEstoque?.InfoCombustivel.AliquotaIcmsAdRem ?? 0;
+                            var aliquotaAdRem = item.ItemDeEstoque?.InfoCombustivel?.AliquotaIcmsAdRem ?? 0;
                             // Single-phase ICMS is the taxable quantity times the ad rem rate per
                             // unit, rounded to cents. Example: 1000 units × 1.2345 gives 1234.50.
                             var icmsMonofasico = decimal.Round(item.QuantidadeTributavel * aliquotaAdRem, 2);
@@ -882,10 +882,10 @@ namespace VeldeVik.localServices
                         case var s when s == Constants.VO.CstIcmsVO.ICMSCobradoAnteriormenteComSubtituicao60.Codigo:
                             // For CST 60 the effective base reduction is derived from how far the
                             // calculation base sits below the item total. Example: total 1000,
-                            // base 800 gives (200 / 800) × 100 = 25.00.
+                            // base 800 gives (200 / 1000) × 100 = 20.00.
                             var aliquotaDeAproveitamentoDeICMS = item.ValorTotal - item.ValorBcIcms;
-                            // A zero base yields a 0 reduction instead of dividing by zero.
-                            var percentualDeReducaoDeBcIcms = item.ValorBcIcms == 0 ? 0 : decimal.Round(((aliquotaDeAproveitamentoDeICMS / item.ValorBcIcms) * 100), 2);
+                            // A zero total yields a 0 reduction instead of dividing by zero.
+                            var percentualDeReducaoDeBcIcms = item.ValorTotal == 0 ? 0 : decimal.Round(((aliquotaDeAproveitamentoDeICMS / item.ValorTotal) * 100), 2);
 
                             NFeDataSet.SetCampo($"vBCSTRet_N26=" + item.ValorBcIcmsSt.ToString("0.00").Replace(",", "."));
                             NFeDataSet.SetCampo($"pST_N26a=" + item.AliquotaIcmsSt.ToString("0.00").Replace(",", "."));
@@ -908,11 +908,10 @@ namespace VeldeVik.localServices
                             break;
 
                         case var s when s == Constants.VO.CstIcmsVO.ComRedDaBcDoIcmsProprio70.Codigo:
-                            // CST 70 uses the same derivation as CST 60, but decimal.Round without
-                            // digits rounds to a whole percentage. Example: total 1000, base 750
-                            // gives 33.333… rounded to 33, printed as 33.00.
+                            // CST 70 uses the same derivation as CST 60. Example: total 1000, base
+                            // 750 gives 25.00.
                             aliquotaDeAproveitamentoDeICMS = item.ValorTotal - item.ValorBcIcms;
-                            percentualDeReducaoDeBcIcms = item.ValorBcIcms == 0 ? 0 : decimal.Round(((aliquotaDeAproveitamentoDeICMS / item.ValorBcIcms) * 100));
+                            percentualDeReducaoDeBcIcms = item.ValorTotal == 0 ? 0 : decimal.Round(((aliquotaDeAproveitamentoDeICMS / item.ValorTotal) * 100), 2);
                             if (item.ModalidadeBcIcms != null)
                                 NFeDataSet.SetCampo($"modBC_N13=" + item.ModalidadeBcIcms);
 
@@ -1117,13 +1116,11 @@ namespace VeldeVik.localServices
                     case var s when s == Constants.VO.CstPisVO.CalculoPelaQuantidadeDeProdutos03.Codigo:
                         // The PIS rate per unit is derived back from the item's PIS value and
                         // quantity, rounded to four places. Example: 16.50 over 100 units gives
-                        // 0.1650, written as 0.17 by the two-decimal format.
+                        // 0.1650, written as 0.165 by the "0.####" format.
                         var aliquotaEmReais = item.Quantidade == 0 ? 0 : decimal.Round(item.ValorPis / item.Quantidade, 4);
                         NFeDataSet.SetCampo("CST_Q06=" + item.CstPis);
                         NFeDataSet.SetCampo("qBCProd_Q10=" + item.Quantidade.ToString("0.####").Replace(",", "."));
-                        // This PIS field is formatted with two decimals. The COFINS counterpart
-                        // uses up to four.
-                        NFeDataSet.SetCampo("vAliqProd_Q11=" + aliquotaEmReais.ToString("0.00").Replace(",", "."));
+                        NFeDataSet.SetCampo("vAliqProd_Q11=" + aliquotaEmReais.ToString("0.####").Replace(",", "."));
                         NFeDataSet.SetCampo("vPIS_Q09=" + item.ValorPis.ToString("0.00").Replace(",", "."));
                         break;
                     case var s when s == Constants.VO.CstPisVO.OperacaoAliquotaZero06.Codigo:
@@ -1814,14 +1811,17 @@ namespace VeldeVik.localServices
                 return null;
             }
 
-            var Image = System.Drawing.Image.FromStream(new MemoryStream(logotipo));
-            var newPath = Path.GetTempPath();
-            // RemoveRight(4) drops the random name's extension before ".png" is added.
-            var fileName = Path.GetRandomFileName().RemoveRight(4) + ".png";
-            var fileNamePath = newPath.Right(2) == "\\" ? newPath + fileName : newPath + @"\" + fileName;
-            Image.Save(fileNamePath, System.Drawing.Imaging.ImageFormat.Png);
+            using (var stream = new MemoryStream(logotipo))
+            using (var Image = System.Drawing.Image.FromStream(stream))
+            {
+                var newPath = Path.GetTempPath();
+                // RemoveRight(4) drops the random name's extension before ".png" is added.
+                var fileName = Path.GetRandomFileName().RemoveRight(4) + ".png";
+                var fileNamePath = newPath.Right(2) == "\\" ? newPath + fileName : newPath + @"\" + fileName;
+                Image.Save(fileNamePath, System.Drawing.Imaging.ImageFormat.Png);
 
-            return fileNamePath;
+                return fileNamePath;
+            }
         }
     }
 }
