@@ -648,11 +648,11 @@ namespace VeldeVik.services
                     "QUANTIDADE_DE_APROVACOES_PARA_OS");
                 if (ordem.NumeroDeAprovacoes >= quantidadeDeAprovacoesParaOrdem)
                     throw new Exception("A ordem já contém as aprovações necessárias!");
-                // The user check matches by name against every transaction logged for this order,
-                // including inclusion and change entries, not only approvals. A user who created
-                // or edited the order is therefore refused as well.
+                // The user check matches by name against the inclusion, change and approval entries
+                // logged for this order. A user who created or edited the order is therefore
+                // refused as well.
                 var transacoes = db.TransacoesRealizadas.ListaTransacoes("ORDENS DE SERVIÇO", idDaOrdem);
-                if (transacoes.Any(t => t.NomeDoUsuario == usuario.Nome))
+                if (transacoes.Any(t => t.NomeDoUsuario == usuario.Nome && new[] { "INCLUSÃO", "ALTERAÇÃO", "APROVAÇÃO" }.Contains(t.Operacao)))
                     throw new Exception("Um usuário só pode aprovar cada OS uma única vez!");
                 ordem.NumeroDeAprovacoes += 1;
                 db.OrdensDeServicos.SalvaOrdem(ordem);
