@@ -1,4 +1,3 @@
-using Constants.Constants;
 using System.Collections.Generic;
 
 namespace Constants.Constants
