@@ -7,14 +7,14 @@ namespace Constants.Constants
         public const string Area = "AREA";
         public const string Receita = "RECEITA";
         /// <summary>
-        /// The empty string stands for no selection made, and is listed last in Niveis.
+        /// The empty string stands for no selection made, and is listed last in Metodos.
         /// </summary>
         public const string Selecione = "";
 
         /// <summary>
-        /// Despite the name, this lists apportioning methods; a new list is built on each read.
+        /// A new list is built on each read.
         /// </summary>
-        public static List<string> Niveis
+        public static List<string> Metodos
         {
             get
             {
