@@ -1,8 +1,7 @@
 namespace LandeVo
 {
     /// <summary>
-    /// Pairs the downloaded records with the status report sent back for them; neither member is
-    /// filled in by the shown code.
+    /// Pairs the downloaded records with the status report sent back for them.
     /// </summary>
     public class AbastecimentosEnvelopeDTO
     {
