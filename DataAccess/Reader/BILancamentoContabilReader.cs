@@ -32,7 +32,7 @@ namespace DataAccess.Reader
             var anos = banco.Tabela<AnoAgricolaBO>();
             return (from l in banco.Tabela<LancamentoContabilBO>()
                     from p in l.Partidas
-                    let data = (DateTime?)l.DataReferencia ?? DateTime.MinValue
+                    let data = l.DataReferencia ?? DateTime.MinValue
                     let empresa = l.IdEmpresa != null && empresas.TryGetValue(l.IdEmpresa.Value, out var e) ? e : null
                     let conta = contas.TryGetValue(p.IdContaContabil, out var c) ? c : null
                     let cf = p.IdClienteFornecedor != null && clifor.TryGetValue(p.IdClienteFornecedor.Value, out var f) ? f : null

@@ -28,7 +28,7 @@ namespace DataAccess.Reader
                     foreach (var valor in orcamento.Verbas.Where(v => v.IdContaContabil == idConta))
                         verba.Define("ValorOrcado", valor.Mes.Month, verba.Valor("ValorOrcado", valor.Mes.Month) + valor.Valor);
                     var partidas = from l in banco.Tabela<LancamentoContabilBO>()
-                                   let data = (DateTime?)l.DataReferencia ?? DateTime.MinValue
+                                   let data = l.DataReferencia ?? DateTime.MinValue
                                    where data.Date >= orcamento.DataInicial.Date && data.Date <= orcamento.DataFinal.Date
                                    from p in l.Partidas
                                    where p.IdContaContabil == idConta
