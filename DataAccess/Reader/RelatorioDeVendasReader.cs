@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Constants.VO;
 using DataAccess.Context;
 using DataTransfer.DTO;
 using Domain.ContabilidadeGerencial;
@@ -19,7 +20,7 @@ namespace DataAccess.Reader
         public List<object> Consulta(DateTime dataInicial, DateTime dataFinal)
         {
             return Tabela<NotaFiscalDeSaidaBO>()
-                .Where(n => n.TipoDeNotaFiscal == 1 && !n.IsDevolucao && n.SituacaoNFe != "Cancelada" && n.DataDeEmissao >= dataInicial.Date && n.DataDeEmissao < dataFinal.Date.AddDays(1))
+                .Where(n => n.TipoDeNotaFiscal == TipoDeNotaFiscalVO.Saida.Id && !n.IsDevolucao && n.SituacaoNFe != "Cancelada" && n.DataDeEmissao >= dataInicial.Date && n.DataDeEmissao < dataFinal.Date.AddDays(1))
                 .OrderBy(n => n.DataDeEmissao).ThenBy(n => n.NumeroNotaFiscal)
                 .Select(n => (object)new { n.Id, n.IdEmpresa, n.NumeroNotaFiscal, n.SerieNotaFiscal, n.DataDeEmissao, n.IdCliente, NomeDoCliente = NomeDe(n.IdCliente), Quantidade = n.Itens.Sum(i => i.Quantidade), Valor = n.Itens.Sum(i => i.ValorLiquido) })
                 .ToList();
