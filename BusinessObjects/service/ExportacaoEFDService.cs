@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Constants.VO;
 using DataAccess.Context;
 using DataTransfer.DTO;
 using Domain.Compras;
@@ -124,7 +125,7 @@ namespace BusinessObjects.service
             Registro("C100", operacao, "0", nota.IdCliente.ToString(), "55", "00", nota.SerieNotaFiscal, nota.NumeroNotaFiscal.ToString(),
                 nota.ChaveDeAcesso, Data(nota.DataDeEmissao), Data(nota.DataDeSaida), Valor(nota.ValorLiquido),
                 nota.Duplicatas.Any(d => d.DataVencimento.Date > nota.DataDeEmissao.Date) ? "1" : "0", Valor(Soma(i => i.ValorDesconto)), Valor(0),
-                Valor(Soma(i => i.ValorTotal)), (nota.ModalidadeFrete ?? 9).ToString(), Valor(Soma(i => i.ValorFrete)), Valor(Soma(i => i.ValorSeguro)),
+                Valor(Soma(i => i.ValorTotal)), (nota.ModalidadeFrete ?? ModalidadeFreteVO.SemOcorrenciaDeTransporte.Codigo).ToString(), Valor(Soma(i => i.ValorFrete)), Valor(Soma(i => i.ValorSeguro)),
                 Valor(Soma(i => i.ValorOutrasDespesas)), Valor(Soma(i => i.ValorBcIcms)), Valor(Soma(i => i.ValorIcms)), Valor(Soma(i => i.ValorBcIcmsSt)),
                 Valor(Soma(i => i.ValorIcmsSt)), Valor(Soma(i => i.ValorIpi)), Valor(Soma(i => i.ValorPis)), Valor(Soma(i => i.ValorCofins)),
                 Valor(Soma(i => i.ValorPisSt)), Valor(Soma(i => i.ValorCofinsSt)));
