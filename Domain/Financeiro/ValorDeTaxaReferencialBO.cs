@@ -23,10 +23,9 @@ namespace Domain.Financeiro
             }
             set
             {
-                var instancia = this;
                 if (_idTaxa == value) return;
                 _idTaxa = value;
-                instancia.OnPropertyChanged(PropertyNames.IdTaxa);
+                OnPropertyChanged(PropertyNames.IdTaxa);
             }
         }
 
@@ -38,12 +37,11 @@ namespace Domain.Financeiro
             }
             set
             {
-                var instancia = this;
                 // DateTime equality compares ticks only, so a value differing only in Kind counts
                 // as unchanged and raises no notice.
                 if (DateTime.Equals(_dataDeReferencia, value)) return;
                 _dataDeReferencia = value;
-                instancia.OnPropertyChanged(PropertyNames.DataDeReferencia);
+                OnPropertyChanged(PropertyNames.DataDeReferencia);
             }
         }
 
@@ -55,12 +53,11 @@ namespace Domain.Financeiro
             }
             set
             {
-                var instancia = this;
                 // Decimal equality ignores scale, so 1.0 and 1.00 count as equal and the stored
                 // scale is kept.
                 if (decimal.Equals(_valor, value)) return;
                 _valor = value;
-                instancia.OnPropertyChanged(PropertyNames.Valor);
+                OnPropertyChanged(PropertyNames.Valor);
             }
         }
 
