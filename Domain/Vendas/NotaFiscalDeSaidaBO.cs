@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Constants.VO;
 using DataTransfer.DTO;
 using Domain.ContabilidadeGerencial;
 using Domain.Estoques;
@@ -71,8 +72,8 @@ namespace Domain.Vendas
             set { itens = value ?? new List<Item>(); }
         }
 
-        [JsonIgnore] public bool IsSaida => TipoDeNotaFiscal == 1;
-        [JsonIgnore] public bool IsEntrada => TipoDeNotaFiscal == 0;
+        [JsonIgnore] public bool IsSaida => TipoDeNotaFiscal == TipoDeNotaFiscalVO.Saida.Id;
+        [JsonIgnore] public bool IsEntrada => TipoDeNotaFiscal == TipoDeNotaFiscalVO.Entrada.Id;
         [JsonIgnore] public decimal ValorLiquido => Itens.Sum(i => i.ValorLiquido);
         [JsonIgnore] public bool IsPossuiIbsCbs => Itens.Any(i => i.IbsCbs != null);
         [JsonIgnore] public IEnumerable<Item> ItensComIndicacaoDeLocalDeArmazenagem => Itens.Where(i => i.IdLocalDeArmazenagem != null);
