@@ -201,7 +201,7 @@ namespace Domain.Compras
         /// <summary>Saída imediata dos itens que passam pelo estoque com outro destino (consumo, manutenção, imobilizado).</summary>
         public List<MovimentoDeEstoqueBO> GeraSaidasDeEstoque()
         {
-            return GeraMovimentos(0, false, "Saída para " + "{0}" + ", NF " + NumeroNotaFiscal + "/" + SerieNotaFiscal);
+            return GeraMovimentos(0, false, "Saída para {0}, NF " + NumeroNotaFiscal + "/" + SerieNotaFiscal);
         }
 
         private List<MovimentoDeEstoqueBO> GeraMovimentos(int idUsuario, bool isEntrada, string historico)
