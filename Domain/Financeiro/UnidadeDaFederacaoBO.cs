@@ -3,7 +3,7 @@ using System;
 namespace Domain.Financeiro
 {
     /// <summary>
-    /// Business object for one federative state; every setter raises NotifyChanged only when the
+    /// Business object for one federative state; every setter raises OnPropertyChanged only when the
     /// stored value really differs, so assigning the same value twice raises nothing.
     /// </summary>
     public class UnidadeDaFederacaoBO : BasicBO
