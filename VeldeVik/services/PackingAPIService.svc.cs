@@ -54,9 +54,9 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
-                var lista = new PackingHouseReader().ConsultaPacking(idPacking.ToInt());
+                var packing = new PackingHouseReader().ConsultaPacking(idPacking.ToInt());
 
-                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(lista), IsSucesso = true };
+                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(packing), IsSucesso = true };
             }
             catch (Exception exc)
             {
@@ -101,10 +101,10 @@ namespace VeldeVik.services
                 WorkingUnit.StartTransaction();
 
                 var repo = new Repositorio();
-                var embaldeiraDTO = JsonConvert.DeserializeObject<EmbaladeiraDTO>(new StreamReader(inputStream).ReadToEnd());
+                var embaladeiraDTO = JsonConvert.DeserializeObject<EmbaladeiraDTO>(new StreamReader(inputStream).ReadToEnd());
                 // An Id of zero means a new record. Any other Id must already exist, or the lookup
                 // result is null and the null check below rejects it.
-                var embaladeira = embaldeiraDTO.Id == 0 ? new EmbaladeiraBO() : repo.Embaladeiras.ConsultaEmbaladeira(embaldeiraDTO.Id);
+                var embaladeira = embaladeiraDTO.Id == 0 ? new EmbaladeiraBO() : repo.Embaladeiras.ConsultaEmbaladeira(embaladeiraDTO.Id);
 
                 if (embaladeira == null)
                 {
@@ -113,7 +113,7 @@ namespace VeldeVik.services
 
                 // The DTO is applied before the pallet check, so embaladeira.Id is the stored Id
                 // for an edit. For a new record it is whatever Atualiza leaves there.
-                embaladeira.Atualiza(embaldeiraDTO);
+                embaladeira.Atualiza(embaladeiraDTO);
 
                 // Any box that refers to this embaladeira blocks the save. This check runs for new
                 // records too, with the Id left by Atualiza.
@@ -153,9 +153,9 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
-                var lista = new EmbaladeiraReader().ConsultaEmbaladeira(idEmbaladeira.ToInt());
+                var embaladeira = new EmbaladeiraReader().ConsultaEmbaladeira(idEmbaladeira.ToInt());
 
-                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(lista), IsSucesso = true };
+                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(embaladeira), IsSucesso = true };
             }
             catch (Exception exc)
             {
@@ -414,9 +414,9 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
-                var lista = new OrdensDeProducaoPackingReader().ConsultaOrdem(idOrdem.ToInt());
+                var ordem = new OrdensDeProducaoPackingReader().ConsultaOrdem(idOrdem.ToInt());
 
-                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(lista), IsSucesso = true };
+                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(ordem), IsSucesso = true };
             }
             catch (Exception exc)
             {
@@ -727,9 +727,9 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
-                var lista = new FichaTecnicaPackingReader().ConsultaFichaTecnica(idFicha.ToInt());
+                var ficha = new FichaTecnicaPackingReader().ConsultaFichaTecnica(idFicha.ToInt());
 
-                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(lista), IsSucesso = true };
+                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(ficha), IsSucesso = true };
             }
             catch (Exception exc)
             {
@@ -749,9 +749,9 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
-                var lista = new FichaTecnicaPackingReader().ConsultaFichaTecnicaPelaDescricao(descricao);
+                var ficha = new FichaTecnicaPackingReader().ConsultaFichaTecnicaPelaDescricao(descricao);
 
-                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(lista), IsSucesso = true };
+                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(ficha), IsSucesso = true };
             }
             catch (Exception exc)
             {
@@ -1025,9 +1025,9 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
-                var lista = new PalletDaProducaoPackingReader().ConsultaPalletDaProducao(idPallet.ToInt());
+                var pallet = new PalletDaProducaoPackingReader().ConsultaPalletDaProducao(idPallet.ToInt());
 
-                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(lista), IsSucesso = true };
+                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(pallet), IsSucesso = true };
             }
             catch (Exception exc)
             {
@@ -1214,9 +1214,9 @@ namespace VeldeVik.services
             try
             {
                 WorkingUnit.Init(sessionId);
-                var lista = new ExpedicaoPackingReader().ConsultaExpedicao(idExpedicao.ToInt());
+                var expedicao = new ExpedicaoPackingReader().ConsultaExpedicao(idExpedicao.ToInt());
 
-                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(lista), IsSucesso = true };
+                return new ApiResponseDTO { Dados = JsonConvert.SerializeObject(expedicao), IsSucesso = true };
             }
             catch (Exception exc)
             {
