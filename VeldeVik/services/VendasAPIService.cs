@@ -17,6 +17,7 @@ using VeldeVik.localServices;
 using Domain.ContabilidadeGerencial;
 using DataAccess.Cache;
 using Newtonsoft.Json;
+using Constants.Constants;
 using Constants.VO;
 using Infra.TypeExtension;
 
@@ -332,7 +333,7 @@ namespace VeldeVik.services
                     // The system parameter must equal exactly 1 to post sales on consolidated
                     // billing. Any other value, including a missing one as returned by
                     // ValorDeParametroAsInt, keeps the default.
-                    var contabilizaConsolidadoNoFaturamento = repositorio.ParametrosDeSistema.ValorDeParametroAsInt("MODO_CONTABILIZACAO_VENDAS_COM_FATURAMENTO_CONSOLIDADO") == 1;
+                    var contabilizaConsolidadoNoFaturamento = repositorio.ParametrosDeSistema.ValorDeParametroAsInt("MODO_CONTABILIZACAO_VENDAS_COM_FATURAMENTO_CONSOLIDADO") == ModosDeContabilizacaoDasVendas.PelaNota;
                     // A sale is posted for a postable, non-return exit that is either an
                     // invoice-type note or runs under consolidated billing. Returns go to the next
                     // branch instead.
