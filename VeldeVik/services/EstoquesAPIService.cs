@@ -827,9 +827,8 @@ namespace VeldeVik.services
                 foreach (var fabricacaoDTO in fabricacoesDTO)
                 {
                     // cria uma nova fabricação
-                    var novaFabricacao = new FabricacaoBO();
-                    novaFabricacao.Repositorio = repo;
-                    var fabricacao = novaFabricacao;
+                    var fabricacao = new FabricacaoBO();
+                    fabricacao.Repositorio = repo;
 
                     // atualiza a fabricação
                     fabricacao.Atualiza(fabricacaoDTO);
