@@ -862,15 +862,15 @@ namespace VeldeVik.services
                 // Groups the movements by IdOrigem, which holds the run Id assigned at the submit
                 // above. If the movements of one run were spread across several runs, each entry
                 // would be built from the wrong set.
-                var idMovimentosPorFabricacao = movimentos.ToLookup(m => m.IdOrigem);
+                var movimentosPorFabricacao = movimentos.ToLookup(m => m.IdOrigem);
 
                 foreach (var fabricacao in fabricacoes)
                 {
                     // ILookup returns an empty sequence for a run with no movements, so
                     // Contabiliza then receives no movements instead of throwing.
-                    var idMovimentosDaFabricacao = idMovimentosPorFabricacao[fabricacao.Id];
+                    var movimentosDaFabricacao = movimentosPorFabricacao[fabricacao.Id];
 
-                    var lancamentoContabil = fabricacao.Contabiliza(idMovimentosDaFabricacao);
+                    var lancamentoContabil = fabricacao.Contabiliza(movimentosDaFabricacao);
 
                     lancamentosContabeis.Add(lancamentoContabil);
                 }
