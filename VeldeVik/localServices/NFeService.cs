@@ -397,7 +397,7 @@ namespace VeldeVik.localServices
             {
                 // A regime code of 0 means unset. The checks below reject an issuer address
                 // missing any required part before anything is written for the issuer.
-                if (nota.Empresa.CodigoRegimeTributario == 0)
+                if (nota.Empresa.CodigoRegimeTributario == Constants.VO.RegimeTributarioVO.NaoDefinido.Codigo)
                     throw new Exception("Regime tributário do emitente não informado!");
 
                 if (string.IsNullOrEmpty(nota.InscricaoEstadual.Endereco.Logradouro))
@@ -1378,7 +1378,7 @@ namespace VeldeVik.localServices
                 var sumValorLiquido = itens.Sum(i => i.ValorLiquido);
                 // Items with ICMS CST 60 carried their ST on an earlier operation, so their ST
                 // value stays out of the totals.
-                var somatoriaDoValorIcmsSt = itens.Where(i => i.CstIcms != "60").Sum(i => i.ValorIcmsSt);
+                var somatoriaDoValorIcmsSt = itens.Where(i => i.CstIcms != Constants.VO.CstIcmsVO.ICMSCobradoAnteriormenteComSubtituicao60.Codigo).Sum(i => i.ValorIcmsSt);
                 var somatoriaDoValorIcmsDesonerado = itens.Sum(i => i.ValorIcmsDesonerado);
                 // Import tax comes from the declarations. Their string values are parsed with "."
                 // as the decimal separator.
@@ -1395,7 +1395,7 @@ namespace VeldeVik.localServices
                 NFeDataSet.SetCampo($"vICMS_W04=" + itens.Sum(i => i.ValorIcmsDevido).ToString("0.00").Replace(",", "."));
                 NFeDataSet.SetCampo($"vICMSDeson_W04a=" + itens.Sum(i => i.ValorIcmsDesonerado).ToString("0.00").Replace(",", "."));
                 NFeDataSet.SetCampo($"vFCP_W04h=" + 0.0.ToString());
-                NFeDataSet.SetCampo($"vBCST_W05=" + itens.Where(i => i.CstIcms != "60" || i.Csosn != null).Sum(i => i.ValorBcIcmsSt).ToString("0.00").Replace(",", "."));
+                NFeDataSet.SetCampo($"vBCST_W05=" + itens.Where(i => i.CstIcms != Constants.VO.CstIcmsVO.ICMSCobradoAnteriormenteComSubtituicao60.Codigo || i.Csosn != null).Sum(i => i.ValorBcIcmsSt).ToString("0.00").Replace(",", "."));
                 NFeDataSet.SetCampo($"vST_W06=" + somatoriaDoValorIcmsSt.ToString("0.00").Replace(",", "."));
                 NFeDataSet.SetCampo($"vFCPST_W06a=" + 0.0.ToString());
                 NFeDataSet.SetCampo($"vFCPSTRet_W06b=" + 0.0.ToString());
