@@ -239,7 +239,7 @@ namespace VeldeVik.localServices
             carregaModalidadeDeFrete();
             carregaManifestacao();
             carregaInformacoesAdicionaisFiscoComplementos();
-            carregaCompraExtrangeira();
+            carregaLocalDeExportacao();
             carregaDefensivos();
             // Salvar closes the invoice record. Nothing can be added to the record after it.
             NFeDataSet.Salvar();
@@ -1558,12 +1558,12 @@ namespace VeldeVik.localServices
                 if (temApenasUmaParcelaComPagamentoIncluso && vencimentoDaPrimeiraParcelaEhHoje)
                     return;
 
-                var icmsISentoSt = nota.Itens.Sum(i => i.ValorIcmsDesonerado);
+                var icmsDesonerado = nota.Itens.Sum(i => i.ValorIcmsDesonerado);
                 // The invoice's original value is the sum of principal plus withholdings over all
                 // installments, minus the relief-exempted ICMS of all items. Example: installments
                 // 600 + 400, no withholdings, 50 exempted gives 950.00, and vLiq is set to the
                 // same amount.
-                var valorOriginal = nota.Duplicatas.Sum(d => d.ValorPrincipal + d.ValorDasRetencoes) - icmsISentoSt;
+                var valorOriginal = nota.Duplicatas.Sum(d => d.ValorPrincipal + d.ValorDasRetencoes) - icmsDesonerado;
 
                 NFeDataSet.SetCampo($"nFat_Y03=" + nota.NumeroNotaFiscal);
                 NFeDataSet.SetCampo($"vOrig_Y04=" + valorOriginal.ToString("0.00").Replace(",", "."));
@@ -1685,7 +1685,7 @@ namespace VeldeVik.localServices
                     NFeDataSet.SetCampo("infCpl_Z03=" + nota.InformacoesComplementares.Replace("\n", " ").Replace("\r", " ").Trim());
             }
 
-            void carregaCompraExtrangeira()
+            void carregaLocalDeExportacao()
             {
                 // The export location is written only for outgoing invoices to foreign customers,
                 // with the city name cut to 60 characters.
@@ -1812,13 +1812,13 @@ namespace VeldeVik.localServices
             }
 
             using (var stream = new MemoryStream(logotipo))
-            using (var Image = System.Drawing.Image.FromStream(stream))
+            using (var image = System.Drawing.Image.FromStream(stream))
             {
                 var newPath = Path.GetTempPath();
                 // RemoveRight(4) drops the random name's extension before ".png" is added.
                 var fileName = Path.GetRandomFileName().RemoveRight(4) + ".png";
                 var fileNamePath = newPath.Right(2) == "\\" ? newPath + fileName : newPath + @"\" + fileName;
-                Image.Save(fileNamePath, System.Drawing.Imaging.ImageFormat.Png);
+                image.Save(fileNamePath, System.Drawing.Imaging.ImageFormat.Png);
 
                 return fileNamePath;
             }
