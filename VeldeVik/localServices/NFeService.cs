@@ -239,7 +239,7 @@ namespace VeldeVik.localServices
             carregaModalidadeDeFrete();
             carregaManifestacao();
             carregaInformacoesAdicionaisFiscoComplementos();
-            carregaCompraExtrangeira();
+            carregaLocalDeExportacao();
             carregaDefensivos();
             // Salvar closes the invoice record. Nothing can be added to the record after it.
             NFeDataSet.Salvar();
@@ -397,7 +397,7 @@ namespace VeldeVik.localServices
             {
                 // A regime code of 0 means unset. The checks below reject an issuer address
                 // missing any required part before anything is written for the issuer.
-                if (nota.Empresa.CodigoRegimeTributario == 0)
+                if (nota.Empresa.CodigoRegimeTributario == Constants.VO.RegimeTributarioVO.NaoDefinido.Codigo)
                     throw new Exception("Regime tributário do emitente não informado!");
 
                 if (string.IsNullOrEmpty(nota.InscricaoEstadual.Endereco.Logradouro))
@@ -1378,7 +1378,7 @@ namespace VeldeVik.localServices
                 var sumValorLiquido = itens.Sum(i => i.ValorLiquido);
                 // Items with ICMS CST 60 carried their ST on an earlier operation, so their ST
                 // value stays out of the totals.
-                var somatoriaDoValorIcmsSt = itens.Where(i => i.CstIcms != "60").Sum(i => i.ValorIcmsSt);
+                var somatoriaDoValorIcmsSt = itens.Where(i => i.CstIcms != Constants.VO.CstIcmsVO.ICMSCobradoAnteriormenteComSubtituicao60.Codigo).Sum(i => i.ValorIcmsSt);
                 var somatoriaDoValorIcmsDesonerado = itens.Sum(i => i.ValorIcmsDesonerado);
                 // Import tax comes from the declarations. Their string values are parsed with "."
                 // as the decimal separator.
@@ -1395,7 +1395,7 @@ namespace VeldeVik.localServices
                 NFeDataSet.SetCampo($"vICMS_W04=" + itens.Sum(i => i.ValorIcmsDevido).ToString("0.00").Replace(",", "."));
                 NFeDataSet.SetCampo($"vICMSDeson_W04a=" + itens.Sum(i => i.ValorIcmsDesonerado).ToString("0.00").Replace(",", "."));
                 NFeDataSet.SetCampo($"vFCP_W04h=" + 0.0.ToString());
-                NFeDataSet.SetCampo($"vBCST_W05=" + itens.Where(i => i.CstIcms != "60" || i.Csosn != null).Sum(i => i.ValorBcIcmsSt).ToString("0.00").Replace(",", "."));
+                NFeDataSet.SetCampo($"vBCST_W05=" + itens.Where(i => i.CstIcms != Constants.VO.CstIcmsVO.ICMSCobradoAnteriormenteComSubtituicao60.Codigo || i.Csosn != null).Sum(i => i.ValorBcIcmsSt).ToString("0.00").Replace(",", "."));
                 NFeDataSet.SetCampo($"vST_W06=" + somatoriaDoValorIcmsSt.ToString("0.00").Replace(",", "."));
                 NFeDataSet.SetCampo($"vFCPST_W06a=" + 0.0.ToString());
                 NFeDataSet.SetCampo($"vFCPSTRet_W06b=" + 0.0.ToString());
@@ -1558,12 +1558,12 @@ namespace VeldeVik.localServices
                 if (temApenasUmaParcelaComPagamentoIncluso && vencimentoDaPrimeiraParcelaEhHoje)
                     return;
 
-                var icmsISentoSt = nota.Itens.Sum(i => i.ValorIcmsDesonerado);
+                var icmsDesonerado = nota.Itens.Sum(i => i.ValorIcmsDesonerado);
                 // The invoice's original value is the sum of principal plus withholdings over all
                 // installments, minus the relief-exempted ICMS of all items. Example: installments
                 // 600 + 400, no withholdings, 50 exempted gives 950.00, and vLiq is set to the
                 // same amount.
-                var valorOriginal = nota.Duplicatas.Sum(d => d.ValorPrincipal + d.ValorDasRetencoes) - icmsISentoSt;
+                var valorOriginal = nota.Duplicatas.Sum(d => d.ValorPrincipal + d.ValorDasRetencoes) - icmsDesonerado;
 
                 NFeDataSet.SetCampo($"nFat_Y03=" + nota.NumeroNotaFiscal);
                 NFeDataSet.SetCampo($"vOrig_Y04=" + valorOriginal.ToString("0.00").Replace(",", "."));
@@ -1685,7 +1685,7 @@ namespace VeldeVik.localServices
                     NFeDataSet.SetCampo("infCpl_Z03=" + nota.InformacoesComplementares.Replace("\n", " ").Replace("\r", " ").Trim());
             }
 
-            void carregaCompraExtrangeira()
+            void carregaLocalDeExportacao()
             {
                 // The export location is written only for outgoing invoices to foreign customers,
                 // with the city name cut to 60 characters.
@@ -1812,13 +1812,13 @@ namespace VeldeVik.localServices
             }
 
             using (var stream = new MemoryStream(logotipo))
-            using (var Image = System.Drawing.Image.FromStream(stream))
+            using (var image = System.Drawing.Image.FromStream(stream))
             {
                 var newPath = Path.GetTempPath();
                 // RemoveRight(4) drops the random name's extension before ".png" is added.
                 var fileName = Path.GetRandomFileName().RemoveRight(4) + ".png";
                 var fileNamePath = newPath.Right(2) == "\\" ? newPath + fileName : newPath + @"\" + fileName;
-                Image.Save(fileNamePath, System.Drawing.Imaging.ImageFormat.Png);
+                image.Save(fileNamePath, System.Drawing.Imaging.ImageFormat.Png);
 
                 return fileNamePath;
             }
