@@ -270,7 +270,7 @@ namespace VeldeVik.services
                 // transferencia.Id is never zero; only the request tells an insert from an edit.
                 transacao.Salva(sessionId, "TRANSFERÊNCIA DE ESTOQUE", dto.Id == 0 ? "INCLUSÃO" : "ALTERAÇÃO", transferencia.Id);
 
-                // The commit must come before the events are published, as the existing comment
+                // The commit must come before the events are published, as the comment below
                 // explains. If publishing fails after the commit, the data is already saved but
                 // the client still gets IsSucesso = false.
                 WorkingUnit.CommitTransaction();
