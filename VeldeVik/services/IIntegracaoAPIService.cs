@@ -175,7 +175,7 @@ namespace VeldeVik.services
 
         #endregion "Consulta"
 
-        #region "Inclus√£o"
+        #region "Inclusão"
 
         /// <summary>
         /// Takes the body as a raw Stream, so WCF does not bind the JSON and the implementation
@@ -198,6 +198,6 @@ namespace VeldeVik.services
                                            ResponseFormat = WebMessageFormat.Json)]
         OrdemDeCompraIntegracaoResponseDTO SalvaOrdemDeCompra(string token, OrdemDeCompraIntegracaoRequestDTO ordemDTO);
 
-        #endregion "Inclus√£o"
+        #endregion "Inclusão"
     }
 }

@@ -47,7 +47,7 @@ namespace VeldeVik.services
         [OperationContract]
         void ReprocessaExcecoesFrotas(string sessionId, IEnumerable<int> idsExcecoes);
 
-        #region "Exporta√ß√£o E Importa√ß√£o"
+        #region "Exportação E Importação"
 
         [OperationContract]
         ArvoreDeImportacoesDeDadosDTO ListaArvoreDeImportacoesDeDados(string sessionId);
@@ -82,6 +82,6 @@ namespace VeldeVik.services
         [OperationContract]
         ExportacaoDeDadosDTO ExportaRecebimentos(string sessionId, ParametrosDeExportacaoDeDadosDTO parametros);
 
-        #endregion "Exporta√ß√£o E Importa√ß√£o"
+        #endregion "Exportação E Importação"
     }
 }

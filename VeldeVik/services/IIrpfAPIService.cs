@@ -14,7 +14,7 @@ namespace VeldeVik.services
     {
         #region "IRPF"
 
-        #region "Lan√ßamentos IRPF"
+        #region "Lançamentos IRPF"
 
         /// <summary>
         /// Uses POST even though it lists data, because the filter travels in the JSON body.
@@ -50,7 +50,7 @@ namespace VeldeVik.services
                                           RequestFormat = WebMessageFormat.Json)]
         ApiResponseDTO ConsultaBalancete(string sessionId, Stream inputStream);
 
-        #endregion "Lan√ßamentos IRPF"
+        #endregion "Lançamentos IRPF"
 
         #region "SPED EFD ICMS IPI"
 
