@@ -37,7 +37,7 @@ namespace VeldeVik.services
         ApiResponseDTO ListaDespesas(string token);
 
         /// <summary>
-        /// Same data as the route at 127 but under the BI prefix, returned as an ApiResponseDTO
+        /// Same data as /BalancosDeLavouras but under the BI prefix, returned as an ApiResponseDTO
         /// instead of a raw stream.
         /// </summary>
         [OperationContract]
@@ -158,7 +158,7 @@ namespace VeldeVik.services
         Stream ListaLancamentosContabeis(string token);
 
         /// <summary>
-        /// Period variant of the route at 217; its dates are path strings as in the other period
+        /// Period variant of /LancamentosContabeis; its dates are path strings as in the other period
         /// routes.
         /// </summary>
         [OperationContract]
@@ -189,7 +189,7 @@ namespace VeldeVik.services
         ApiResponseDTO SalvaNotaFiscalDeEntrada(string token, Stream inputStream);
 
         /// <summary>
-        /// Unlike the route at 239, the JSON body is bound directly to the request DTO by WCF.
+        /// Unlike /NotasFiscaisDeEntrada/SalvaNota, the JSON body is bound directly to the request DTO by WCF.
         /// </summary>
         [OperationContract]
         [System.ServiceModel.Web.WebInvoke(Method = "POST",
