@@ -79,8 +79,8 @@ namespace VeldeVik.services
 			{
 				// The token resolves to the database name of the office, and every read after this
 				// runs against that database without a user session.
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				var perfis = new PerfilReader().ListaPerfis();
 
@@ -104,8 +104,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				var despesas = new BIDespesaReader().ListaDespesas();
 
@@ -125,8 +125,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				var balancos = new BalancoDeLavouraReader().ListaBalancos();
 
@@ -150,8 +150,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				// The content type is set explicitly so the JSON body is declared as UTF-8.
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
@@ -172,8 +172,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -193,8 +193,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				var cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				var nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -228,8 +228,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -249,8 +249,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				var cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				var nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -280,8 +280,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -301,8 +301,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -322,8 +322,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -343,8 +343,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -364,8 +364,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -385,8 +385,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -406,8 +406,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -431,8 +431,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				var cdfEscritorio = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdfEscritorio);
+				var nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 				// The transaction starts before the integration user may be created, so a failure
 				// later in the request also rolls back that creation.
 				WorkingUnit.StartTransaction();
@@ -470,21 +470,21 @@ namespace VeldeVik.services
 
 				// An existing session for this user and database is reused, so audit records from
 				// repeated calls share one SessionId.
-				var session = SessionController.GetSession(cdfEscritorio, usuario.Id);
+				var session = SessionController.GetSession(nomeDoBancoDeDados, usuario.Id);
 
 				if (session == null)
 				{
 					var credenciaisUsuario = new CredenciaisDeUsuario
 					{
 						EnderecoIpDoComputadorCliente = null,
-						NomeDoBancoDeDados = cdfEscritorio,
+						NomeDoBancoDeDados = nomeDoBancoDeDados,
 						NomeDoComputadorCliente = null,
 						NomeDoUsuario = usuario.Nome,
 						NomeDoUsuarioNoWindows = null,
 						SenhaDoUsuario = usuario.Senha,
 					};
 
-					session = SessionController.CreateSession(cdfEscritorio, usuario, credenciaisUsuario);
+					session = SessionController.CreateSession(nomeDoBancoDeDados, usuario, credenciaisUsuario);
 				}
 
 				// Validation runs only after the user and session exist. Any error rolls back the
@@ -539,8 +539,8 @@ namespace VeldeVik.services
 			{
 				// Unlike invoices, purchase orders authenticate the user named in the request with
 				// a name and password, on top of the token.
-				var cdfEscritorio = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdfEscritorio);
+				var nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 				WorkingUnit.StartTransaction();
 
 				var repositorio = new Repositorio();
@@ -552,7 +552,7 @@ namespace VeldeVik.services
 				var credenciais = new CredenciaisDeUsuario
 				{
 					EnderecoIpDoComputadorCliente = HttpHelper.ObtemIpDoCliente(HttpContext.Current?.Request),
-					NomeDoBancoDeDados = cdfEscritorio,
+					NomeDoBancoDeDados = nomeDoBancoDeDados,
 					NomeDoComputadorCliente = ordemDTO.Usuario?.NomeDoComputador,
 					NomeDoUsuario = ordemDTO.Usuario?.Nome,
 					SenhaDoUsuario = ordemDTO.Usuario?.Senha
@@ -701,8 +701,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				// The content type is set before the work starts, so an error message returned by
 				// the catch block is also sent as text/csv.
@@ -801,8 +801,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "text/csv";
 
@@ -938,8 +938,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "text/csv";
 
@@ -1040,8 +1040,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdfDoUsuario = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdfDoUsuario);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "text/csv";
 
@@ -1134,8 +1134,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdfDoUsuario = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdfDoUsuario);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "text/csv";
 
@@ -1239,8 +1239,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdfDoUsuario = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdfDoUsuario);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "text/csv";
 
