@@ -200,15 +200,15 @@ namespace VeldeVik.services
 
 				// Both dates must be in yyyyMMdd form, for example "20240131", and are null when
 				// they cannot be parsed.
-				var dICulture = dataInicial.ToDateTime("yyyyMMdd");
-				var dFCulture = dataFinal.ToDateTime("yyyyMMdd");
+				var dataInicialConvertida = dataInicial.ToDateTime("yyyyMMdd");
+				var dataFinalConvertida = dataFinal.ToDateTime("yyyyMMdd");
 
-				if (dICulture == null || dFCulture == null)
+				if (dataInicialConvertida == null || dataFinalConvertida == null)
 					throw new WebFaultException<string>("Datas inválidas.", HttpStatusCode.BadRequest);
 
 				// Both bounds are passed to the reader as given, so the order of the two dates is
 				// not checked here.
-				return new AbastecimentoDeCombustivelIntegracaoReader().ListaAbastecimentos(dICulture.Value, dFCulture.Value);
+				return new AbastecimentoDeCombustivelIntegracaoReader().ListaAbastecimentos(dataInicialConvertida.Value, dataFinalConvertida.Value);
 			}
 			catch (WebFaultException<string>)
 			{
@@ -254,13 +254,13 @@ namespace VeldeVik.services
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
-				var dICulture = dataInicial.ToDateTime("yyyyMMdd");
-				var dFCulture = dataFinal.ToDateTime("yyyyMMdd");
+				var dataInicialConvertida = dataInicial.ToDateTime("yyyyMMdd");
+				var dataFinalConvertida = dataFinal.ToDateTime("yyyyMMdd");
 
-				if (dICulture == null || dFCulture == null)
+				if (dataInicialConvertida == null || dataFinalConvertida == null)
 					throw new WebFaultException<string>("Datas inválidas.", HttpStatusCode.BadRequest);
 
-				return new ManutencaoDeImobilizadoIntegracaoReader().ListaManutencoes(dICulture.Value, dFCulture.Value);
+				return new ManutencaoDeImobilizadoIntegracaoReader().ListaManutencoes(dataInicialConvertida.Value, dataFinalConvertida.Value);
 			}
 			catch (WebFaultException<string>)
 			{
@@ -1141,17 +1141,17 @@ namespace VeldeVik.services
 
 				// Here the dates use ToDateTime without a format, unlike the yyyyMMdd endpoints
 				// above.
-				DateTime? dataIDaConvert = dataInicial.ToDateTime();
-				DateTime? dataFDaConvert = dataFinal.ToDateTime();
+				DateTime? dataInicialConvertida = dataInicial.ToDateTime();
+				DateTime? dataFinalConvertida = dataFinal.ToDateTime();
 
 				// Each date must parse and lie strictly inside the range SqlDateTime allows.
 				// Otherwise the request fails with "Datas inválidas.", returned in the body as
 				// text.
-				if (!dataIDaConvert.HasValue || dataIDaConvert.Value <= SqlDateTime.MinValue.Value || dataIDaConvert.Value >= SqlDateTime.MaxValue.Value ||
-					!dataFDaConvert.HasValue || dataFDaConvert.Value <= SqlDateTime.MinValue.Value || dataFDaConvert.Value >= SqlDateTime.MaxValue.Value)
+				if (!dataInicialConvertida.HasValue || dataInicialConvertida.Value <= SqlDateTime.MinValue.Value || dataInicialConvertida.Value >= SqlDateTime.MaxValue.Value ||
+					!dataFinalConvertida.HasValue || dataFinalConvertida.Value <= SqlDateTime.MinValue.Value || dataFinalConvertida.Value >= SqlDateTime.MaxValue.Value)
 					throw new ArgumentException("Datas inválidas.");
 
-				var lancamentos = new BILancamentoContabilReader().ListaLancamentos(dataIDaConvert.Value, dataFDaConvert.Value);
+				var lancamentos = new BILancamentoContabilReader().ListaLancamentos(dataInicialConvertida.Value, dataFinalConvertida.Value);
 
 				var sb = new StringBuilder();
 
