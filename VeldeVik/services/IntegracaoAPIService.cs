@@ -746,10 +746,7 @@ namespace VeldeVik.services
 						balanco.Safra
 					};
 
-					// Each numeric value passes through x so that it is formatted with
-					// CultureInfo.CurrentCulture.
-					decimal x = balanco.AreaDaLavoura;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.AreaDaLavoura.ToString(CultureInfo.CurrentCulture));
 					// Missing planting dates become empty fields, which keeps the column count
 					// fixed.
 					valoresDaLinha.Add(balanco.DataDePlantioInicial?.ToString("dd/MM/yyyy") ?? string.Empty);
@@ -759,27 +756,17 @@ namespace VeldeVik.services
 					valoresDaLinha.Add(balanco.NomeDaCultura);
 					valoresDaLinha.Add(balanco.NomeDaVariedade);
 					valoresDaLinha.Add(balanco.ProducaoDaLavoura.ToString());
-					x = balanco.Produtividade;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.ReceitaBruta;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.DeducoesDasReceitas;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.ReceitaLiquida;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.CustosVariaveis;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.CustosFixos;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.CustoTotal;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.MargemDeContribuicao;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.MargemLiquida;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.Produtividade.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.ReceitaBruta.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.DeducoesDasReceitas.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.ReceitaLiquida.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.CustosVariaveis.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.CustosFixos.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.CustoTotal.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.MargemDeContribuicao.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.MargemLiquida.ToString(CultureInfo.CurrentCulture));
 
-					cabecalho = valoresDaLinha;
-					sb.AppendLine(cabecalho.ToSeparatedString(";"));
+					sb.AppendLine(valoresDaLinha.ToSeparatedString(";"));
 				}
 
 				// The CSV text is converted to UTF-8 before it is streamed.
@@ -914,8 +901,7 @@ namespace VeldeVik.services
 						parcela.ValorDosJurosEmMoedaEstrangeira.ToString()
 					};
 
-					cabecalho = valoresDaLinha;
-					sb.AppendLine(cabecalho.ToSeparatedString(";"));
+					sb.AppendLine(valoresDaLinha.ToSeparatedString(";"));
 				}
 
 				return sb.ToString().ChangeEncodingTo(Encoding.UTF8).ToMemoryStream();
