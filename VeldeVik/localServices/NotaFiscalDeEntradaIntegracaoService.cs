@@ -185,7 +185,7 @@ namespace VeldeVik.localServices
                         {
                             erros.Add("O item de estoque da pesagem não corresponde aos itens da nota");
                         }
-                        else if (pesagem.PesoLiquido != null && pesagem.PesoLiquido < (decimal)pesagem.PesoVinculadoEntrada + (notaDTO.Itens?.Sum(i => (i.ProdutoOuServico?.Quantidade ?? 0)) ?? 0))
+                        else if (pesagem.PesoLiquido != null && pesagem.PesoLiquido < pesagem.PesoVinculadoEntrada + (notaDTO.Itens?.Sum(i => (i.ProdutoOuServico?.Quantidade ?? 0)) ?? 0))
                         {
                             erros.Add("O peso líquido da pesagem é insuficiente para os itens da nota");
                         }

@@ -146,7 +146,7 @@ namespace VeldeVik.scheduled
                         var baixasDeEstoqueDic = baixaEstoques(repositorio, locker, fichasDeEstoque, abastecimentos, eventosDeEstoque);
                         locker.DesbloqueiaFichas(chavesDasFichasDeEstoque);
                         contabiliza(repositorio, parametros, abastecimentos, baixasDeEstoqueDic);
-                        new TransacaoRealizadaService().Salva(session.SessionId, "ABASTECIMENTOS", "INCLUSÃO", abastecimentos.Select(a => (int)a.Id));
+                        new TransacaoRealizadaService().Salva(session.SessionId, "ABASTECIMENTOS", "INCLUSÃO", abastecimentos.Select(a => a.Id));
                     }
                     catch (Exception ex)
                     {
