@@ -266,9 +266,9 @@ namespace VeldeVik.services
                 // First() throws on an empty collection, so at least one load is required. The
                 // cost pool is created only from the first load's agricultural year and crop, so
                 // every load in the batch is expected to share them.
-                var aux = romaneios.First();
+                var primeiroRomaneio = romaneios.First();
 
-                repositorio.CustosEstimadosDeProdutosAgricolas.CriaPool(aux.IdAnoAgricola, aux.Safra);
+                repositorio.CustosEstimadosDeProdutosAgricolas.CriaPool(primeiroRomaneio.IdAnoAgricola, primeiroRomaneio.Safra);
 
                 List<RomaneioDeEntradaBO> romaneiosDeEntrada = new List<RomaneioDeEntradaBO>();
 
