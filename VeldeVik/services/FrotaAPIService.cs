@@ -771,18 +771,18 @@ namespace VeldeVik.services
                 var id = JsonConvert.DeserializeObject<int>(jsonTexto);
                 // The row found here is the stock movement whose origin is this refuelling, not
                 // the refuelling itself; without one the deletion is refused.
-                var abastecimentoDeCombustivelBO = new MovimentoDeEstoqueDAO().Consulta("AbastecimentoDeCombustivel", id);
+                var movimentoBO = new MovimentoDeEstoqueDAO().Consulta("AbastecimentoDeCombustivel", id);
 
-                if (abastecimentoDeCombustivelBO == null)
+                if (movimentoBO == null)
                 {
                     throw new Exception("Movimento de estoque não encontrado!");
                 }
 
                 // This deletion goes through a separate DAO instance rather than the repository
                 // used below; both run inside the transaction started above.
-                new MovimentoDeEstoqueDAO().Exclui(abastecimentoDeCombustivelBO);
+                new MovimentoDeEstoqueDAO().Exclui(movimentoBO);
 
-                var lancamentoDoMovimentoDeEstoque = repositorio.LancamentosContabeis.Consulta("MovimentoDeEstoque", abastecimentoDeCombustivelBO.Id);
+                var lancamentoDoMovimentoDeEstoque = repositorio.LancamentosContabeis.Consulta("MovimentoDeEstoque", movimentoBO.Id);
 
                 if (lancamentoDoMovimentoDeEstoque != null)
                 {
@@ -792,7 +792,7 @@ namespace VeldeVik.services
                     // whole deletion.
                     lancamentoDoMovimentoDeEstoque.ValidaAnoAgricola();
 
-                    repositorio.LancamentosContabeis.Exclui("MovimentoDeEstoque", abastecimentoDeCombustivelBO.Id);
+                    repositorio.LancamentosContabeis.Exclui("MovimentoDeEstoque", movimentoBO.Id);
                     repositorio.SubmitChanges();
                 }
 
