@@ -138,8 +138,8 @@ namespace VeldeVik.services
             {
                 WorkingUnit.Init(sessionId);
                 var idsDasOrdens = JsonConvert.DeserializeObject<IEnumerable<int>>(new StreamReader(inputStream).ReadToEnd());
-                var defensivosDTO = new OrdensDeServicosDeFertirrigacaoReader().ListaOrdens(idsDasOrdens);
-                return new ApiResponseDTO { IsSucesso = true, Dados = JsonConvert.SerializeObject(defensivosDTO) };
+                var fertirrigacaoDTO = new OrdensDeServicosDeFertirrigacaoReader().ListaOrdens(idsDasOrdens);
+                return new ApiResponseDTO { IsSucesso = true, Dados = JsonConvert.SerializeObject(fertirrigacaoDTO) };
             }
             catch (Exception ex)
             {
@@ -559,8 +559,8 @@ namespace VeldeVik.services
             {
                 SessionController.ValidateSession(sessionId);
                 WorkingUnit.Init(sessionId);
-                var ordensHomeService = new OrdensDeServicosTerceirizadasReader().Lista(situacaoDePagamento);
-                return new ApiResponseDTO {IsSucesso = true, Dados = JsonConvert.SerializeObject(ordensHomeService)};
+                var ordensTerceirizadas = new OrdensDeServicosTerceirizadasReader().Lista(situacaoDePagamento);
+                return new ApiResponseDTO {IsSucesso = true, Dados = JsonConvert.SerializeObject(ordensTerceirizadas)};
             }
             finally
             {
