@@ -1342,9 +1342,9 @@ namespace VeldeVik.localServices
                     continue;
                 }
 
-                var nota = notaFiscalDeCompra.Itens[i];
+                var itemDaNota = notaFiscalDeCompra.Itens[i];
 
-                item.IdItemDeNotaFiscalDeFornecedor = nota.Id;
+                item.IdItemDeNotaFiscalDeFornecedor = itemDaNota.Id;
 
                 this.repositorio.ItensDoImobilizado.Salva(item);
             }
