@@ -36,13 +36,11 @@ namespace VeldeVik.services
 
                 var dto = new EventoNuntecReader().ListaArvore();
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     Dados = JsonConvert.SerializeObject(dto),
                     IsSucesso = true
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -73,13 +71,11 @@ namespace VeldeVik.services
                 // error response.
                 var dto = new EventoNuntecReader().ListaEventos(dataDoEvento.ToDateTime().Value.Date);
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true,
                     Dados = JsonConvert.SerializeObject(dto)
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -104,13 +100,11 @@ namespace VeldeVik.services
 
                 var dto = new EventoNuntecReader().ConsultaEvento(idEvento.ToInt());
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true,
                     Dados = JsonConvert.SerializeObject(dto)
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -140,12 +134,10 @@ namespace VeldeVik.services
                 // sync service opened.
                 sincronizacaoNuntecService.Execute(session, false);
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -185,13 +177,11 @@ namespace VeldeVik.services
                     dto = bo.GeraDTO();
                 }
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     Dados = JsonConvert.SerializeObject(dto),
                     IsSucesso = true
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -244,12 +234,10 @@ namespace VeldeVik.services
                 var cache = CacheProvider.RecuperaCache(WorkingUnit.DatabaseName);
                 cache.ParametrosDeSistema = null;
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -275,13 +263,11 @@ namespace VeldeVik.services
 
                 var dto = new EventoTortaRixReader().ListaArvore();
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     Dados = JsonConvert.SerializeObject(dto),
                     IsSucesso = true
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -306,13 +292,11 @@ namespace VeldeVik.services
 
                 var dto = new EventoTortaRixReader().ListaEventos(dataDoEvento.ToDateTime().Value.Date);
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true,
                     Dados = JsonConvert.SerializeObject(dto)
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -337,13 +321,11 @@ namespace VeldeVik.services
 
                 var dto = new EventoTortaRixReader().ConsultaEvento(idEvento.ToInt());
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true,
                     Dados = JsonConvert.SerializeObject(dto)
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -372,12 +354,10 @@ namespace VeldeVik.services
                 // with false.
                 sincronizacaoService.Sincroniza(session, false);
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -415,13 +395,11 @@ namespace VeldeVik.services
                     dto = bo.GeraDTO();
                 }
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     Dados = JsonConvert.SerializeObject(dto),
                     IsSucesso = true
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -472,12 +450,10 @@ namespace VeldeVik.services
                 var cache = CacheProvider.RecuperaCache(WorkingUnit.DatabaseName);
                 cache.ParametrosDeSistema = null;
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -505,13 +481,11 @@ namespace VeldeVik.services
                 // .Value throw, which returns an error response.
                 var dto = new AbastecimentoDeCombustivelReader().ListaAbastecimentos(dataInicial.ToDateTime().Value, dataFinal.ToDateTime().Value);
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true,
                     Dados = JsonConvert.SerializeObject(dto)
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -536,13 +510,11 @@ namespace VeldeVik.services
 
                 var dto = new AbastecimentoDeCombustivelReader().ConsultaAbastecimento(idAbastecimento.ToInt());
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true,
                     Dados = JsonConvert.SerializeObject(dto)
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -729,13 +701,11 @@ namespace VeldeVik.services
                 // save that was rolled back.
                 EventosService.IncluiEventos(WorkingUnit.GetDb().Connection.Database, eventos);
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true,
                     Dados = JsonConvert.SerializeObject(dto)
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
@@ -824,12 +794,10 @@ namespace VeldeVik.services
 
                 WorkingUnit.CommitTransaction();
 
-                var response = new ApiResponseDTO
+                return new ApiResponseDTO
                 {
                     IsSucesso = true
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
