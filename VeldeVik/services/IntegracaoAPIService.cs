@@ -79,8 +79,8 @@ namespace VeldeVik.services
 			{
 				// The token resolves to the database name of the office, and every read after this
 				// runs against that database without a user session.
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				var perfis = new PerfilReader().ListaPerfis();
 
@@ -104,8 +104,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				var despesas = new BIDespesaReader().ListaDespesas();
 
@@ -125,8 +125,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				var balancos = new BalancoDeLavouraReader().ListaBalancos();
 
@@ -150,8 +150,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				// The content type is set explicitly so the JSON body is declared as UTF-8.
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
@@ -172,8 +172,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -193,22 +193,22 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				var cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				var nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
 				// Both dates must be in yyyyMMdd form, for example "20240131", and are null when
 				// they cannot be parsed.
-				var dICulture = dataInicial.ToDateTime("yyyyMMdd");
-				var dFCulture = dataFinal.ToDateTime("yyyyMMdd");
+				var dataInicialConvertida = dataInicial.ToDateTime("yyyyMMdd");
+				var dataFinalConvertida = dataFinal.ToDateTime("yyyyMMdd");
 
-				if (dICulture == null || dFCulture == null)
+				if (dataInicialConvertida == null || dataFinalConvertida == null)
 					throw new WebFaultException<string>("Datas inválidas.", HttpStatusCode.BadRequest);
 
 				// Both bounds are passed to the reader as given, so the order of the two dates is
 				// not checked here.
-				return new AbastecimentoDeCombustivelIntegracaoReader().ListaAbastecimentos(dICulture.Value, dFCulture.Value);
+				return new AbastecimentoDeCombustivelIntegracaoReader().ListaAbastecimentos(dataInicialConvertida.Value, dataFinalConvertida.Value);
 			}
 			catch (WebFaultException<string>)
 			{
@@ -228,8 +228,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -249,18 +249,18 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				var cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				var nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
-				var dICulture = dataInicial.ToDateTime("yyyyMMdd");
-				var dFCulture = dataFinal.ToDateTime("yyyyMMdd");
+				var dataInicialConvertida = dataInicial.ToDateTime("yyyyMMdd");
+				var dataFinalConvertida = dataFinal.ToDateTime("yyyyMMdd");
 
-				if (dICulture == null || dFCulture == null)
+				if (dataInicialConvertida == null || dataFinalConvertida == null)
 					throw new WebFaultException<string>("Datas inválidas.", HttpStatusCode.BadRequest);
 
-				return new ManutencaoDeImobilizadoIntegracaoReader().ListaManutencoes(dICulture.Value, dFCulture.Value);
+				return new ManutencaoDeImobilizadoIntegracaoReader().ListaManutencoes(dataInicialConvertida.Value, dataFinalConvertida.Value);
 			}
 			catch (WebFaultException<string>)
 			{
@@ -280,8 +280,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -301,8 +301,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -322,8 +322,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -343,8 +343,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -364,8 +364,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -385,8 +385,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -406,8 +406,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "application/json; charset=utf-8";
 
@@ -431,8 +431,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				var cdfEscritorio = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdfEscritorio);
+				var nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 				// The transaction starts before the integration user may be created, so a failure
 				// later in the request also rolls back that creation.
 				WorkingUnit.StartTransaction();
@@ -470,21 +470,21 @@ namespace VeldeVik.services
 
 				// An existing session for this user and database is reused, so audit records from
 				// repeated calls share one SessionId.
-				var session = SessionController.GetSession(cdfEscritorio, usuario.Id);
+				var session = SessionController.GetSession(nomeDoBancoDeDados, usuario.Id);
 
 				if (session == null)
 				{
 					var credenciaisUsuario = new CredenciaisDeUsuario
 					{
 						EnderecoIpDoComputadorCliente = null,
-						NomeDoBancoDeDados = cdfEscritorio,
+						NomeDoBancoDeDados = nomeDoBancoDeDados,
 						NomeDoComputadorCliente = null,
 						NomeDoUsuario = usuario.Nome,
 						NomeDoUsuarioNoWindows = null,
 						SenhaDoUsuario = usuario.Senha,
 					};
 
-					session = SessionController.CreateSession(cdfEscritorio, usuario, credenciaisUsuario);
+					session = SessionController.CreateSession(nomeDoBancoDeDados, usuario, credenciaisUsuario);
 				}
 
 				// Validation runs only after the user and session exist. Any error rolls back the
@@ -539,8 +539,8 @@ namespace VeldeVik.services
 			{
 				// Unlike invoices, purchase orders authenticate the user named in the request with
 				// a name and password, on top of the token.
-				var cdfEscritorio = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdfEscritorio);
+				var nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 				WorkingUnit.StartTransaction();
 
 				var repositorio = new Repositorio();
@@ -552,7 +552,7 @@ namespace VeldeVik.services
 				var credenciais = new CredenciaisDeUsuario
 				{
 					EnderecoIpDoComputadorCliente = HttpHelper.ObtemIpDoCliente(HttpContext.Current?.Request),
-					NomeDoBancoDeDados = cdfEscritorio,
+					NomeDoBancoDeDados = nomeDoBancoDeDados,
 					NomeDoComputadorCliente = ordemDTO.Usuario?.NomeDoComputador,
 					NomeDoUsuario = ordemDTO.Usuario?.Nome,
 					SenhaDoUsuario = ordemDTO.Usuario?.Senha
@@ -701,8 +701,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				// The content type is set before the work starts, so an error message returned by
 				// the catch block is also sent as text/csv.
@@ -746,10 +746,7 @@ namespace VeldeVik.services
 						balanco.Safra
 					};
 
-					// Each numeric value passes through x so that it is formatted with
-					// CultureInfo.CurrentCulture.
-					decimal x = balanco.AreaDaLavoura;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.AreaDaLavoura.ToString(CultureInfo.CurrentCulture));
 					// Missing planting dates become empty fields, which keeps the column count
 					// fixed.
 					valoresDaLinha.Add(balanco.DataDePlantioInicial?.ToString("dd/MM/yyyy") ?? string.Empty);
@@ -759,27 +756,17 @@ namespace VeldeVik.services
 					valoresDaLinha.Add(balanco.NomeDaCultura);
 					valoresDaLinha.Add(balanco.NomeDaVariedade);
 					valoresDaLinha.Add(balanco.ProducaoDaLavoura.ToString());
-					x = balanco.Produtividade;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.ReceitaBruta;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.DeducoesDasReceitas;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.ReceitaLiquida;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.CustosVariaveis;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.CustosFixos;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.CustoTotal;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.MargemDeContribuicao;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
-					x = balanco.MargemLiquida;
-					valoresDaLinha.Add(x.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.Produtividade.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.ReceitaBruta.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.DeducoesDasReceitas.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.ReceitaLiquida.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.CustosVariaveis.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.CustosFixos.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.CustoTotal.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.MargemDeContribuicao.ToString(CultureInfo.CurrentCulture));
+					valoresDaLinha.Add(balanco.MargemLiquida.ToString(CultureInfo.CurrentCulture));
 
-					cabecalho = valoresDaLinha;
-					sb.AppendLine(cabecalho.ToSeparatedString(";"));
+					sb.AppendLine(valoresDaLinha.ToSeparatedString(";"));
 				}
 
 				// The CSV text is converted to UTF-8 before it is streamed.
@@ -801,8 +788,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "text/csv";
 
@@ -914,8 +901,7 @@ namespace VeldeVik.services
 						parcela.ValorDosJurosEmMoedaEstrangeira.ToString()
 					};
 
-					cabecalho = valoresDaLinha;
-					sb.AppendLine(cabecalho.ToSeparatedString(";"));
+					sb.AppendLine(valoresDaLinha.ToSeparatedString(";"));
 				}
 
 				return sb.ToString().ChangeEncodingTo(Encoding.UTF8).ToMemoryStream();
@@ -938,8 +924,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdf = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdf);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "text/csv";
 
@@ -1040,8 +1026,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdfDoUsuario = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdfDoUsuario);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "text/csv";
 
@@ -1134,24 +1120,24 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdfDoUsuario = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdfDoUsuario);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "text/csv";
 
 				// Here the dates use ToDateTime without a format, unlike the yyyyMMdd endpoints
 				// above.
-				DateTime? dataIDaConvert = dataInicial.ToDateTime();
-				DateTime? dataFDaConvert = dataFinal.ToDateTime();
+				DateTime? dataInicialConvertida = dataInicial.ToDateTime();
+				DateTime? dataFinalConvertida = dataFinal.ToDateTime();
 
 				// Each date must parse and lie strictly inside the range SqlDateTime allows.
 				// Otherwise the request fails with "Datas inválidas.", returned in the body as
 				// text.
-				if (!dataIDaConvert.HasValue || dataIDaConvert.Value <= SqlDateTime.MinValue.Value || dataIDaConvert.Value >= SqlDateTime.MaxValue.Value ||
-					!dataFDaConvert.HasValue || dataFDaConvert.Value <= SqlDateTime.MinValue.Value || dataFDaConvert.Value >= SqlDateTime.MaxValue.Value)
+				if (!dataInicialConvertida.HasValue || dataInicialConvertida.Value <= SqlDateTime.MinValue.Value || dataInicialConvertida.Value >= SqlDateTime.MaxValue.Value ||
+					!dataFinalConvertida.HasValue || dataFinalConvertida.Value <= SqlDateTime.MinValue.Value || dataFinalConvertida.Value >= SqlDateTime.MaxValue.Value)
 					throw new ArgumentException("Datas inválidas.");
 
-				var lancamentos = new BILancamentoContabilReader().ListaLancamentos(dataIDaConvert.Value, dataFDaConvert.Value);
+				var lancamentos = new BILancamentoContabilReader().ListaLancamentos(dataInicialConvertida.Value, dataFinalConvertida.Value);
 
 				var sb = new StringBuilder();
 
@@ -1239,8 +1225,8 @@ namespace VeldeVik.services
 		{
 			try
 			{
-				string cdfDoUsuario = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
-				WorkingUnit.InitWithoutSession(cdfDoUsuario);
+				string nomeDoBancoDeDados = new ValidadorDeTokenDeAutenticacao().ValidaToken(token);
+				WorkingUnit.InitWithoutSession(nomeDoBancoDeDados);
 
 				WebOperationContext.Current.OutgoingResponse.ContentType = "text/csv";
 
