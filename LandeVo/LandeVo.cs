@@ -7,8 +7,8 @@ namespace LandeVo
     public class LandeVo
     {
         /// <summary>
-        /// Returns null when the reply body is empty, and throws JsonException when it is not valid
-        /// JSON; HTTP errors are not checked first.
+        /// Throws when the request fails or the server answers an unsuccessful HTTP status; returns
+        /// null when the reply body is empty, and throws JsonException when it is not valid JSON.
         /// </summary>
         public AbastecimentosResponseDTO ImportaAbastecimentos(string enderecoDoServidor, string token)
         {
@@ -32,9 +32,9 @@ namespace LandeVo
             request.AddQueryParameter("data_inicio", "01/08/2026");
             request.AddQueryParameter("hora_inicio", "00:01");
 
-            // Execute returns failures in the response instead of throwing, which is why Content
-            // can be empty.
-            RestResponse response = client.Execute(request);
+            // Get throws when the request fails, so a refused pull ends the run before anything is
+            // saved.
+            RestResponse response = client.Get(request);
             return JsonConvert.DeserializeObject<AbastecimentosResponseDTO>(response.Content);
        
         }

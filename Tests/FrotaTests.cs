@@ -280,6 +280,13 @@ namespace Tests
             Entrada(new DateTime(2026, 3, 1), 1000, 6000);
             var servidor = TortaRix();
 
+            // Um token que o servidor recusa faz falhar a execução sem gravar evento.
+            servidor.Token = "outro";
+            var recusada = servico.SincronizaTortaRix(Sessao, Json(new { }));
+            Assert.Equal((false, "Request failed with status code Unauthorized"), (recusada.IsSucesso, recusada.Mensagem));
+            Assert.Empty(Linhas<EventoTortaRixBO>());
+            servidor.Token = "segredo";
+
             Assert.True(servico.SincronizaTortaRix(Sessao, Json(new { })).IsSucesso);
 
             var abastecimentos = Linhas<AbastecimentoDeCombustivelBO>();
